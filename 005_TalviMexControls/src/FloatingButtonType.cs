@@ -1,0 +1,10 @@
+namespace TalviMex.Controls
+{
+    /// <summary>
+    /// This is the kind of floating button shown.
+    /// </summary>
+    public enum FloatingButtonType {
+        Main,
+        Toolboxes
+    }
+}

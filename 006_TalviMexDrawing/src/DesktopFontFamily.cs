@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using SysIO = System.Drawing;
+using SysIOText = System.Drawing.Text;
+using System.Runtime.InteropServices;
+
+namespace TalviMex.Drawing
+{
+    /// <summary>
+    /// Font family abstraction
+    /// </summary>
+    public class DesktopFontFamily : IFontFamily
+    {
+        SysIO.FontFamily family;
+
+        /// <inheritdoc />
+        public string Name { get; }
+
+        /// <summary>
+        /// Constructs new instance of the font family from a list of font family names.
+        /// </summary>
+        /// <param name="family">Contains names of the font supported</param>
+        /// <remarks>
+        /// Font family names may come like this:
+        /// 'Times New Roman', serif;
+        /// This is quite complicated to support because CSS3 is weird.
+        /// So the following code will basically take these names and match them against installed fonts
+        /// until it finds the proper one. 
+        /// </remarks>
+        public DesktopFontFamily(string family)
+        {
+            // This family is built from bytes returned by Graphics.GetCustomFont and added to a
+            // private collection, not looked up among installed fonts.
+            if ("TalviMex Equations" == family)
+            {
+                // load font from memory
+                var privateFonts = new SysIOText.PrivateFontCollection();
+                var data = Graphics.GetCustomFont(family);
+                IntPtr ptr = Marshal.AllocCoTaskMem(data.Length);
+                Marshal.Copy(data, 0, ptr, data.Length);
+                privateFonts.AddMemoryFont(ptr, data.Length);
+                Marshal.FreeCoTaskMem(ptr);
+                this.family = privateFonts.Families[0];
+            }
+            else
+            {
+                // Names are tried left to right and the first installed one wins. Spaces and
+                // quotes are trimmed, so "'Times New Roman', serif" tries Times New Roman first. A
+                // null family throws here.
+                foreach (string privateFamily in family.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    try
+                    {
+                        this.family = new SysIO.FontFamily(privateFamily.Trim(new[] { ' ', '\'', '"' }));
+                        // This will generate ArgumentException if family is not installed
+                    }
+                    catch (ArgumentException)
+                    {
+                        continue;
+                    }
+
+                    break;
+                }
+
+                // This is reached when no name was installed, or when the list held only commas or
+                // nothing.
+                if (this.family == null)
+                    this.family = new SysIO.FontFamily(SysIOText.GenericFontFamilies.Serif);
+            }
+            // Name is the resolved family's name, which may differ from the requested list.
+            this.Name = this.family.Name;
+        }
+
+        int IFontFamily.GetEmHeight(FontfaceStyle style)
+        {
+            // FontfaceStyle is cast straight to FontStyle, so both enums must share numeric
+            // values.
+            return this.family.GetEmHeight((SysIO.FontStyle)style);
+        }
+
+        int IFontFamily.GetCellAscent(FontfaceStyle style)
+        {
+            return this.family.GetCellAscent((SysIO.FontStyle)style);
+        }
+
+        int IFontFamily.GetCellDescent(FontfaceStyle style)
+        {
+            return this.family.GetCellDescent((SysIO.FontStyle)style);
+        }
+
+        /// <summary>
+        /// Returns an underlying instance of type SysIO.FontFamily
+        /// </summary>
+        public T Unwrap<T>() where T : class
+        {
+            return this.family as T;
+        }
+
+        /// <summary>
+        /// Sets font to be contained in this instance.
+        /// </summary>
+        public void Wrap<T>(T fontFamily) where T : class
+        {
+            this.family = fontFamily as SysIO.FontFamily;
+        }
+    }
+}
