@@ -66,9 +66,9 @@ namespace TalviMex.UI.Service
 								// Logging level INFO -> lower level of logger
 								new TextOutToLogger(
 									log,
-									TalviMex.Manager.Logging.LogLevel._INFO,
-									TalviMex.Manager.Logging.LogLevel._NOTICE,
-									TalviMex.Manager.Logging.LogLevel._DEBUG
+									TalviMex.Manager.Logging.LogLevel.Info,
+									TalviMex.Manager.Logging.LogLevel.Warn,
+									TalviMex.Manager.Logging.LogLevel.Debug
 								)
 							) {
 								IsBrief = cmdLine.IsBriefOutput,

@@ -217,7 +217,7 @@ namespace TalviMex.Drawing
             matrix.MapPoints(lineSrc);
 
             // Compute line lengh (using pitagoras)
-            float scaleFactor = (float)Math.Sqrt(Math.Pow(lineSrc[0] - lineSrc[2], 2) + Math.Pow(lineSrc[1] - lineSrc[3], 2));
+            float scaleFactor = (float)System.Math.Sqrt(System.Math.Pow(lineSrc[0] - lineSrc[2], 2) + System.Math.Pow(lineSrc[1] - lineSrc[3], 2));
 
             // Change paint with transformed params
             Android.Graphics.Paint paint = new Android.Graphics.Paint();

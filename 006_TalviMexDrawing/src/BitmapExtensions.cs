@@ -17,12 +17,12 @@ namespace TalviMex.Drawing {
         /// in degrees; any angle, including negative ones, is accepted.
         /// </summary>
         internal static Size GetRotatedSize(this IBitmap bmp, int degrees) {
-            double angleRad = (degrees * Math.PI) / 180.0;
+            double angleRad = (degrees * System.Math.PI) / 180.0;
             // Despite its name this holds |sin|. Taking absolute values keeps the result positive
             // in every quadrant.
-            var coeffCos = (float)Math.Abs(Math.Sin(angleRad));
+            var coeffCos = (float)System.Math.Abs(System.Math.Sin(angleRad));
             // Despite its name this holds |cos|.
-            var coeffSin = (float)Math.Abs(Math.Cos(angleRad));
+            var coeffSin = (float)System.Math.Abs(System.Math.Cos(angleRad));
             int w = bmp.Width;
             int h = bmp.Height;
 

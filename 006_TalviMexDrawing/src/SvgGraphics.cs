@@ -507,11 +507,11 @@ namespace TalviMex.Drawing
             List<string> styles = new List<string>();
             if (font.Name != defFontName)
                 styles.Add(String.Format("font-family: {0}", font.Name));
-            if ((font.Style & FontStyles.Italic) == FontStyles.Italic)
+            if ((font.Style & FontfaceStyle.Italic) == FontfaceStyle.Italic)
                 styles.Add("font-style: italic");
-            if ((font.Style & FontStyles.Bold) == FontStyles.Bold)
+            if ((font.Style & FontfaceStyle.Bold) == FontfaceStyle.Bold)
                 styles.Add("font-weight: bold");
-            if ((font.Style & FontStyles.Underline) == FontStyles.Underline)
+            if ((font.Style & FontfaceStyle.Underline) == FontfaceStyle.Underline)
                 styles.Add("text-decoration: underline");
 
             // Only this exact flag combination shifts the text 2 left and 1 up; a subset or

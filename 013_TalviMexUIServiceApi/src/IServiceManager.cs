@@ -1,4 +1,3 @@
-using TalviMex.CLI;
 using TalviMex.UI.Service.Api.Com;
 
 namespace TalviMex.UI.Service.Api {

@@ -23,9 +23,9 @@ namespace TalviMex.UI.Service.CLI
 					new TextOutToConsole(true),
 					new TextOutToLogger(
 						log,
-						TalviMex.Manager.Logging.LogLevel._TRACE,
-						TalviMex.Manager.Logging.LogLevel._NOTICE,
-						TalviMex.Manager.Logging.LogLevel._DEBUG
+						TalviMex.Manager.Logging.LogLevel.Debug,
+						TalviMex.Manager.Logging.LogLevel.Warn,
+						TalviMex.Manager.Logging.LogLevel.Debug
 					)
 				).Flow;
 

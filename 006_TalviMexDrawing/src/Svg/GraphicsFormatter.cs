@@ -54,7 +54,7 @@ namespace TalviMex.Drawing.Svg
 		/// </summary>
 		private static bool IsNearZero(float value)
 		{
-			return Math.Abs(value) < 0.000019;
+			return System.Math.Abs(value) < 0.000019;
 		}
 
 		private void DrawFullEllipse(SysIO.PointF center, SysIO.PointF radii, float angle)
@@ -64,7 +64,7 @@ namespace TalviMex.Drawing.Svg
 
 			// a = 4/3·(1 − cos 45°)/sin 45° = 4/3·0.4142 ≈ 0.5523, the control-point factor for a
 			// quarter-circle cubic.
-			var a = 4f / 3f * (1f - (float)Math.Cos(Math.PI / 4f)) / (float)Math.Sin(Math.PI / 4f);
+			var a = 4f / 3f * (1f - (float)System.Math.Cos(System.Math.PI / 4f)) / (float)System.Math.Sin(System.Math.PI / 4f);
 
 			var p1x = center.X + width;
 			var p1y = center.Y;
@@ -114,12 +114,12 @@ namespace TalviMex.Drawing.Svg
 			}
 			else
 			{
-				var rx = Math.Abs(size.X);
-				var ry = Math.Abs(size.Y);
+				var rx = System.Math.Abs(size.X);
+				var ry = System.Math.Abs(size.Y);
 
 				// angle is used in radians here.
-				var cosPhi = Math.Cos(angle);
-				var sinPhi = Math.Sin(angle);
+				var cosPhi = System.Math.Cos(angle);
+				var sinPhi = System.Math.Sin(angle);
 
 				var halfDiffO = (startPoint.X - endPoint.X) / 2;
 				var halfDiffA = (startPoint.Y - endPoint.Y) / 2;
@@ -129,22 +129,22 @@ namespace TalviMex.Drawing.Svg
 				var coordY = cosPhi * halfDiffA - sinPhi * halfDiffO;
 
 				// Check that radii are large enough
-				var checker = Math.Pow(coordX, 2) / Math.Pow(rx, 2)
-					+ Math.Pow(coordY, 2) / Math.Pow(ry, 2);
+				var checker = System.Math.Pow(coordX, 2) / System.Math.Pow(rx, 2)
+					+ System.Math.Pow(coordY, 2) / System.Math.Pow(ry, 2);
 
 				// When the radii cannot span the endpoints, both are scaled so the endpoints lie
 				// on the ellipse. For example, checker 4 doubles both radii.
 				if (checker > 1)
 				{
-					var sqrt = (float)Math.Sqrt(checker);
+					var sqrt = (float)System.Math.Sqrt(checker);
 					rx *= sqrt;
 					ry *= sqrt;
 				}
 
 				// Compute (cx, cy) from (x1, y1)
-				var diff = Math.Pow(rx, 2) * Math.Pow(ry, 2)
-					- Math.Pow(rx, 2) * Math.Pow(coordY, 2)
-					- Math.Pow(ry, 2) * Math.Pow(coordX, 2);
+				var diff = System.Math.Pow(rx, 2) * System.Math.Pow(ry, 2)
+					- System.Math.Pow(rx, 2) * System.Math.Pow(coordY, 2)
+					- System.Math.Pow(ry, 2) * System.Math.Pow(coordX, 2);
 
 				double centerX;
 				double centerY;
@@ -155,7 +155,7 @@ namespace TalviMex.Drawing.Svg
 				// chord midpoint.
 				if (diff < 0)
 				{
-					var fix = (float)Math.Sqrt(1 - diff / (Math.Pow(rx, 2) * Math.Pow(ry, 2)));
+					var fix = (float)System.Math.Sqrt(1 - diff / (System.Math.Pow(rx, 2) * System.Math.Pow(ry, 2)));
 					rx *= fix;
 					ry *= fix;
 					centerX = 0;
@@ -165,7 +165,7 @@ namespace TalviMex.Drawing.Svg
 				}
 				else
 				{
-					diff = Math.Sqrt(diff / (Math.Pow(rx, 2) * Math.Pow(coordY, 2) + Math.Pow(ry, 2) * Math.Pow(coordX, 2)));
+					diff = System.Math.Sqrt(diff / (System.Math.Pow(rx, 2) * System.Math.Pow(coordY, 2) + System.Math.Pow(ry, 2) * System.Math.Pow(coordX, 2)));
 					// Of the two possible centres, this picks the one that matches the large-arc
 					// and sweep flags.
 					if (isLarge == sweep)
@@ -183,35 +183,35 @@ namespace TalviMex.Drawing.Svg
 				cy1 += (startPoint.Y + endPoint.Y) / 2;
 
 				// Compute θ1 and Δθ
-				var delta = Math.Atan2((coordY - centerY) / ry, (coordX - centerX) / rx);
-				var start = delta < 0 ? 2 * Math.PI + delta : delta;
-				var end = Math.Atan2((-coordY - centerY) / ry, (-coordX - centerX) / rx);
-				var rest = end < delta ? 2 * Math.PI - delta + end : end - delta;
+				var delta = System.Math.Atan2((coordY - centerY) / ry, (coordX - centerX) / rx);
+				var start = delta < 0 ? 2 * System.Math.PI + delta : delta;
+				var end = System.Math.Atan2((-coordY - centerY) / ry, (-coordX - centerX) / rx);
+				var rest = end < delta ? 2 * System.Math.PI - delta + end : end - delta;
 
 				// This forces the sweep direction: positive when sweep is set, negative otherwise.
 				if (sweep)
 				{
-					if (rest < 0) rest += 2 * Math.PI;
+					if (rest < 0) rest += 2 * System.Math.PI;
 				}
 				else if (rest > 0)
 				{
-					rest -= 2 * Math.PI;
+					rest -= 2 * System.Math.PI;
 				}
 
 				// Draw curves
-				var num = (int)Math.Abs(rest / Math.PI) + 1;
+				var num = (int)System.Math.Abs(rest / System.Math.PI) + 1;
 				var distance = rest / num;
 				// This equals 4/3·tan(distance/4). For distance π/2 it is ≈ 0.5523, and a negative
 				// distance flips the tangents.
-				var xAdd = (float)( 4.0 / 3 * (1 - Math.Cos(distance / 2)) / Math.Sin(distance / 2));
+				var xAdd = (float)( 4.0 / 3 * (1 - System.Math.Cos(distance / 2)) / System.Math.Sin(distance / 2));
 
 				var cA = cosPhi * rx;
 				var cB = cosPhi * ry;
 				var cC = sinPhi * rx;
 				var cD = sinPhi * ry;
 
-				var cx = Math.Cos(start);
-				var sx = Math.Sin(start);
+				var cx = System.Math.Cos(start);
+				var sx = System.Math.Sin(start);
 
 				var eta1 = new SysIO.PointF();
 				var eta2 = new SysIO.PointF();
@@ -219,8 +219,8 @@ namespace TalviMex.Drawing.Svg
 				for (var i = 0; i < num; i++)
 				{
 					var end2 = start + distance;
-					var cos = Math.Cos(end2);
-					var sin = Math.Sin(end2);
+					var cos = System.Math.Cos(end2);
+					var sin = System.Math.Sin(end2);
 
 					eta1.X = (float)(startPoint.X - xAdd * (cA * sx + cD * cx));
 					eta1.Y = (float)(startPoint.Y + xAdd * (cB * cx - cC * sx));

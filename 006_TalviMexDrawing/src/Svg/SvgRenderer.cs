@@ -135,7 +135,7 @@ namespace TalviMex.Drawing.Svg
             var height = shape.Height * scaleY;
             // The corner radius, circle radius and pen width use the smaller scale factor, so
             // non-uniform scaling keeps them within the narrower axis.
-            var cornerRadius = shape.CornerRadius * Math.Min(scaleX, scaleY);
+            var cornerRadius = shape.CornerRadius * System.Math.Min(scaleX, scaleY);
 
             // Fill
             if (shape.FillColor.HasValue && shape.FillColor.Value.A > 0)
@@ -176,7 +176,7 @@ namespace TalviMex.Drawing.Svg
             var cx = shape.X * scaleX;
             var cy = shape.Y * scaleY;
             // With scale 2 and 0.5 and r 10, the radius becomes 5, so the circle stays round.
-            var radius = shape.Radius * Math.Min(scaleX, scaleY);
+            var radius = shape.Radius * System.Math.Min(scaleX, scaleY);
             
             var x = cx - radius;
             var y = cy - radius;
@@ -309,7 +309,7 @@ namespace TalviMex.Drawing.Svg
             }
             // Stroke width scales with the smaller factor, e.g. width 2 with scales 3 and 1.5
             // gives 3.
-            var pen = new ColorPen(color, width * Math.Min(scaleX, scaleY));
+            var pen = new ColorPen(color, width * System.Math.Min(scaleX, scaleY));
             pen.DashStyle = dashStyle;
             return pen;
         }

@@ -363,7 +363,7 @@ namespace TalviMex.Drawing.Svg
             {
                 // Results are clamped to the range 0 to 1, e.g. 1.7 becomes 1. Unparsable text
                 // gives 1.
-                return Math.Max(0, Math.Min(1, result));
+                return System.Math.Max(0, System.Math.Min(1, result));
             }
 
             return 1.0f;

@@ -2,12 +2,14 @@ using System;
 
 namespace TalviMex.Manager.Logging
 {
-    /// <summary>
-    /// Only debug and error output is exposed; Fatal, Warn and Info have no methods.
-    /// </summary>
     public interface ILogger
     {
-        void DebugFormat(String format, Object arg0);
+        bool IsDebugEnabled { get; }
+        bool IsEnabledFor(LogLevel level);
+        void Log(LogLevel level, String message);
+        void DebugFormat(String format, params Object[] args);
+        void InfoFormat(String format, params Object[] args);
+        void Fatal(Exception ex);
         void Error(String message);
         void Error(Exception ex);
         void ErrorFormat(String format, params Object[] args);

@@ -20,8 +20,8 @@ namespace TalviMex.Manager.Logging
             // listeners is swallowed.
             try
             {
-                // None is never traced.
-                if (level != LogLevel.None)
+                // Off is never traced.
+                if (level != LogLevel.Off)
                 {
                     // Each LogLevel member must hold the number of the TraceEventType it stands
                     // for (Error = 2), or events go out at the wrong level.
@@ -34,14 +34,31 @@ namespace TalviMex.Manager.Logging
             }
         }
 
+        public bool IsDebugEnabled => IsEnabledFor(LogLevel.Debug);
+
+        public bool IsEnabledFor(LogLevel level)
+        {
+            return traceSource.Switch.ShouldTrace((System.Diagnostics.TraceEventType)level);
+        }
+
         public void Debug(string message)
         {
             Log(LogLevel.Debug, message);
         }
 
-        public void DebugFormat(string format, object arg0)
+        public void DebugFormat(string format, params object[] args)
         {
-            Debug(string.Format(format, arg0));
+            Debug(string.Format(format, args));
+        }
+
+        public void InfoFormat(string format, params object[] args)
+        {
+            Log(LogLevel.Info, string.Format(format, args));
+        }
+
+        public void Fatal(Exception ex)
+        {
+            Log(LogLevel.Fatal, ex.ToString());
         }
 
         public void Error(string message)

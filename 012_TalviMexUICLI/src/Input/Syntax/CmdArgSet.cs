@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using TalviMex.UI.CLI.TextOutput;
-using TalviMex.UI.ControllerAPI;
 
 namespace TalviMex.UI.CLI.Input.Syntax
 {
@@ -99,7 +98,7 @@ namespace TalviMex.UI.CLI.Input.Syntax
         private static void FormatHelpCommandsBrief(ICmdArgSet argSet, ITextOutFlow outflow)
         {
             outflow.WriteLine("");
-            outflow.BeginSection(TalviMex.UI.CLI.TextOutput.TextOutFlags.None, 4, 4);
+            outflow.BeginSection(TalviMex.UI.CLI.TextOutput.TextOutFlags.None, TalviMex.UI.CLI.TextOutput.TextOutFlags.None, 4, 4);
 
             FormatExecutableNameAndPaths(argSet, outflow);
             // Required options are listed before optional ones within each usage block.
@@ -135,7 +134,7 @@ namespace TalviMex.UI.CLI.Input.Syntax
             {
                 if (item.IsRequired == isRequired)
                 {
-                    outflow.BeginSection(TalviMex.UI.CLI.TextOutput.TextOutFlags.None, 4, 4);
+                    outflow.BeginSection(TalviMex.UI.CLI.TextOutput.TextOutFlags.None, TalviMex.UI.CLI.TextOutput.TextOutFlags.None, 4, 4);
                     item.FormatHelpText(outflow, false);
                     outflow.EndSection();
                 }
@@ -168,7 +167,7 @@ namespace TalviMex.UI.CLI.Input.Syntax
             foreach (ICmdArg item in argsByName.Values)
             {
                 outflow.WriteLine("");
-                outflow.BeginSection(TalviMex.UI.CLI.TextOutput.TextOutFlags.None, 4, 4);
+                outflow.BeginSection(TalviMex.UI.CLI.TextOutput.TextOutFlags.None, TalviMex.UI.CLI.TextOutput.TextOutFlags.None, 4, 4);
                 item.FormatHelpText(outflow, true);
                 outflow.EndSection();
             }
