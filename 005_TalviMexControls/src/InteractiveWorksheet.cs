@@ -39,7 +39,7 @@ namespace TalviMex.Controls
                 {
 					// Loaded on first access only and then cached, so worksheet resources added
 					// after that call are not listed.
-					examples = DataFiles.LoadFilesInfo(SessionProfile, SessionsManager.Current.GetFiles(FileTypes.Worksheet, FileOrigins.Resource), true);
+					examples = DataFiles.LoadFilesInfo(SessionProfile, SessionsManager.Current.GetFiles(FileTypes.Examples, FileOrigins.BuiltIn), true);
 				}
 
 				return this.examples;
@@ -360,8 +360,8 @@ namespace TalviMex.Controls
 			// non-progress update.
 			this.selStartUser.Offset(pnt1);
 			this.selEndUser.Offset(pnt2);
-			MouseEventOptions start = new MouseEventOptions(MouseInputButtons.Left, 1, (float)this.selStartUser.X, (float)this.selStartUser.Y, 0);
-			MouseEventOptions end = new MouseEventOptions(MouseInputButtons.Left, 1, (float)this.selEndUser.X, (float)this.selEndUser.Y, 0);
+			MouseEventOptions start = new MouseEventOptions(MouseInputButtons.LeftKey, 1, (float)this.selStartUser.X, (float)this.selStartUser.Y, 0);
+			MouseEventOptions end = new MouseEventOptions(MouseInputButtons.LeftKey, 1, (float)this.selEndUser.X, (float)this.selEndUser.Y, 0);
 			if (this.HasCurrentRegion)
 			{
 				this.CurrentRegion.OnSelectionUpdate(start, end);

@@ -37,6 +37,6 @@ namespace TalviMex.Drawing
 		/// <summary>Underlined font face</summary>
 		Underline = 4,
 		/// <summary>Font face with strikeout</summary>
-		Strikeout = 8
+		StrikeOut = 8
 	}
 }

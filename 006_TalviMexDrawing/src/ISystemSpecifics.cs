@@ -19,5 +19,7 @@ namespace TalviMex.Drawing
 		IBitmap StreamToBitmap(Stream memstream, bool arg);
 		void BitmapToStream(IBitmap bmp, Stream ms, BitmapFormat format);
 		IBitmap BitmapFromResources (System.Reflection.Assembly assembly, string resourceName);
+		void ShowAlert(string message, string title);
+		void OpenUrl(string url);
 	}
 }

@@ -8,12 +8,17 @@ namespace TalviMex.Drawing
 		/// <summary>
 		/// These values are explicit numbers and must remain stable.
 		/// </summary>
-		NotDefined = 0,
-		PC = 1,
+		None = 0,
+		Desktop = 1,
 		PPC = 2,
 		Smartphone = 3,
 		Android = 4,
-		IOS = 5,
-		UniversalWindows = 6
+		iOS = 5,
+		UWP = 6,
+		WindowsPhone = 7,
+		OpenPDA = 8,
+		Silverlight = 9,
+		MonoTouch = 10,
+		WindowsFormsTouch = 11
 	}
 }

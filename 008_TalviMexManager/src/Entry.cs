@@ -18,7 +18,7 @@ namespace TalviMex.Manager
             this.Items = new Entry[0];
         }
 
-        public Entry(string text, TermType type, Entry[] items)
+        public Entry(string text, TermType type, params Entry[] items)
         {
             this.Text = text;
             this.Type = type;
@@ -58,6 +58,11 @@ namespace TalviMex.Manager
         /// their place. Too few operands makes Pop throw. An empty input returns null. Extra values
         /// left on the stack are ignored and the top one is returned.
         /// </summary>
+        public static Entry Create(params Term[] value)
+        {
+            return Create((IEnumerable<Term>)value);
+        }
+
         public static Entry Create(IEnumerable<Term> value)
         {
             var stack = new Stack<Entry>();

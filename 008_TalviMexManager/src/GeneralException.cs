@@ -19,7 +19,7 @@ public class GeneralException : Exception {
 	}
 
 	public virtual string GetErrorText(SessionProfile sessionProfile) {
-		if (ErrorId == Errors.NoError)
+		if (ErrorId == Errors.None)
 			return string.Empty;
 		// The error id is used as an index into the localized error strings, so the enum order
 		// must match that list.
@@ -27,7 +27,7 @@ public class GeneralException : Exception {
 	}
 
 	public static string GetErrorText(SessionProfile sessionProfile, Errors inc) {
-		if (inc == Errors.NoError)
+		if (inc == Errors.None)
 			return string.Empty;
 		return sessionProfile.CurrentLanguage.StringsErrors[(int)inc];
 	}

@@ -44,6 +44,13 @@ namespace TalviMex.Manager
 				return result;
 			}
 		}
+		/// <summary>
+		/// The time the assembly's file was written, in UTC.
+		/// </summary>
+		public static DateTime GetBuildDateUtc(Assembly assembly)
+		{
+			return File.GetLastWriteTimeUtc(assembly.Location);
+		}
 		private static AssemblyInfo info = AssemblyInfo.Empty;
 		/// <summary>
 		/// Built on first read and cached; AssemblyInfo.Empty marks it as not yet built. The name
@@ -241,7 +248,9 @@ namespace TalviMex.Manager
 			{
 				if (GlobalProfile.applicationPath == null)
 				{
-					string fullyQualifiedName = Assembly.GetEntryAssembly().GetModules()[0].FullyQualifiedName;
+					// Hosts that start no entry assembly (test runners, Android) use the domain's folder.
+					Assembly entry = Assembly.GetEntryAssembly();
+					string fullyQualifiedName = entry == null ? AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar : entry.GetModules()[0].FullyQualifiedName;
 					// Keeps the trailing separator, e.g. C:\App\run.exe gives C:\App\.
 					GlobalProfile.applicationPath = fullyQualifiedName.Substring(0, fullyQualifiedName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 				}

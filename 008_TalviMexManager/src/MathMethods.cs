@@ -210,8 +210,8 @@ namespace TalviMex.Manager
 			// the GCD. For example, 6/4 has GCD 2 and becomes 3/2.
 			if (d != 1 && n != 1)
 			{
-				double t = Math.Abs(n);
-				double v = Math.Abs(d);
+				double t = System.Math.Abs(n);
+				double v = System.Math.Abs(d);
 				while (t != 0 && v != 0)
 				{
 					if (t > v)
@@ -255,7 +255,7 @@ namespace TalviMex.Manager
 			if (
 					value % 1 == 0
 					||
-					(round >= 0 && value != Math.Round(value, round))
+					(round >= 0 && value != System.Math.Round(value, round))
 				)
 			{
 				num = value;
@@ -285,7 +285,7 @@ namespace TalviMex.Manager
 				dNum = dNum * 10;
 				dDen = dDen * 10;
 			}
-			num = Math.Round(dNum);
+			num = System.Math.Round(dNum);
 			den = dDen;
 			FractionReduction(ref num, ref den);
 		}

@@ -70,9 +70,9 @@ namespace TalviMex.Manager
                 w = templateRect.Width;
                 h = templateRect.Height;
             }
-            else if (pageOptions.ImageSize == BackgroundImageSize.Stretched)
+            else if (pageOptions.ImageSize == BackgroundImageSize.Fit)
             {
-                // Stretched fits the whole image inside the rectangle keeping its aspect ratio.
+                // Fit places the whole image inside the rectangle keeping its aspect ratio.
                 // For a 200x100 image in a 100x100 rectangle the image is wider, so w = 100 and h
                 // = 50.
                 if (((float)size.Width / (float)size.Height) > (templateRect.Width / templateRect.Height))

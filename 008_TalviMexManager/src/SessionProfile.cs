@@ -735,6 +735,7 @@ namespace TalviMex.Manager
 
                 // built in functions, constants etc.
                 BuiltInFunctions = Functions.PrepareBuiltInFunctions(this).ToArray();
+                GlobalProfile.BuiltInFunctions = BuiltInFunctions;
                 #region External Primitives
 
                 // builtin primitives

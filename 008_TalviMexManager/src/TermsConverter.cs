@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
-using TalviMex.Manager.Localization;
 
 namespace TalviMex.Manager
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
-using TalviMex.Math;
-using TalviMex.Math.Lang;
 using System.Linq;
 
 namespace TalviMex.Manager {

@@ -159,7 +159,7 @@ namespace TalviMex.UI.CLI
 				appNameInternational, appNameLocal, appVersionType,
 				programAssembly, applicationPath,
 				appEnv_ => new SilentModeUserInformerImpl(outflow),
-				OSType.WindowsX86, PlatformType.WindowsNT, randomizeInstallationId
+				OSType.Windows, PlatformType.Desktop, randomizeInstallationId
 			);
 
 			// If the banner fails, the freshly created environment is disposed before the

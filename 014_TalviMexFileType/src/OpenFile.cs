@@ -289,10 +289,10 @@ namespace TalviMexFileType
                                     switch (reader.Value)
                                     {
                                         case "decimal":
-                                            parsingContext.FractionType = FractionsType.NoFractions;
+                                            parsingContext.FractionType = FractionsType.Decimal;
                                             break;
                                         case "fraction":
-                                            parsingContext.FractionType = FractionsType.AlwaysFractions;
+                                            parsingContext.FractionType = FractionsType.Fraction;
                                             break;
                                         case "auto":
                                             parsingContext.FractionType = FractionsType.Auto;
@@ -523,13 +523,13 @@ namespace TalviMexFileType
                     switch (reader.GetAttribute("type"))
                     {
                         case "header":
-                            placement = ContentPlacement.HeaderArea;
+                            placement = ContentPlacement.Header;
                             break;
                         case "footer":
-                            placement = ContentPlacement.FooterArea;
+                            placement = ContentPlacement.Footer;
                             break;
                         default:
-                            placement = ContentPlacement.NormalArea;
+                            placement = ContentPlacement.Content;
                             break;
                     }
                     int start;

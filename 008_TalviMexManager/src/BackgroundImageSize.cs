@@ -1,0 +1,9 @@
+namespace TalviMex.Manager
+{
+	public enum BackgroundImageSize
+	{
+		Fit,
+		Stretch,
+		Fill
+	}
+}

@@ -1,0 +1,4 @@
+namespace TalviMex.Manager
+{
+	public delegate void ErrorOccuredEventHandler(ActionContext context, string message);
+}

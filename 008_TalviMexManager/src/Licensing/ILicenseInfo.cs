@@ -1,0 +1,9 @@
+namespace TalviMex.Manager.Licensing
+{
+    /// <summary>
+    /// The licence of an account: holder name and plan.
+    /// </summary>
+    public interface ILicenseInfo
+    {
+    }
+}

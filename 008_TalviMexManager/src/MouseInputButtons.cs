@@ -1,0 +1,11 @@
+using System;
+
+namespace TalviMex.Manager
+{
+	[Flags]
+	public enum MouseInputButtons
+	{
+		None = 0,
+		LeftKey = 1
+	}
+}

@@ -1,0 +1,9 @@
+namespace TalviMex.Manager
+{
+	public enum OSType
+	{
+		NotDefined,
+		Windows,
+		Linux
+	}
+}

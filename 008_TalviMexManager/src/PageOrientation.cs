@@ -1,0 +1,8 @@
+namespace TalviMex.Manager
+{
+	public enum PageOrientation
+	{
+		Portrait,
+		Landscape
+	}
+}

@@ -1,0 +1,8 @@
+namespace TalviMex.Manager
+{
+	public enum TermInfoBehavior
+	{
+		None,
+		SupportUndefinedVariables
+	}
+}

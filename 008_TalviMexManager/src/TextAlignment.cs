@@ -1,0 +1,9 @@
+namespace TalviMex.Manager
+{
+	public enum TextAlignment
+	{
+		Left,
+		Center,
+		Right
+	}
+}
