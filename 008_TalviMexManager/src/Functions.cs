@@ -37,26 +37,26 @@ namespace TalviMex.Manager
 		// trigonometric and hyperbolic
 		public const string Sin = "sin";
 		public const string Cos = "cos";
-		public const string Tg = "tg";
-		public const string Ctg = "ctg";
+		public const string Tg = "tan";
+		public const string Ctg = "cot";
 		public const string Sec = "sec";
 		public const string Cosec = "csc";
-		public const string Arcsin = "arcsin";
-		public const string Arccos = "arccos";
-		public const string Arctg = "arctg";
-		public const string Arcctg = "arcctg";
-		public const string Arcsec = "arcsec";
-		public const string Arccosec = "arccsc";
+		public const string Arcsin = "asin";
+		public const string Arccos = "acos";
+		public const string Arctg = "atan";
+		public const string Arcctg = "acot";
+		public const string Arcsec = "asec";
+		public const string Arccosec = "acsc";
 		public const string Sh = "sinh";
 		public const string Ch = "cosh";
 		public const string Th = "tanh";
 		public const string Cth = "coth";
 		public const string Sech = "sech";
 		public const string CosecH = "csch";
-		public const string Arsh = "arsinh";
-		public const string Arch = "arcosh";
-		public const string Arth = "artanh";
-		public const string Arcth = "arcoth";
+		public const string Arsh = "asinh";
+		public const string Arch = "acosh";
+		public const string Arth = "atanh";
+		public const string Arcth = "acoth";
 
 		// matrices
 		public const string Mat = "mat";
