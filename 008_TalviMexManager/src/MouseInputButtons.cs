@@ -6,6 +6,7 @@ namespace TalviMex.Manager
 	public enum MouseInputButtons
 	{
 		None = 0,
-		LeftKey = 1
+		LeftKey = 1,
+		RightKey = 2
 	}
 }

@@ -9,7 +9,7 @@ namespace TalviMex.Manager
 		/// </summary>
 		public static readonly Term Empty = new Term(String.Empty, TermType.Variable, 0);
 
-		public Term(string text, TermType type, int childCount)
+		public Term(string text, TermType type, int childCount = 0)
 		{
 			Text = text;
 			Type = type;

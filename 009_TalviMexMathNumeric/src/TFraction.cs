@@ -387,7 +387,7 @@ namespace TalviMex.Math.Numeric
             {
                 bool numeric = false;
                 TFraction result;
-                if (fractionType == FractionsType.Decimal)
+                if (fractionType != FractionsType.Decimal)
                 {
                     // Below a length limit for both parts, the stored fraction is printed as is,
                     // skipping the rounding below.

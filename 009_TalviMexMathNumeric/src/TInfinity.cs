@@ -913,11 +913,11 @@ namespace TalviMex.Math.Numeric
 			}
 			else if (y.inf == InfType.infNeg)
 			{
-				return (TDouble)(-System.Math.PI);
+				return (TDouble)(this.num.D < 0 ? -System.Math.PI : System.Math.PI);
 			}
 			else
 			{
-				return new TNumber(this).ATan();
+				return new TNumber(this).ATan2(new TNumber(y).obj);
 			}
 		}
 
@@ -934,7 +934,7 @@ namespace TalviMex.Math.Numeric
 			}
 			else
 			{
-				return new TNumber(this).ATan();
+				return new TNumber(this).ACot();
 			}
 		}
 		#endregion

@@ -399,12 +399,12 @@ namespace TalviMex.Math.Numeric
 							{ 4 * (TNumber)(BaseEntry)P * (TNumber)(BaseEntry)R - (TNumber)(BaseEntry)Q * (TNumber)(BaseEntry)Q } })).Polyroots2();
 						TComplex y = null;
 						// S below is √(P + 2y) and is used as a divisor, so y must not equal −P/2.
-						// The loop takes the first resolvent root whose real and imaginary
-						// numerator and denominator all differ from those of −P/2.
+						// The loop takes the first resolvent root that differs from −P/2 in its real
+						// or imaginary numerator or denominator.
 						TComplex Py = (TComplex)((TNumber)0 - P / (TComplex)2);
 						for (int i = 0; i < 3; i++)
-							if (((TComplex)m1[i, 0]).Re.num.D != Py.Re.num.D && ((TComplex)m1[i, 0]).Re.den.D != Py.Re.den.D &&
-								((TComplex)m1[i, 0]).Im.num.D != Py.Im.num.D && ((TComplex)m1[i, 0]).Im.den.D != Py.Im.den.D)
+							if (((TComplex)m1[i, 0]).Re.num.D != Py.Re.num.D || ((TComplex)m1[i, 0]).Re.den.D != Py.Re.den.D ||
+								((TComplex)m1[i, 0]).Im.num.D != Py.Im.num.D || ((TComplex)m1[i, 0]).Im.den.D != Py.Im.den.D)
 							{
 								y = (TComplex)m1[i, 0];
 								break;
@@ -552,7 +552,7 @@ namespace TalviMex.Math.Numeric
 			if (obj.Type == BaseEntryType.Matrix)
 			{
 				if (ind.obj.Type != BaseEntryType.Double)
-					throw new GeneralException(Errors.ErrFeatLess6DegPolRoots);
+					throw new GeneralException(Errors.WrongIndex);
 				return (TNumber)(BaseEntry)((TMatrix)obj).RSort((int)ind.obj.ToDouble() - 1);
 			}
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
@@ -566,7 +566,7 @@ namespace TalviMex.Math.Numeric
 			if (obj.Type == BaseEntryType.Matrix)
 			{
 				if (ind.obj.Type != BaseEntryType.Double)
-					throw new GeneralException(Errors.ErrFeatLess6DegPolRoots);
+					throw new GeneralException(Errors.WrongIndex);
 				return (TNumber)(BaseEntry)((TMatrix)obj).CSort((int)ind.obj.ToDouble() - 1);
 			}
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);

@@ -15,5 +15,8 @@ namespace TalviMex.Math.Symbolic
         public static readonly MItem Zero = new MItem(0.0);
         public static readonly MItem One = new MItem(1.0);
         public static readonly MItem Two = new MItem(2.0);
+
+        public const string Pi = "π";
+        public const string Infinity = "∞";
     }
 }

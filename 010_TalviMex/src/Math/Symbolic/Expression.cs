@@ -751,7 +751,7 @@ namespace TalviMex.Math.Symbolic
         static MItem ArcCos(MItem item)
         {
             if (item.Negative)
-                return GetCorner180 / 2.0 - MItem.Create(new MItem[] { item.GetItemWithOptions(true, false) }, Functions.Arcsin, null, TermType.Function, false, false);
+                return GetCorner180 / 2.0 + MItem.Create(new MItem[] { item.GetItemWithOptions(true, false) }, Functions.Arcsin, null, TermType.Function, false, false);
             return MItem.Create(new MItem[] { item }, Functions.Arccos, null, TermType.Function, false, false);
         }
 
@@ -1675,6 +1675,10 @@ namespace TalviMex.Math.Symbolic
             {
                 res = SimplifyArcCtg(item[0]);
             }
+            else if (item.Text == Functions.Diff && item.Items.Length == 2)
+            {
+                res = Simplify(Differentiate(Simplify(item[0]), item[1]));
+            }
             else if (item.Text == Functions.Numden && item.Items.Length == 1)
             {
                 res = Numden(Simplify(item[0]));
@@ -2182,7 +2186,7 @@ namespace TalviMex.Math.Symbolic
                 {
                     // tan has no value at pi/2. This case raises an exception instead of returning
                     // a value.
-                    throw new GeneralException(Errors.Success);
+                    throw new GeneralException(Errors.UndefinedCalculation);
                 }
                 else if (temp - 2.0 * Expression.GetCorner180 / 3.0 == Constants.Zero)
                 {
@@ -2246,7 +2250,7 @@ namespace TalviMex.Math.Symbolic
                 if (temp == Constants.Zero)
                 {
                     // cot has no value at 0 or pi, so both of these cases throw.
-                    throw new GeneralException(Errors.Success);
+                    throw new GeneralException(Errors.UndefinedCalculation);
                 }
                 else if (temp - Expression.GetCorner180 / 6.0 == Constants.Zero)
                 {
@@ -2278,7 +2282,7 @@ namespace TalviMex.Math.Symbolic
                 }
                 else if (temp - Expression.GetCorner180 == Constants.Zero)
                 {
-                    throw new GeneralException(Errors.Success);
+                    throw new GeneralException(Errors.UndefinedCalculation);
                 }
             }
             if (result == null)
@@ -2435,7 +2439,7 @@ namespace TalviMex.Math.Symbolic
 
         static MItem SimplifyArcCos(MItem item)
         {
-            MItem result = ArcCos(item);
+            MItem result = ArcCos(item), unmatched = result;
             if (item.Type == TermType.Function && item.Items.Length == 1 && item.Text != Functions.Sqrt)
             {
                 if (item.Text == Functions.Cos && !item.Inverse)
@@ -2472,7 +2476,7 @@ namespace TalviMex.Math.Symbolic
                     result = 0.0;
                 }
                 // arccos(-x) = pi - arccos(x). For example arccos(-1/2) = pi - pi/3 = 2pi/3.
-                if (result.Text != Functions.Arccos && item.Negative)
+                if (!ReferenceEquals(result, unmatched) && item.Negative)
                 {
                     result = GetCorner180 - result;
                 }
@@ -2611,7 +2615,7 @@ namespace TalviMex.Math.Symbolic
         /// </summary>
         static MItem SimplifyArcCtg(MItem item)
         {
-            MItem result = ArcCtg(item);
+            MItem result = ArcCtg(item), unmatched = result;
             if (item.Type == TermType.Function && item.Items.Length == 1 && item.Text != Functions.Sqrt)
             {
                 if (item.Text == Functions.Ctg && !item.Inverse)
@@ -2646,7 +2650,7 @@ namespace TalviMex.Math.Symbolic
                 {
                     result = GetCorner180 / 2.0;
                 }
-                if (result.Text != Functions.Arcctg && item.Negative)
+                if (!ReferenceEquals(result, unmatched) && item.Negative)
                 {
                     // For example arccot(-1) = pi - pi/4 = 3pi/4.
                     result = GetCorner180 - result;

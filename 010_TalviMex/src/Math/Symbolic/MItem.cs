@@ -69,7 +69,7 @@ namespace TalviMex.Math.Symbolic
 		/// Takes the items array as given, without copying; use Create when the children must not
 		/// be shared.
 		/// </summary>
-		public MItem ( MItem [ ] items, string text, double? value, TermType type, bool negative, bool inverse )
+		public MItem ( MItem [ ] items, string text, double? value = null, TermType type = TermType.Operator, bool negative = false, bool inverse = false )
         {
 			Text = text;
 			Value = value;

@@ -92,18 +92,18 @@ namespace TalviMex.Math.Symbolic
                             negative = !negative;
                         }
                     }
-                    result = (change ? a - b : a + b) * MItem.Create(factor, "+", null, TermType.Function, false, false);
+                    result = (change ? a - b : a + b) * MItem.Create(factor, "+", null, TermType.Operator, false, false);
                 }
                 else
                 {
                     // An even exponent in a sum with no factor of 3, such as a^4 + b^4, is left as
                     // a plain sum.
-                    result = MItem.Create(new MItem[] { c1, c2 }, "+", null, TermType.Function, false, false);
+                    result = MItem.Create(new MItem[] { c1, c2 }, "+", null, TermType.Operator, false, false);
                 }
             }
             else
             {
-                result = MItem.Create(new MItem[] { c1, c2 }, "+", null, TermType.Function, false, false);
+                result = MItem.Create(new MItem[] { c1, c2 }, "+", null, TermType.Operator, false, false);
             }
             return result;
         }
@@ -389,13 +389,13 @@ namespace TalviMex.Math.Symbolic
                         }
                     }
 
-                    result = MItem.Create(nominators.ToArray(), "+", null, TermType.Function, removecount >= 0 ? value.Negative : !value.Negative, value.Inverse);
+                    result = MItem.Create(nominators.ToArray(), "+", null, TermType.Operator, removecount >= 0 ? value.Negative : !value.Negative, value.Inverse);
 
                     result = multiplier * Expression.Simplify(result);
                 }
                 else
                 {
-                    result = MItem.Create(nominators.ToArray(), "+", null, TermType.Function, removecount >= 0 ? value.Negative : !value.Negative, value.Inverse);
+                    result = MItem.Create(nominators.ToArray(), "+", null, TermType.Operator, removecount >= 0 ? value.Negative : !value.Negative, value.Inverse);
                 }
             }
 
