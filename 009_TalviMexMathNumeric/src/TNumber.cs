@@ -414,10 +414,9 @@ namespace TalviMex.Math.Numeric
 						if (y == null)
 							throw new GeneralException(Errors.ErrExpressionErrors);
 
-						// The sum goes through TInfinity and the TNumber(TInfinity) constructor,
-						// so a finite result comes back as a plain double or fraction before the
-						// square root is taken.
-						TComplex S = (TComplex)new TNumber((TInfinity)((TNumber)(BaseEntry)P + 2 * (TNumber)(BaseEntry)y)).Power((TNumber)(BaseEntry)new TFraction(1, 2));
+						// The sum goes through the TNumber(TComplex) constructor, so a real result
+						// comes back as a plain double or fraction before the square root is taken.
+						TComplex S = (TComplex)new TNumber((TComplex)((TNumber)(BaseEntry)P + 2 * (TNumber)(BaseEntry)y)).Power((TNumber)(BaseEntry)new TFraction(1, 2));
 						// The quartic factors into z² − S·z + (y + Q/(2S)) and z² + S·z + (y −
 						// Q/(2S)). Each is solved as a quadratic, shifted by p/4 and negated to
 						// undo the substitution and the sign convention.

@@ -49,6 +49,9 @@ namespace TalviMex.Tests
 		{
 			var roots = (TMatrix)Matrix(5, 1, 1, 0, -5, 0, 4).Polyroots2();
 			Assert.Equal(new[] { -2.0, -1, 1, 2 }, Enumerable.Range(0, 4).Select(i => roots[i, 0].obj.ToDouble()).OrderBy(d => d));
+			// (x-1)(x-2)(x-3)(x-4): P + 2y of the resolvent root is complex.
+			roots = (TMatrix)Matrix(5, 1, 1, -10, 35, -50, 24).Polyroots2();
+			Assert.Equal(new[] { 1.0, 2, 3, 4 }, Enumerable.Range(0, 4).Select(i => System.Math.Round(roots[i, 0].obj.ToDouble(), 9)).OrderBy(d => d));
 		}
 
 		[Fact]
