@@ -8,6 +8,22 @@ namespace TalviMex.Controls
 {
 	public partial class AreaRegion : RegionBase, ISeparatorObject, IDocumentObject, IEvaluable
 	{
+		// Opening marker of a paired area; false for its closing marker and for a single area.
+		private bool top;
+		// A stand-alone marker with no closing partner.
+		private bool single;
+		private bool collapsed;
+		// Empty when the area is not protected.
+		private string password;
+		// Whether the regions inside the area take part in evaluation.
+		private bool evaluable;
+
+		/// <summary>
+		/// The area's title: a translatable text region drawn in the marker line, or null when
+		/// no text region plug-in is loaded.
+		/// </summary>
+		public RegionTranslatable LabelRegion { get; private set; }
+
 		public bool Top
 		{
 			get 
@@ -174,7 +190,7 @@ namespace TalviMex.Controls
 				region.PaintRequested += this.Region_repainting;
 				region.Resized += this.Region_OnResize;
 				region.DrawBase = false;
-				region.FontHeight = (float?)8;
+				region.FontHeight = 8;
 				IRegionFormatable formatable = region as IRegionFormatable;
 				if (formatable != null) {
 					formatable.FontName = Drawing.Graphics.Specifics.GenericMonospace.Name;
@@ -359,7 +375,7 @@ namespace TalviMex.Controls
 				}
 				else
 				{
-					this.Parent.SelectRegions(SelectionType.NoSelection);
+					this.Parent.SelectRegions(SelectionType.None);
 					// To open a protected area, a handler must supply the matching password. With
 					// no handler the password stays empty and the area stays collapsed silently. A
 					// wrong non-empty entry shows an error.
@@ -422,11 +438,18 @@ namespace TalviMex.Controls
 
 		public override RegionSelectionStatus GetSelectionStatus()
 		{
-			return RegionSelectionStatus.Default;
+			return RegionSelectionStatus.None;
 		}
 
 		private partial class HistoryStepAreaRegion : HistoryStepBase
 		{
+			private bool collapsed;
+
+			public HistoryStepAreaRegion(AreaRegion region) : base(region)
+			{
+				this.collapsed = region.collapsed;
+			}
+
 			/// <summary>
 			/// Undo goes through Collapse, so the password check and parent refresh also apply
 			/// here.

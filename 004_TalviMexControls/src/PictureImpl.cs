@@ -70,9 +70,10 @@ namespace TalviMex.Controls
 
                 byte[] arr = Convert.FromBase64String(args.Content);
                 using (MemoryStream fileStream = new MemoryStream(arr, 0, arr.Length)) {
-                    // The stream already wraps the array, so this write runs past the end of the
-                    // fixed-size buffer.
+                    // The stream already wraps the array; the write leaves the position at the end,
+                    // so the stream is rewound before decoding.
                     fileStream.Write(arr, 0, arr.Length);
+                    fileStream.Position = 0;
 
                     IBitmap image = SessionsManager.Current.Specifics.StreamToBitmap(fileStream, true);
 

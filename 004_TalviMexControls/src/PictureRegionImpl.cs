@@ -14,6 +14,48 @@ namespace TalviMex.Controls
     public partial class PictureRegion: RegionBase
     {
         /// <summary>
+        /// Which sides a resize drag changes: the corner handle changes both, the edge handles one.
+        /// </summary>
+        enum SizeChangeDirection
+        {
+            None = 0,
+            Horizontal = 1,
+            Vertical = 2,
+            Both = 3
+        }
+
+        /// <summary>
+        /// Holds the picture: the original for saving and export, a reduced copy for the screen.
+        /// </summary>
+        private ThreadSafeImageContainer ImageContainer { get; set; }
+
+        /// <summary>
+        /// Pen of the freehand strokes drawn on an editable picture.
+        /// </summary>
+        private ColorPen SignaturePen { get; set; }
+
+        /// <summary>
+        /// A read-only picture takes no freehand strokes and keeps its stored size when loaded.
+        /// </summary>
+        private bool ReadOnly { get; set; }
+
+        /// <summary>
+        /// Set for a loaded or pasted picture until its first layout fits it to the printable width.
+        /// </summary>
+        private bool ResizeToPrintBounds { get; set; }
+
+        // End point of the last freehand segment, in region coordinates.
+        private PointF LastMouseCoordinates;
+        private bool isMouseDraw;
+
+        // Height over width, kept by corner resizing.
+        private double ratio;
+        private bool sizeChanging;
+        // Pointer position at the previous move of a resize drag.
+        private PointF sizeStart;
+        private SizeChangeDirection sizeDirection;
+
+        /// <summary>
         /// Adds freehand line drawing to the shared image container, taking the same lock that
         /// guards its bitmaps.
         /// </summary>
@@ -68,7 +110,7 @@ namespace TalviMex.Controls
         public PictureRegion(PictureRegion value) : base(value) {
             this.SignaturePen = new ColorPen(Color.Black);
             this.LastMouseCoordinates = new PointF(0F, 0F);
-            this.ratio = 1;
+            this.ratio = value.ratio;
             this.sizeStart = new PointF(0F, 0F);
             this.sizeDirection = SizeChangeDirection.Both;
             this.ImageContainer = new PictureContainer(value.ImageContainer);
@@ -328,7 +370,7 @@ namespace TalviMex.Controls
             byte[] data;
             using(MemoryStream ms = new MemoryStream()) {
                 // The original image is saved as PNG, including any freehand strokes.
-                SessionsManager.Current.Specifics.BitmapToStream(ImageContainer.GetImageCopy(true), ms, BitmapFormat.PNG);
+                SessionsManager.Current.Specifics.BitmapToStream(ImageContainer.GetImageCopy(true), ms, BitmapFormat.Png);
                 ms.Position = 0;
                 data = ms.ToArray();
             }
@@ -425,7 +467,13 @@ namespace TalviMex.Controls
         /// </summary>
         private class HistoryStepPictureRegion : HistoryStepBase
         {
+            /// <summary>
+            /// The size of the region.
+            /// </summary>
+            public Size Size;
+
             public HistoryStepPictureRegion(RegionBase region) : base(region) {
+                Size = region.Size;
             }
 
             public override void Apply(RegionBase region) {

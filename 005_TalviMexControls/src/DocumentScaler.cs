@@ -149,9 +149,9 @@ namespace TalviMex.Controls
 			this.TouchControlsVisible = true;
 
 			this.headerFooterFont = new FontInfo(TalviMex.Drawing.Graphics.Specifics.GenericSansSerif,
-                8.25f * mostInitialScale);
+                8.25f * mostInitialScale, FontfaceStyle.Regular);
             this.errorFont = new FontInfo(TalviMex.Drawing.Graphics.Specifics.GenericSerif,
-                8.25f * mostInitialScale);
+                8.25f * mostInitialScale, FontfaceStyle.Regular);
 
 			// ResetPosition assigns through the properties, so ScaleFactorFull and OffsetFull get
 			// values before the first Paint.

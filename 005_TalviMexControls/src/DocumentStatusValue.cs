@@ -4,7 +4,8 @@ namespace TalviMex.Controls
 {
     /// <summary>
     /// Every nonzero value includes bit 0x1 (ReadOnly), so Contains(ReadOnly) is true for all of
-    /// them.
+    /// them. None, EditingRestricted and Protected are the names the file reader uses for
+    /// Editable, ReadOnly and Immutable.
     /// </summary>
     [Flags]
     public enum DocumentStatusValue {
@@ -15,6 +16,9 @@ namespace TalviMex.Controls
         OperationInProgress = 0x9,
         Calculation = 0x19,
         Opening = 0x29,
-        Saving = 0x49
+        Saving = 0x49,
+        None = Editable,
+        EditingRestricted = ReadOnly,
+        Protected = Immutable
     }
 }

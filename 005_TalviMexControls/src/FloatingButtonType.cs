@@ -4,7 +4,9 @@ namespace TalviMex.Controls
     /// This is the kind of floating button shown.
     /// </summary>
     public enum FloatingButtonType {
-        Main,
-        Toolboxes
+        Menu,
+        Toolboxes,
+        LeftSide,
+        RightSide
     }
 }

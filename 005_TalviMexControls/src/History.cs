@@ -706,9 +706,9 @@ namespace TalviMex.Controls
 		private void OnFocusChanged(RegionBase sender)
 		{
 			this.worksheet.PageStatusManager(true);
-			// Evaluation on losing focus happens only in the embedded placement while the sheet is
-			// exactly Editable.
-			if (this.worksheet.CurrentContentPlacement != ContentPlacement.Embedded || !this.worksheet.Status.IsIdenticalTo(DocumentStatusValue.Editable))
+			// Evaluation on losing focus happens only while the body (no header or footer) is edited
+			// and the sheet is exactly Editable.
+			if (this.worksheet.CurrentContentPlacement != ContentPlacement.None || !this.worksheet.Status.IsIdenticalTo(DocumentStatusValue.Editable))
 				return;
 			if (!sender.Focused
 				&& sender is RegionEvaluable

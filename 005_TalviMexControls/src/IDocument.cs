@@ -33,6 +33,8 @@ namespace TalviMex.Controls
 
         MetaContext MetaContext { get; }
 
+        PageModel PageModel { get; }
+
         IObjectsManager<T> ObjectsManager { get; }
 
         void RefreshUI();

@@ -37,6 +37,8 @@ namespace TalviMex.Controls
 		public Rectangle RegionsBounds { get; set; }
 		public FileRequestType RequestType { get; set; }
 		public PresentationMode Mode { get; set; }
+		public PageModel PageModel { get; set; }
+		public PagesOptions PagesOptions { get; set; }
 		/// <summary>
 		/// homeFile and backFile start as null, while Shortcut starts as an empty string.
 		/// </summary>
@@ -69,6 +71,36 @@ namespace TalviMex.Controls
 			Async				= false;
 			LockedSource		= false;
 			RequestType			= FileRequestType.Document;
+		}
+
+		/// <summary>
+		/// Copies the settings of another context for a new file name; its event handlers are not
+		/// copied.
+		/// </summary>
+		/// <param name="context">The context to copy.</param>
+		/// <param name="fullName">The full name of the new file.</param>
+		public FileContext(FileContext context, string fullName) : this(context.SessionProfile, fullName)
+		{
+			Id					= context.Id;
+			Revision			= context.Revision;
+			GeneratorVersion	= context.GeneratorVersion;
+			FractionsTypeNumeric = context.FractionsTypeNumeric;
+			SuppressUI			= context.SuppressUI;
+			AddDependency(context.Dependencies);
+			Mode				= context.Mode;
+			MetaData			= new Dictionary<string, WorksheetInfo>(context.MetaData);
+			PageModel			= new PageModel(context.PageModel);
+			PagesOptions		= context.PagesOptions;
+			WorksheetSize		= context.WorksheetSize;
+			worksheetStatus		= context.worksheetStatus;
+			Async				= context.Async;
+			LockedSource		= context.LockedSource;
+			SaveInTempFile		= context.SaveInTempFile;
+			RegionsBounds		= context.RegionsBounds;
+			RequestType			= context.RequestType;
+			homeFile			= context.homeFile;
+			backFile			= context.backFile;
+			Shortcut			= context.Shortcut;
 		}
 
 		/// <summary>

@@ -12,6 +12,9 @@ namespace TalviMex.Controls
         DisableWhenOutsideRegion = 0x4,
         DisableWhenNoSelection = 0x8,
         DocumentModeOnly = 0x10,
-        SingleExecutionForAll = 0x20
+        SingleExecutionForAll = 0x20,
+        Immediate = 0x40,
+        DialogButton = 0x80,
+        IsActiveOnChange = 0x100
     }
 }

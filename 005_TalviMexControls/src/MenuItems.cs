@@ -5,13 +5,13 @@ namespace TalviMex.Controls
     /// </summary>
     public enum MenuItems
     {
-        NewFile,
-        OpenFile,
-        SaveFile,
+        New,
+        Open,
+        SaveAs,
         Insert,
-        OpenExample,
-        AboutDialog,
-        Recalculate,
+        Examples,
+        About,
+        Eval,
         Delete,
         SelectAll,
         Cut,

@@ -6,6 +6,10 @@ namespace TalviMex.Controls
     public enum PresentationMode {
         Auto,
         Worksheet,
-        Document
+        Document,
+        Layout,
+        Presentation,
+        Note,
+        View
     }
 }

@@ -7,6 +7,7 @@ using TalviMex.Manager;
 using TalviMex.Math;
 using TalviMex.Math.Symbolic;
 using System.Xml;
+using Expression = TalviMex.Manager.Expression;
 
 namespace TalviMex.Controls
 {
@@ -496,7 +497,7 @@ namespace TalviMex.Controls
         /// </summary>
         private void MakeDescription(RegionTranslatable region) {
             region.Container = this;
-            region.Font = new FontInfo(TalviMex.Drawing.Graphics.Specifics.GenericMonospace, 9f, FontfaceStyle.Normal);
+            region.Font = new FontInfo(TalviMex.Drawing.Graphics.Specifics.GenericMonospace, 9f, FontfaceStyle.Regular);
             region.PaintRequested += new PaintEventHandler(Region_repainting);
             region.Resized += new RegionEventHandler(this.Region_OnResize);
             region.DrawBase = false;
@@ -741,6 +742,8 @@ namespace TalviMex.Controls
 
         private bool isDescMove;
         private PointF startPnt;
+        private ColorBrush infoBrush;
+        private ColorPen blackPen;
 
         public override void OnMouseDown(MouseEventOptions e) {
             // In edit mode a press on the 6-pixel strip at the note's left edge, drawn as the

@@ -8,6 +8,8 @@ namespace TalviMex.Controls
         Text,
         Variable,
         Constant,
-        MathExpression
+        MathExpression,
+        Fragment,
+        InProcess
     }
 }

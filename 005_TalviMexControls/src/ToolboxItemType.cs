@@ -7,6 +7,10 @@ namespace TalviMex.Controls
         RightMode,
         RightItem,
         RightFunc,
-        RightUnit
+        RightUnit,
+        Normal,
+        Operator,
+        History,
+        Close
     }
 }

@@ -7,6 +7,8 @@ namespace TalviMex.Controls
         None,
         Move,
         LeftSelector,
-        RightSelector
+        RightSelector,
+        MovingResizeLeft,
+        MovingResizeRight
     }
 }

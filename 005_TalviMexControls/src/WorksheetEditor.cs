@@ -697,14 +697,14 @@ namespace TalviMex.Controls
 								((RegionEvaluable)current).ShowDescription &&
 								((RegionEvaluable)current).Description.Focused)
 							{
-								current = ((RegionEvaluable)current).Description;
+								current = (IRegionWithEditableText)((RegionEvaluable)current).Description;
 								check = false;
 							}
 							char temp;
 							if (current.TryGetPreviousChar(out temp) &&
 								current.SetPreviousChar(Worksheet.ToGreek(temp)))
 							{
-								current.Invalidate();
+								((RegionBase)current).Invalidate();
 							}
 							if (worksheet.IntelliSense != null)
 							{

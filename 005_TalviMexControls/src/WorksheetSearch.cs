@@ -55,6 +55,15 @@ namespace TalviMex.Controls
         }
 
         /// <summary>
+        /// This sets the text to look for, highlights its first match and scrolls to it; an empty
+        /// text clears the matches.
+        /// </summary>
+        public void Find(string value) {
+            this.value = value;
+            Restart(fromStart: true, doScroll: true);
+        }
+
+        /// <summary>
         /// This runs the search again but keeps the current highlight and does not scroll.
         /// </summary>
         public void Refresh() {

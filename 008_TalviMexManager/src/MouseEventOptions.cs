@@ -24,5 +24,8 @@ public class MouseEventOptions {
 		this.Clicks = Clicks;
 		this.Delta = Delta;
 	}
+	public MouseEventOptions(MouseInputButtons Button, int Clicks, float X, float Y)
+		: this(Button, Clicks, X, Y, 0) {
+	}
 }
 }

@@ -88,7 +88,7 @@ namespace TalviMex.Controls
             RegionBase region = null;
             if (result.IsMath)
             {
-                if (Worksheet.TryGetRegionByTagName(this.textRegion.GetSessionProfile(), "math", ref region) && region is RegionEvaluable)
+                if (Worksheet.TryGetRegionByTagName(this.textRegion.GetSessionProfile(), "math", out region) && region is RegionEvaluable)
                 {
                     region.Focused = true;
                     region.PrePainter();
@@ -116,7 +116,7 @@ namespace TalviMex.Controls
                     }
                 }
             }
-            else if (Worksheet.TryGetRegionByTagName(this.textRegion.GetSessionProfile(), "area", ref region) && region is ISeparatorObject)
+            else if (Worksheet.TryGetRegionByTagName(this.textRegion.GetSessionProfile(), "area", out region) && region is ISeparatorObject)
             {
                 (region as ISeparatorObject).Single = false;
                 (region as ISeparatorObject).Top = false;
@@ -144,7 +144,7 @@ namespace TalviMex.Controls
                 XmlTag tag;
                 switch (entry.Value.Type)
                 {
-                    case XmlType.Entry:
+                    case XmlType.Tag:
                         // Only an element whose start covers the cursor is used; a fresh empty
                         // text tag is added so the insert has a text node to go into.
                         if (cursorPosition >= entry.Key + entry.Value.TypeLength) continue;

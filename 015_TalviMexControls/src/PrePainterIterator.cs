@@ -5,7 +5,7 @@ namespace TalviMex.Controls
     using TalviMex.Drawing;
     using TalviMex.Manager;
     using System.Xml;
-    using TalviMex.Manager.TermsConverter;
+    using static TalviMex.Manager.TermsConverter;
 
     internal partial class PrePainterIterator : XmlIterator
     {

@@ -5,7 +5,7 @@ namespace TalviMex.Controls
     using System.Linq;
     using System.Xml;
 
-    using TalviMex.Manager.TermsConverter;
+    using static TalviMex.Manager.TermsConverter;
 
     internal partial class TagIndexFinder : XmlIterator
     {

@@ -22,7 +22,11 @@ namespace TalviMex.Controls {
         /// <summary>
         /// Word consists of punctations.
         /// </summary>
-        Punctuation
+        Punctuation,
+        /// <summary>
+        /// Break where a line wraps inside a paragraph; it takes no width.
+        /// </summary>
+        WordWrap
     }
 
     /// <summary>

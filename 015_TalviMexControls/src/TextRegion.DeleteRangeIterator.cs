@@ -1,6 +1,6 @@
 namespace TalviMex.Controls
 {
-    using TalviMex.Manager.TermsConverter.TextEntryManager;
+    using static TalviMex.Manager.TermsConverter.TextEntryManager;
     using System.Collections.Generic;
 
     /// <summary>
@@ -10,6 +10,14 @@ namespace TalviMex.Controls
     /// </summary>
     internal class DeleteRangeIterator : XmlDocIterator
     {
+        // Range bounds in plain-text positions; the end is exclusive.
+        private readonly int selectionStart;
+        private readonly int selectionEnd;
+        // A selection delete rather than a single character.
+        private readonly bool isRange;
+
+        public bool Success { get; private set; }
+
         private DeleteRangeIterator(TextRegion textRegion, string xmlStr, int selectionStart, int selectionEnd, bool isRange)
             : base(textRegion.GetSessionProfile(), xmlStr)
         {

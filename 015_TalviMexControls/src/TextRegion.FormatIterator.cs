@@ -1,12 +1,13 @@
 namespace TalviMex.Controls
 {
     using TalviMex.Drawing;
-    using TalviMex.Manager.TermsConverter.TextEntryManager;
+    using static TalviMex.Manager.TermsConverter;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
     using System.Globalization;
     using System.Xml;
+    using Graphics = TalviMex.Drawing.Graphics;
 
     /// <summary>
     /// Applies one attribute, usually a style, to the selection by rewriting the markup, or
@@ -14,6 +15,14 @@ namespace TalviMex.Controls
     /// </summary>
     internal class FormatIterator : XmlIterator
     {
+        // Selection bounds in plain-text positions; -1 when there is no selection.
+        private int SelectionStart { get; }
+        private int SelectionEnd { get; }
+        // Position of the tag that is restyled when there is no selection.
+        private readonly int currentTagIndex;
+        private readonly string attrName;
+        private readonly string attrValue;
+
         public FormatIterator(TextRegion textRegion, string xmlStr, int selectionStart, int selectionEnd, int currentTagIndex, string attrName, string attrValue)
             : base(xmlStr)
         {

@@ -18,7 +18,7 @@ namespace TalviMex.Controls
         string XmlModifier(string value)
         {
             var breakline = string.Format("<{0} />", "br");
-            return value.Replace(Environment.NewLine, breakline).Replace("\n", breakline).Replace("\r", breakline);
+            return value.Replace(System.Environment.NewLine, breakline).Replace("\n", breakline).Replace("\r", breakline);
         }
 
         public override RegionBase Clone()
@@ -63,7 +63,7 @@ namespace TalviMex.Controls
             var settings = new XmlReaderSettings { IgnoreWhitespace = false, ConformanceLevel = ConformanceLevel.Fragment };
             object value = null;
             ChildrenRegionsList children = null;
-            if (this.GetTranslation(parsingContext.Language, ref value, ref children))
+            if (this.GetTranslation(parsingContext.Language, out value, out children))
             {
                 using (var strReader = new System.IO.StringReader(value.ToString()))
                 using (var storageReader = XmlReader.Create(strReader, settings, parser))
@@ -579,7 +579,7 @@ namespace TalviMex.Controls
             if (this.AutoEquations && value != "(") // do not math the round bracket alone
             {
                 if (((value.TrimEnd(SessionProfile.ArgumentsSeparator).EndsWith("(") || (value.StartsWith(Functions.Mat + "(") && value.EndsWith(")"))) || isSubstitution) &&
-                    Worksheet.TryGetRegionByTagName(SessionProfile, "math", ref region) && region is RegionEvaluable)
+                    Worksheet.TryGetRegionByTagName(SessionProfile, "math", out region) && region is RegionEvaluable)
                 {
                     region.Parent = this.Parent;
                     region.OnCommandSend(value);

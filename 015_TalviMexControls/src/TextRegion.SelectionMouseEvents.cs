@@ -111,7 +111,7 @@ namespace TalviMex.Controls
             this.tw = this.MousePlaceByPoint(e.X, e.Y);
 
             // A right click inside the selection keeps it, so a context menu can act on it.
-            if (this.Focused && e.Button == MouseButtons.Right && this.tw >= this.SelectionRange[0] && this.tw <= this.SelectionRange[1])
+            if (this.Focused && e.Button == MouseInputButtons.RightKey && this.tw >= this.SelectionRange[0] && this.tw <= this.SelectionRange[1])
             {
                 Invalidate();
                 return;

@@ -225,7 +225,7 @@ namespace TalviMex.Controls
 
             RegionBase region = null;
 
-            if (this.AutoPaste && Worksheet.TryGetRegionByTagName(base.SessionProfile, "math", ref region) && region is RegionEvaluable)
+            if (this.AutoPaste && Worksheet.TryGetRegionByTagName(base.SessionProfile, "math", out region) && region is RegionEvaluable)
             {
                 region.Parent = this.Parent;
                 if (region.Paste(clipboard) && ((RegionEvaluable)region).Terms.Length > 1)

@@ -2,7 +2,8 @@ using System;
 using System.Text;
 using System.Xml;
 using TalviMex.Manager;
-using TalviMex.Manager.TermsConverter.TextEntryManager;
+using static TalviMex.Manager.TermsConverter;
+using static TalviMex.Manager.TermsConverter.TextEntryManager;
 
 namespace TalviMex.Controls {
     enum SimpleAction {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TalviMex.Manager;
-using TalviMex.Manager.TermsConverter.TextEntryManager;
+using static TalviMex.Manager.TermsConverter.TextEntryManager;
 
 namespace TalviMex.Controls {
     internal enum XmlType {

@@ -151,7 +151,7 @@ namespace TalviMex.Math
             if (!context.IsUnderVectorization && Elements.TryGetElementByIndex(value, context, out result))
                 return true;
 
-            if (context.Contains(value, out var idx))
+            if (context.Contains(value, out int idx))
             {
                 // A matched user function is expanded with its call arguments; a null result is
                 // reported as an evaluation error on the original call.
@@ -181,7 +181,7 @@ namespace TalviMex.Math
                 return true;
             }
 
-            if (context.Contains(value, out var idx))
+            if (context.Contains(value, out int idx))
             {
                 SubstitutionVar(context[idx], ref context, out result, substOnly);
 

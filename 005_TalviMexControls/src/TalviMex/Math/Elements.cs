@@ -483,7 +483,7 @@ namespace TalviMex.Math
             double val;
             List<int> result = new List<int>();
             BaseEntry base_ = Computation.NumericCalculation(entry, store).obj;
-            if (base_.Type == BaseEntryType.TMatrix)
+            if (base_.Type == BaseEntryType.Matrix)
             {
                 TMatrix temp = base_ as TMatrix;
                 for (int row = 0; row < temp.GetLength(0); row++)
