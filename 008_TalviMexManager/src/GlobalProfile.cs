@@ -188,7 +188,7 @@ namespace TalviMex.Manager
 		public static bool IsAutoReCalc = true;
 
 		private static ITrustedSettings trustedSettings;
-		private static bool randomizeInstallationId = false;
+		internal static bool randomizeInstallationId = false;
 		private static Guid? instanceIdentifier;
 
 		public static ITrustedSettings TrustedSettings

@@ -8,5 +8,6 @@ namespace TalviMex.Manager
     public interface ITrustedSettings
     {
         String RootServerUrl { get; }
+        Guid InstanceId { get; }
     }
 }

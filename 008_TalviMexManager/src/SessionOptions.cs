@@ -252,5 +252,13 @@ namespace TalviMex.Manager
             // the argument separator in that culture.
             ArgumentsSeparator = cultureInfo.TextInfo.ListSeparator[0];
         }
+
+        /// <summary>
+        ///     Makes the profile of a new session; options of a program make its own kind.
+        /// </summary>
+        internal virtual SessionProfile NewProfile(SessionsManager manager, SessionProfile.CreateAccount createAccount)
+        {
+            return new SessionProfile(manager, createAccount);
+        }
     }
 }

@@ -188,7 +188,7 @@ namespace TalviMex.Manager
 
                     // The profile is bound to the static Current manager, while the account
                     // factory is this instance's overridable CreateAccount.
-                    p = new SessionProfile(Current, CreateAccount);
+                    p = options.NewProfile(Current, CreateAccount);
                     sessions.Add(sessionId, p);
                 }
             }

@@ -16,6 +16,12 @@ namespace TalviMex.UI.CLI
 		/// <summary>Program is unable to execute the used command, e.g. due to some invariance being violated while processing an input file.</summary>
 		Failure = 4,
 		/// <summary>Required license has not been found.</summary>
-		NotLicensed = 5
+		NotLicensed = 5,
+		/// <summary>One or more documents have been computed with errors.</summary>
+		TalviMexErrors = 6,
+		/// <summary>The command line is not valid; the same code as <see cref="UnresolvedArguments"/>.</summary>
+		CommandLine = UnresolvedArguments,
+		/// <summary>Program has failed; the same code as <see cref="ExceptionCaught"/>.</summary>
+		Other = ExceptionCaught
 	}
 }

@@ -1,10 +1,11 @@
 namespace TalviMex.Manager.Licensing
 {
     /// <summary>
-    /// Values start at 1, so default(PlanId), which is zero, names no plan.
+    /// None is zero, so default(PlanId) names no plan.
     /// </summary>
     public enum PlanId
     {
+        None = 0,
         Basic = 1,
         Personal = 2,
         Advanced = 3,

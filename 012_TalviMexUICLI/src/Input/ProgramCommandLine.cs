@@ -80,7 +80,7 @@ namespace TalviMex.UI.CLI.Input
             {
                 // With Guid.Empty the first enabled plug-in implementing TPlugin, in enumeration
                 // order, is returned. Disabled plug-ins never match, even with an exact GUID.
-                if (guid == Guid.Empty || info.ComponentInfo.PublicGuid == guid)
+                if (guid == Guid.Empty || info.Info.PublicGuid == guid)
                 {
                     if (info.Enabled)
                     {

@@ -1,7 +1,5 @@
 using TalviMex.UI.CLI.Input.Syntax;
 using TalviMex.UI.CLI.TextOutput;
-using TalviMex.UI.ControllerAPI;
-using TalviMex.UI.Resources;
 
 namespace TalviMex.UI.CLI.Input
 {
