@@ -24,6 +24,8 @@ namespace TalviMex.Controls
 
         public OnErrorAction OnError => onError;
 
+        public EvaluationOptions EvaluationOptions { get; } = new EvaluationOptions();
+
         /// <summary>
         /// Text fields start empty, not null, and the units system starts at the manager's default
         /// name.

@@ -346,7 +346,7 @@ namespace TalviMex.UI.CLI
         /// and output stages run only when a source or target exists. A source or target whose
         /// plug-in cannot be resolved counts as a failure.
         /// </summary>
-        protected bool CalculateWorksheet(EditableWorksheet worksheet, FileContext context)
+        protected bool CalculateWorksheet(Worksheet worksheet, FileContext context)
         {
             Stopwatch watch = Stopwatch.StartNew();   // Exclude worksheet loading
 
@@ -472,7 +472,7 @@ namespace TalviMex.UI.CLI
         /// Exceptions from Test become a failed result. A GeneralException supplies its text
         /// through the session profile; any other exception supplies its message.
         /// </summary>
-        private bool TestWorksheet(EditableWorksheet worksheet, string file)
+        private bool TestWorksheet(Worksheet worksheet, string file)
         {
             outflow.WriteLineFormat("- Testing file \"{0}\".", Path.GetFileName(file));
             string text;
@@ -514,7 +514,7 @@ namespace TalviMex.UI.CLI
             return result;
         }
 
-        private bool ExportWorksheet(EditableWorksheet worksheet, string file, FileContext loadContext,
+        private bool ExportWorksheet(Worksheet worksheet, string file, FileContext loadContext,
             ExportSettings settings)
         {
             Stopwatch watch = Stopwatch.StartNew();
@@ -592,7 +592,7 @@ namespace TalviMex.UI.CLI
         /// printing. Otherwise a calculation failure skips export and printing, but a failed export
         /// still prints.
         /// </summary>
-        private bool HandleWorksheet(EditableWorksheet worksheet, string file)
+        private bool HandleWorksheet(Worksheet worksheet, string file)
         {
             if (commandLine.IsTestMode)
             {
