@@ -64,8 +64,10 @@ class Program
 
                 object resourceObject = resourceManager.GetObject(dllName);
 
+                // A library that is not embedded is left to the runtime, which reports it or, for
+                // an optional one such as Mono's UI automation bridge, goes on without it.
                 if (resourceObject == null)
-                    MessageBox.Show(String.Format("No '{0}' found in '{1}'.", dllName, currentAssembly.GetName().Name));
+                    return null;
                 
                 byte[] assemblyData = (byte[])resourceObject;
 

@@ -54,7 +54,7 @@ namespace TalviMex.UI.Service
 							using (var process = Process.GetCurrentProcess())
 								ServiceProtocol.WriteServiceMsg(writer, new MsgInitResponse {
 									ProcessId = process.Id,
-									Version = Assembly.GetEntryAssembly().GetName().Version,
+									Version = typeof(Connection).Assembly.GetName().Version,
 								});
 						}
 						else if (msg is MsgSilentRun msgRun)
@@ -83,7 +83,7 @@ namespace TalviMex.UI.Service
 							}
 							CmdExitCode exitCode;
 							if (cmdLine.CheckNotResolvedArgs(log2.Flow, out exitCode)
-								&& cmdLine.PrepareAndCheckFiles(log2.Flow, ref exitCode, ref files))
+								&& cmdLine.PrepareAndCheckFiles(log2.Flow, out exitCode, out files))
 							{
 								exitCode = new SilentMode(
 									server.SilentModeSession,

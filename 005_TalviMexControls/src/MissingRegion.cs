@@ -125,7 +125,7 @@ namespace TalviMex.Controls
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(nt);
             // The empty prefix is bound to the worksheet namespace, so unprefixed elements in the
             // fragment resolve to it when they are read back.
-            nsmgr.AddNamespace(string.Empty, "http://worksheet-schemas.example/schemas/worksheet/1.0");
+            nsmgr.AddNamespace(string.Empty, "http://talvimex.info/schemas/worksheet/1.0");
             XmlParserContext pc = new XmlParserContext(nt, nsmgr, writer.XmlLang, writer.XmlSpace);
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreWhitespace = false;

@@ -14,6 +14,11 @@ namespace TalviMex.Controls
 
         public NonInteractiveWorksheet(SessionProfile sessionProfile, PresentationMode mode) : base(sessionProfile, mode) { }
 
+        /// <summary>
+        /// A worksheet of silent mode, over its runtime session.
+        /// </summary>
+        public NonInteractiveWorksheet(IRuntimeSessionProfile sessionProfile) : this((SessionProfile)sessionProfile, PresentationMode.Worksheet) { }
+
         public override void HideError() { }
 
         public override void Invalidate() { }

@@ -1345,17 +1345,17 @@ namespace TalviMex.Controls
             Term[] contract = new Term[0];
             Term[] terms = this.Terms;
             Term[] result = new Term[0];
-            // Splits off the result at a trailing "=" and then the contract at a trailing "@", the
+            // Splits off the contract at a trailing "@" and then the result at a trailing "=", the
             // reverse of the joining in ReadMath.
+            if (terms.Length != 0 && terms[terms.Length - 1] == new Term("@", TermType.Operator, 2)) {
+                Term[][] resTerms = Expression.Split(terms, terms.Length - 1);
+                terms = resTerms[0];
+                contract = resTerms[1];
+            }
             if (terms.Length != 0 && terms[terms.Length - 1] == new Term("=", TermType.Operator, 2)) {
                 Term[][] resTerms = Expression.Split(terms, terms.Length - 1);
                 terms = resTerms[0];
                 result = resTerms[1];
-            }
-            if (result.Length != 0 && result[result.Length - 1] == new Term("@", TermType.Operator, 2)) {
-                Term[][] resTerms = Expression.Split(result, result.Length - 1);
-                result = resTerms[0];
-                contract = resTerms[1];
             }
             writer.WriteStartElement("input");
             this.WriteMathExpressionToXML(writer, terms);
@@ -1368,7 +1368,7 @@ namespace TalviMex.Controls
             }
             if (result.Length != 0) {
                 writer.WriteStartElement("result");
-                writer.WriteAttributeString("action", this.Optimization.ToString().ToLower());
+                writer.WriteAttributeString("action", this.Optimization == OptimizationType.Symbolic ? "symbolic" : "numeric");
                 this.WriteMathExpressionToXML(writer, result);
                 writer.WriteEndElement(); //</result>
             }

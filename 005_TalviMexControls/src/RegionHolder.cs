@@ -479,11 +479,9 @@ namespace TalviMex.Controls
 				}
 				else if (canv.Focused)
 				{
-					// Unlike mouse down and up, canvas moves are forwarded without subtracting the
-					// canvas offset.
 					canv.OnMouseMove(new MouseEventOptions(e.Button, 1,
-						e.X,
-						e.Y));
+						e.X - canv.Location.X,
+						e.Y - canv.Location.Y));
 					
 				}
 				else if (math.Focused)

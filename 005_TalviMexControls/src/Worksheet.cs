@@ -261,7 +261,8 @@ namespace TalviMex.Controls
 		}
 
 		/// <summary>
-		/// Runs a plug-in menu action on the current region as one history step; false when the
+		/// Runs a plug-in menu action on the current region as one history step; new regions that
+		/// the action gives back come in at the pointer, the first one focused. False when the
 		/// action cancelled itself.
 		/// </summary>
 		public bool Insert(ButtonAction action)
@@ -270,6 +271,11 @@ namespace TalviMex.Controls
 			using (this.History.CreateTransaction(false))
 			{
 				action(args);
+				if (!args.Cancel && args.CurrentRegion != null && args.CurrentRegion.Parent == null)
+				{
+					args.CurrentRegion.Focused = true;
+					this.CreateRegions(args.CurrentRegions, false, LocationCorrectionMode.CorrectWithCursor);
+				}
 			}
 			this.Invalidate();
 			return !args.Cancel;

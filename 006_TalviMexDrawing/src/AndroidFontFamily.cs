@@ -43,5 +43,10 @@ namespace TalviMex.Drawing
         int IFontFamily.GetCellDescent(FontfaceStyle style) => 2;
 
         public T Unwrap<T>() where T : class => typeface as T;
+
+        /// <summary>
+        /// A value that is not a Typeface leaves the family holding null.
+        /// </summary>
+        public void Wrap<T>(T fontFamily) where T : class => typeface = fontFamily as Typeface;
     }
 }

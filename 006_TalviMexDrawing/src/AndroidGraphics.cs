@@ -36,6 +36,11 @@ namespace TalviMex.Drawing
             };
         }
 
+        /// <summary>
+        /// Content is laid out at the content resolution; the worksheet scale maps it to the screen.
+        /// </summary>
+        public float Dpi => Graphics.ContentDpi;
+
         public RectangleF ClipBounds => new RectangleF((float)canvas.ClipBounds.Left, (float)canvas.ClipBounds.Top, (float)(canvas.ClipBounds.Right - canvas.ClipBounds.Left), (float)(canvas.ClipBounds.Bottom - canvas.ClipBounds.Top));
 
         public void Save()
@@ -113,6 +118,36 @@ namespace TalviMex.Drawing
             HandlePen(pen);
             // Polylines are drawn as an open path through the points.
             DrawPolygon(points);
+        }
+
+        public void FillPolyline(ColorBrush brush, PointF[] points)
+        {
+            HandleBrush(brush);
+            // A filled path is closed implicitly.
+            DrawPolygon(points);
+        }
+
+        public void DrawBezier(ColorPen pen, PointF point1, PointF point2, PointF point3, PointF point4)
+        {
+            HandlePen(pen);
+            DrawPath(BezierPath(point1, point2, point3, point4));
+        }
+
+        public void FillBezier(ColorBrush brush, PointF point1, PointF point2, PointF point3, PointF point4)
+        {
+            HandleBrush(brush);
+            DrawPath(BezierPath(point1, point2, point3, point4));
+        }
+
+        /// <summary>
+        /// One cubic curve from point1 to point4 with point2 and point3 as control points.
+        /// </summary>
+        private static Android.Graphics.Path BezierPath(PointF point1, PointF point2, PointF point3, PointF point4)
+        {
+            Android.Graphics.Path path = new Android.Graphics.Path();
+            path.MoveTo(point1.X, point1.Y);
+            path.CubicTo(point2.X, point2.Y, point3.X, point3.Y, point4.X, point4.Y);
+            return path;
         }
 
         public RectangleF DrawPath(ColorPen pen, PathStep[] steps, bool closed)
@@ -356,6 +391,16 @@ namespace TalviMex.Drawing
         {
             canvas.Scale(scaleX, scaleY);
         }
+
+        /// <summary>
+        /// Clockwise, in degrees, about the current origin.
+        /// </summary>
+        public void Rotate(float degrees)
+        {
+            canvas.Rotate(degrees);
+        }
+
+        public T Unwrap<T>() where T : class => canvas as T;
 
         /// <summary>
         /// Clears any shader a brush left on the paint and switches to stroke style.

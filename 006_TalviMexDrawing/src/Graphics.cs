@@ -243,12 +243,13 @@ namespace TalviMex.Drawing
         }
         #endregion
 
-        private static DrawingSpecifics specifics;
+        private static IDrawingSpecifics specifics;
         private const int maxInt = 65000;
         private const float fontSizeFactor = 96F / 72F; // 1.333
 
-        public static DrawingSpecifics Specifics
+        public static IDrawingSpecifics Specifics
         {
+            set { specifics = value; }
             get
             {
                 // The instance is created lazily on first use, with no locking.

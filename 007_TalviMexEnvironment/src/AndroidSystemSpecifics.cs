@@ -9,6 +9,10 @@ namespace TalviMex.Environment
         /// Double-click window in milliseconds.
         /// </summary>
         public double DoubleClickTime { get { return 500d; } }
+        /// <summary>
+        /// Touch screens show no scroll bars that take room.
+        /// </summary>
+        public int ScrollbarWidth { get { return 0; } }
         public int PaperId { get; }
         public System.Drawing.Size PaperSize { get; }
         public PlatformType Platform { get; }
@@ -47,7 +51,7 @@ namespace TalviMex.Environment
             Android.Graphics.Bitmap.CompressFormat f;
             switch (format)
             {
-                case BitmapFormat.Jpg:
+                case BitmapFormat.Jpeg:
                     f = Android.Graphics.Bitmap.CompressFormat.Jpeg;
                     break;
                 case BitmapFormat.Png:

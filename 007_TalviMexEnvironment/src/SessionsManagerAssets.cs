@@ -25,6 +25,7 @@ namespace TalviMex.Environment
             // Current must be assigned before languages are reloaded, since the reload runs
             // through the current manager.
             Current = new SessionsManagerAssets(assets);
+            Graphics.Specifics = new AndroidDrawingSpecifics();
             ReloadLanguages();
         }
 

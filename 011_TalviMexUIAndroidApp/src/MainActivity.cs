@@ -596,9 +596,9 @@ namespace TalviMex.UI.AndroidApp
                 menu.Add(0, (int)MenuItems.Delete, 6, sessionProfile.CurrentLanguage.StringsGUI[19]);
                 menu.Add(0, (int)MenuItems.SelectAll, 7, sessionProfile.CurrentLanguage.StringsGUI[86]);
 
-                if ((worksheet.History.Status & UndoStatus.CanUndo) == UndoStatus.CanUndo)
+                if ((worksheet.History.Status & HistoryManager.StepType.Backward) == HistoryManager.StepType.Backward)
                     menu.Add(0, (int)MenuItems.Undo, 8, sessionProfile.CurrentLanguage.StringsGUI[14]);
-                if ((worksheet.History.Status & UndoStatus.CanRedo) == UndoStatus.CanRedo)
+                if ((worksheet.History.Status & HistoryManager.StepType.Forward) == HistoryManager.StepType.Forward)
                     menu.Add(0, (int)MenuItems.Redo, 9, sessionProfile.CurrentLanguage.StringsGUI[15]);
 
                 menu.Add(0, (int)MenuItems.Eval, 10, sessionProfile.CurrentLanguage.StringsGUI[20]);

@@ -742,7 +742,7 @@ namespace TalviMexFileType
                         }
                         else if (reader.NodeType == XmlNodeType.Element && reader.Name.ToLower() == "area")
                         {
-                            if (Worksheet.TryGetRegionByTagName(context.SessionProfile, "area", ref currentRegion) &&
+                            if (Worksheet.TryGetRegionByTagName(context.SessionProfile, "area", out currentRegion) &&
                                 currentRegion is ISeparatorObject)
                             {
                                 ISeparatorObject object_Area = currentRegion as ISeparatorObject;
@@ -956,9 +956,6 @@ namespace TalviMexFileType
                                     lastRegion = currentRegion;
 
                                     regionsList.Push(currentRegion);
-
-                                    //skip missing region content, so that next loop could avoid recognizing strings skipped as text attribute
-                                    reader.Skip();
                                 }
                                 else
                                 {
@@ -1184,14 +1181,12 @@ namespace TalviMexFileType
                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "title")
                 {
                     // The title is parsed with a fresh parsing context and the label region as
-                    // target. Skip then moves past the title element.
+                    // target; the reader is left on the title's end tag.
                     RegionFromXml(reader.Name, false, region.LabelRegion, reader,
                         new PropertiesReader(reader), context, new FileParsingContext(parsingContext.SessionProfile));
 
                     if (region.LabelRegion != null)
                         region.LabelRegion.SetCurrentValue();// seems to be the end of the region
-
-                    reader.Skip();
                 }
                 else if (reader.NodeType == XmlNodeType.EndElement && reader.Name.ToLower() == tagName)
                     break;

@@ -1,11 +1,8 @@
 using TalviMex;
 using TalviMex.Controls;
-using TalviMex.CustomControls;
-using TalviMex.Graphing;
 using TalviMex.Manager;
 using TalviMex.Math;
 using TalviMex.Math.Numeric;
-using TalviMex.Resources;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -73,8 +70,8 @@ namespace TalviMexFileType
 			{
 				writer.WriteStartElement("settings");
 
-				// ppi
-				writer.WriteAttributeString("ppi", Drawing.Graphics.Specifics.DpiScreen.ToString());
+				// Positions and sizes are in content units, so the file's dpi is the content dpi.
+				writer.WriteAttributeString("dpi", Drawing.Graphics.ContentDpi.ToString());
 
 				if (context.worksheetStatus.Contains(DocumentStatusValue.Protected))
 					writer.WriteElementString("editable", false.ToString().ToLower());
@@ -280,12 +277,12 @@ namespace TalviMexFileType
 			}
 			if (control.Border)
 				writer.WriteAttributeString("border", control.Border.ToString().ToLower());
-			// In presentation mode the text colour is always written; otherwise only when it
-			// differs from the default.
+			// In presentation mode the text colour is always written; otherwise only when its value
+			// differs from the default (colours read from a file carry no name to compare).
 			if (context.Mode == PresentationMode.Presentation ||
-				(control.TextColor != Color.Empty && control.TextColor != TalviMexColors.RegularText))
+				(control.TextColor != Color.Empty && control.TextColor.ToArgb() != TalviMexColors.RegularText.ToArgb()))
 					writer.WriteAttributeString("color", Drawing.Graphics.ColorToWebColor(control.TextColor));
-			if (control.BackColor != Color.Empty && control.BackColor != TalviMexColors.Background)
+			if (control.BackColor != Color.Empty && control.BackColor.ToArgb() != TalviMexColors.Background.ToArgb())
 					writer.WriteAttributeString("bgColor", Drawing.Graphics.ColorToWebColor(control.BackColor));
 			
 		}

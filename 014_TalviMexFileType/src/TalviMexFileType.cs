@@ -85,7 +85,7 @@ namespace TalviMexFileType
                     // The first node is read before handing over, so ReadWorksheet starts from a
                     // positioned reader.
                     reader.Read();
-                    if (openFile.ReadWorksheet(reader, regionsLists, context, fpc) == false)
+                    if (openFile.ReadWorksheet(reader, regionsLists, context, fpc, false) == false)
                     {
                         return false;
                     }
@@ -101,7 +101,7 @@ namespace TalviMexFileType
                     using (XmlReader reader = XmlReader.Create(ss, readerSettings))
                     {
                         reader.Read();
-                        if (openFile.ReadWorksheet(reader, regionsLists, context, fpc) == false)
+                        if (openFile.ReadWorksheet(reader, regionsLists, context, fpc, false) == false)
                         {
                             return false;
                         }

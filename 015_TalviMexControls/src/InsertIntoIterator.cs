@@ -548,11 +548,12 @@ namespace TalviMex.Controls
                 newDR = new XmlTag(arr[i].Name, style, arr[i].Href);
             }
 
-            // add all previous tags to the left and to the right
-            for (int k = 0; k < j; ++k) left.AddChild(root[k]);
+            // add all previous tags to the left and to the right; AddChild takes each tag out of
+            // root, so arr[i] moves to the front and the tags after it follow
+            for (int k = 0; k < j; ++k) left.AddChild(root[0]);
             left.AddChild(newDL);
             right.AddChild(newDR);
-            for (int k = j + 1; k < root.Count; ++k) right.AddChild(root[k]);
+            while (root.Count > 1) right.AddChild(root[1]);
 
             // ->left=t.left[0]+t.right[0]+t.left[1]+t.right[1]+t.left[2]
             // ->right=[t.left[2]+t.right[2],t.left[3]+t.right[3]]

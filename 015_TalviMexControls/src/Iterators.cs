@@ -426,7 +426,8 @@ namespace TalviMex.Controls
         {
             // Closing an inline tag right after its own start drops the empty pair. Closing right
             // after a nested end merges the inner start's styles into the start just before it and
-            // removes the inner start, flattening patterns like <b><u>x</u></b>.
+            // removes the inner start, flattening patterns like <b><u>x</u></b>; a link is never
+            // merged, so it keeps its href.
             if (!FormatIterator.IsZeroLevelTag(reader.Name) && actions.Count > 2)
             {
                 int last = actions.Count - 1;
@@ -459,7 +460,7 @@ namespace TalviMex.Controls
                             // Needs i >= 1; a match at index 0 would index before the list.
                             var newAction = actions[i - 1];
                             if (!FormatIterator.IsZeroLevelTag(actions[i].Value) &&
-                                 newAction.Value != "a" &&
+                                 newAction.Value != "a" && actions[i].Value != "a" &&
                                  actions[i].Action == SimpleAction.TagStart &&
                                  newAction.Action == SimpleAction.TagStart)
                             {

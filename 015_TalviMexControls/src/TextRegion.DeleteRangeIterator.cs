@@ -235,9 +235,10 @@ namespace TalviMex.Controls
         /// </summary>
         private void DoMove(XmlTag to, XmlTag from)
         {
-            for (int i = 0; i < from.Count; i++)
+            // AddChild takes each child out of the source, so the next one is always first.
+            while (from.Count > 0)
             {
-                to.AddChild(from[i]);
+                to.AddChild(from[0]);
             }
             from.Parent.RemoveChild(from);
         }

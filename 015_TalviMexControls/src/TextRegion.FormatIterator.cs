@@ -411,7 +411,8 @@ namespace TalviMex.Controls
                     string styleString;
                     if (i == 0)
                     {
-                        Dictionary<string, string> style = parents[i].GetParsedStyle();
+                        // A copy: the tag's own style stays as it was for its later text.
+                        Dictionary<string, string> style = new Dictionary<string, string>(parents[i].GetParsedStyle());
                         foreach (KeyValuePair<string, string> kvp in toInsert)
                         {
                             if (!style.ContainsKey(kvp.Key))

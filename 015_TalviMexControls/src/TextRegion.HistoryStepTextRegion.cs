@@ -20,6 +20,7 @@ namespace TalviMex.Controls
             {
                 var textRegion = region as TextRegion;
                 textRegion.Xml = this.Xml;
+                textRegion.text = (new TextIterator(this.Xml)).Proceed(textRegion.SessionProfile).Text;
                 for (int i = 1; i >= 0; i--)
                     textRegion.SelectionRange[i] = this.SelectionRange[i];
                 textRegion.CursorPosition = this.CursorPosition;

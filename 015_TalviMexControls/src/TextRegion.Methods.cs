@@ -58,7 +58,7 @@ namespace TalviMex.Controls
             var namespaceManager = new XmlNamespaceManager(nameTable);
             // The default namespace is set so the copied fragment's unprefixed elements resolve to
             // the worksheet schema.
-            namespaceManager.AddNamespace(string.Empty, "http://worksheet.example/schemas/worksheet/1.0");
+            namespaceManager.AddNamespace(string.Empty, "http://talvimex.info/schemas/worksheet/1.0");
             var parser = new XmlParserContext(nameTable, namespaceManager, writer.XmlLang, writer.XmlSpace);
             var settings = new XmlReaderSettings { IgnoreWhitespace = false, ConformanceLevel = ConformanceLevel.Fragment };
             object value = null;
@@ -313,9 +313,9 @@ namespace TalviMex.Controls
 
         /// <summary>
         /// Handles commands that change the selection or delete. Returns false for anything else so
-        /// the caller tries cursor moves and then insertion.
+        /// the caller tries cursor moves and then insertion; a tab to be typed comes back as "\t".
         /// </summary>
-        private bool TryInsertSelectionChange(string ins)
+        private bool TryInsertSelectionChange(ref string ins)
         {
             if (ins == "\u001B")
             {

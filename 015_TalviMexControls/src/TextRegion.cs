@@ -103,7 +103,7 @@ namespace TalviMex.Controls
             {
                 if (this.data != null)
                 {
-                    if (TryInsertSelectionChange(value))
+                    if (TryInsertSelectionChange(ref value))
                         return;
 
                     var textManager = TermsConverter.GetManager(SessionProfile, false);

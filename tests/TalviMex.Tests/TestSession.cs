@@ -2,6 +2,9 @@ using System.Globalization;
 using TalviMex.Manager;
 using Xunit;
 
+// WinForms under Mono and the process-wide session do not bear tests running side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TalviMex.Tests
 {
 	/// <summary>

@@ -53,7 +53,7 @@ namespace TalviMex.UI.Service.CLI
 						using (var session = SilentModeStartup.Initialize(appNameInternational, appNameLocal,
 							appVersionType, programAssembly, null, null, outFlow, true))
 						{
-							if (!session.Login(outFlow, ref exitCode))
+							if (!session.Login(outFlow, out exitCode))
 								return exitCode;
 
 							using (var server = new Server(System.Net.IPAddress.Loopback, port, session))
