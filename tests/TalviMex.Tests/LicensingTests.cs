@@ -52,7 +52,7 @@ namespace TalviMex.Tests
 			}
 		}
 
-		private static int FreePort()
+		internal static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -64,7 +64,7 @@ namespace TalviMex.Tests
 		/// <summary>
 		/// Returns once the server has printed that it listens.
 		/// </summary>
-		private static Process StartLicenseServer(int port)
+		internal static Process StartLicenseServer(int port)
 		{
 			bool mono = Type.GetType("Mono.Runtime") != null;
 			var info = new ProcessStartInfo(mono ? "mono" : LicenseServerPath,
