@@ -66,6 +66,22 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void EvaluationPausesAtABreakpointUntilResumed()
+		{
+			var terms = TermsConverter.ToTerms("1+2");
+			var context = new EvaluationContext(TestSession.Profile);
+			context.AddBreakpoint(terms[0], false);
+			var reached = new System.Threading.ManualResetEventSlim();
+			context.OnDebugStart += (store, entry) => reached.Set();
+			var thread = new System.Threading.Thread(() => Computation.NumericCalculation(Entry.CreateMeta(terms), new Store(context)));
+			thread.Start();
+			Assert.True(reached.Wait(5000));
+			Assert.False(thread.Join(500));
+			context.Resume();
+			Assert.True(thread.Join(5000));
+		}
+
+		[Fact]
 		public void ErrorsCarryTheirErrorValue()
 		{
 			Assert.Equal(Errors.DenominatorZero, Assert.ThrowsAny<MathException>(() => Numeric(NewStore(), "1/0")).ErrorId);

@@ -176,6 +176,7 @@ namespace TalviMex.Math
             }
             if (IsBreakpoint(value, iter))
             {
+                stopFlag = true;
                 if (OnDebugStart != null)
                 {
                     OnDebugStart(context, value);
