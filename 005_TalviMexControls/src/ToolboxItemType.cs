@@ -7,10 +7,6 @@ namespace TalviMex.Controls
         RightMode,
         RightItem,
         RightFunc,
-        RightUnit,
-        Normal,
-        Operator,
-        History,
-        Close
+        RightUnit
     }
 }

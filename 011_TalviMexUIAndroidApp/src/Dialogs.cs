@@ -182,10 +182,10 @@ namespace TalviMex.UI.AndroidApp
 		{
 			switch (type)
 			{
-				case ToolboxItemType.Normal: return Resource.Drawable.button_normal;
-				case ToolboxItemType.Operator: return Resource.Drawable.button_operator;
-				case ToolboxItemType.History: return Resource.Drawable.button_special;
-				case ToolboxItemType.Close: return Resource.Drawable.button_close;
+				case ToolboxItemType.RightItem: return Resource.Drawable.button_normal;
+				case ToolboxItemType.RightFunc: return Resource.Drawable.button_operator;
+				case ToolboxItemType.RightMode: return Resource.Drawable.button_special;
+				case ToolboxItemType.RightUnit: return Resource.Drawable.button_close;
 
 				// Only the four known toolbox types have a drawable; any other value throws here.
 				default: throw new ArgumentOutOfRangeException("type");
