@@ -26,19 +26,7 @@ namespace TalviMex.Math.Numeric
             if (value == null)
                 throw new MathException(Errors.EmptyOperand);
 
-            try
-            {
-                return Evaluate(value, store, options);
-            }
-            catch (MathException)
-            {
-                throw;
-            }
-            catch (GeneralException ex)
-            {
-                // Number types report errors without the term; the term that failed is added.
-                throw new MathException(ex.ErrorId, value);
-            }
+            return Evaluate(value, store, options);
         }
 
         private static TNumber Evaluate(Entry value, Store store, CalculationOptions options)
@@ -65,6 +53,7 @@ namespace TalviMex.Math.Numeric
             }
             catch (GeneralException ex)
             {
+                // Number types report errors without the term; the term that failed is added.
                 throw new MathException(ex.ErrorId, value);
             }
         }
