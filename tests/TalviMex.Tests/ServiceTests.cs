@@ -85,7 +85,8 @@ namespace TalviMex.Tests
 		}
 
 		/// <summary>
-		/// Runs the server's Listen in a thread for the time of <paramref name="use"/>.
+		/// Runs the server's Listen in a thread for the time of <paramref name="use"/>, which starts
+		/// once the server listens.
 		/// </summary>
 		private static void Serve(Action<Server, Thread> use)
 		{
@@ -98,6 +99,12 @@ namespace TalviMex.Tests
 				listening.Start();
 				try
 				{
+					var wait = Stopwatch.StartNew();
+					while (server.IsListening != true)
+					{
+						Assert.True(wait.ElapsedMilliseconds < 10000, "The server did not start listening");
+						Thread.Sleep(10);
+					}
 					use(server, listening);
 				}
 				finally
