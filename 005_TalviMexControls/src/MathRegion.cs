@@ -16,16 +16,20 @@ namespace TalviMex.Controls
 	{
 		private string text = string.Empty;
 		private int cursor;
+		// The selection is this many characters before the caret.
+		private int selectionLength;
 		private Term[] result;
 		private Term[] contract;
 		private bool specCharsMode;
 		private readonly ColorBrush errorBrush = new ColorBrush(TalviMexColors.ErrorEntry);
+		private readonly ColorBrush selectionBrush = new ColorBrush(Color.FromArgb(100, TalviMexColors.Selection));
 
-		// Measured by PrePainter: the widths of the typed text and of the result, the caret offset
-		// and the line height.
+		// Measured by PrePainter: the widths of the typed text and of the result, the caret and
+		// selection start offsets and the line height.
 		private float textWidth;
 		private float resultWidth;
 		private float cursorX;
+		private float selectionX;
 		private float lineHeight;
 
 		public MathRegion(SessionProfile sessionProfile) : base(sessionProfile)
@@ -105,6 +109,7 @@ namespace TalviMex.Controls
 				}
 				text = (IsPlaceholder(input) ? string.Empty : TermsConverter.ToString(input)) + (asksResult ? "=" : string.Empty);
 				cursor = text.Length;
+				selectionLength = 0;
 				PrePainter();
 			}
 		}
@@ -237,9 +242,10 @@ namespace TalviMex.Controls
 		#region Input
 
 		/// <summary>
-		/// Text is inserted at the caret; "=" asks for the numeric result and "==" for the
-		/// symbolic one. BACK, DELETE, LEFT, RIGHT, HOME and END edit and move; other command
-		/// words, spaces and control characters are ignored.
+		/// Text is inserted at the caret, in place of the selection; "=" asks for the numeric
+		/// result and "==" for the symbolic one. SELECTALL selects the whole text, which any other
+		/// input unselects. BACK and DELETE delete the selection or one character; LEFT, RIGHT,
+		/// HOME and END move; other command words, spaces and control characters are ignored.
 		/// </summary>
 		public override void OnCommandSend(string value)
 		{
@@ -248,8 +254,14 @@ namespace TalviMex.Controls
 				base.OnCommandSend(value);
 				return;
 			}
+			int selected = selectionLength;
+			selectionLength = 0;
 			switch (value)
 			{
+				case "SELECTALL":
+					cursor = text.Length;
+					selectionLength = text.Length;
+					break;
 				case "LEFT":
 					if (cursor > 0)
 						cursor--;
@@ -266,24 +278,28 @@ namespace TalviMex.Controls
 					break;
 				case "\b":
 				case "BACK":
-					if (cursor > 0)
+					if (selected > 0)
+						Edit(cursor - selected, selected, string.Empty);
+					else if (cursor > 0)
 						Edit(cursor - 1, 1, string.Empty);
 					break;
 				case "DELETE":
-					if (cursor < text.Length)
+					if (selected > 0)
+						Edit(cursor - selected, selected, string.Empty);
+					else if (cursor < text.Length)
 						Edit(cursor, 1, string.Empty);
 					break;
 				case "=":
 				case "==":
 					Optimization = value == "=" ? OptimizationType.Unoptimized : OptimizationType.Symbolic;
-					Edit(cursor, 0, "=");
+					Edit(cursor - selected, selected, "=");
 					break;
 				default:
 					if (IsCommandOrSpace(value))
-						return;
+						break;
 					if (specCharsMode && value.Length == 1)
 						value = Worksheet.ToGreek(value[0]).ToString();
-					Edit(cursor, 0, value);
+					Edit(cursor - selected, selected, value);
 					break;
 			}
 			PrePainter();
@@ -315,6 +331,35 @@ namespace TalviMex.Controls
 			result = null;
 			CreateHistoryStep("text");
 			RequestEvaluation(AsksResult);
+		}
+
+		/// <summary>
+		/// The selected text goes to the clipboard as Unicode text; without a selection, or while
+		/// the description is focused, the base copies.
+		/// </summary>
+		public override bool Copy(IClipboardManager clipboard)
+		{
+			if (selectionLength == 0 || (Description != null && Description.Focused))
+				return base.Copy(clipboard);
+			clipboard.SetData(text.Substring(cursor - selectionLength, selectionLength), ContentFormats.UnicodeText);
+			return true;
+		}
+
+		/// <summary>
+		/// The clipboard's Unicode text, without line breaks, replaces the selection or goes in at
+		/// the caret; false when the clipboard holds no text.
+		/// </summary>
+		public override bool Paste(IClipboardManager clipboard)
+		{
+			if (Description != null && Description.Focused)
+				return base.Paste(clipboard);
+			string value = clipboard.GetData(ContentFormats.UnicodeText) as string;
+			if (string.IsNullOrEmpty(value))
+				return false;
+			int selected = selectionLength;
+			selectionLength = 0;
+			Edit(cursor - selected, selected, value.Replace("\r", string.Empty).Replace("\n", string.Empty));
+			return true;
 		}
 
 		public override Rectangle CurrentCursorLocation
@@ -372,6 +417,7 @@ namespace TalviMex.Controls
 				textWidth = Measure(g, text.Length > 0 ? text : "#", format);
 				resultWidth = Measure(g, ResultText, SessionProfile.Drawing.Number);
 				cursorX = Measure(g, text.Substring(0, cursor), format);
+				selectionX = Measure(g, text.Substring(0, cursor - selectionLength), format);
 				float width = textWidth + resultWidth;
 				if (!string.IsNullOrEmpty(ErrorText))
 					width += lineHeight + Measure(g, ErrorText, format);
@@ -388,13 +434,16 @@ namespace TalviMex.Controls
 			float x = e.ClipRectangle.X + inner.X - Location.X;
 			float y = e.ClipRectangle.Y + inner.Y - Location.Y;
 			TermFormat format = SessionProfile.Drawing.DefaultTerm;
+			bool editing = Focused && (Description == null || !Description.Focused);
+			if (editing && selectionLength > 0)
+				e.Graphics.FillRectangle(selectionBrush, x + selectionX, y, cursorX - selectionX, lineHeight);
 			e.Graphics.DrawString(text, GetFont(format), format.Brush, x, y, int.MaxValue, StringOptions.GenericTypographic);
 			e.Graphics.DrawString(ResultText, GetFont(SessionProfile.Drawing.Number), SessionProfile.Drawing.Number.Brush,
 				x + textWidth, y, int.MaxValue, StringOptions.GenericTypographic);
 			if (!string.IsNullOrEmpty(ErrorText))
 				e.Graphics.DrawString(ErrorText, GetFont(format), errorBrush,
 					x + textWidth + resultWidth + lineHeight, y, int.MaxValue, StringOptions.GenericTypographic);
-			if (Focused && (Description == null || !Description.Focused))
+			if (editing)
 				e.Graphics.DrawLine(pen[0], x + cursorX, y, x + cursorX, y + lineHeight);
 		}
 

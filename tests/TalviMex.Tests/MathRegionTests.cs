@@ -53,6 +53,34 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void SelectedTextCopiesIntoAnotherRegion()
+		{
+			var worksheet = NewWorksheet();
+			worksheet.Clipboard = new WorksheetTests.MemoryClipboard();
+			Type(worksheet, 0, "1", "2", "+", "5", "=", "SELECTALL", "COPY");
+			var region = Type(worksheet, 40, "2", "*", "PASTE");
+			Evaluate(worksheet);
+			Assert.Equal("2*12+5=29", region.SerializedValue);
+		}
+
+		[Fact]
+		public void CutOfTheSelectionEmptiesTheRegionAndTypingReplacesIt()
+		{
+			var worksheet = NewWorksheet();
+			worksheet.Clipboard = new WorksheetTests.MemoryClipboard();
+			foreach (string key in new[] { "7", "*", "6", "SELECTALL" })
+				worksheet.Insert(key);
+			var cut = (MathRegion)worksheet.CurrentRegion;
+			worksheet.Insert("CUT");
+			Assert.True(cut.IsEmpty());
+			Assert.Equal("7*6", worksheet.Clipboard.GetData(ContentFormats.UnicodeText));
+
+			var region = Type(worksheet, 40, "5", "SELECTALL", "8", "=");
+			Evaluate(worksheet);
+			Assert.Equal("8=8", region.SerializedValue);
+		}
+
+		[Fact]
 		public void SymbolicResultIsSimplified()
 		{
 			var worksheet = NewWorksheet();

@@ -15,7 +15,7 @@ namespace TalviMex.Tests
 		/// <summary>
 		/// A clipboard that keeps its data in memory.
 		/// </summary>
-		private class MemoryClipboard : ClipboardManager
+		internal class MemoryClipboard : ClipboardManager
 		{
 			private readonly Dictionary<string, object> data = new Dictionary<string, object>();
 
