@@ -270,7 +270,7 @@ namespace TalviMex.Controls
 				viewBounds = RectangleF.Empty;
 				contentBounds = RectangleF.Empty;
 			}
-			else if (result != TouchSelectionType.Move)
+			else if (result != TouchSelectionType.Move && result != TouchSelectionType.None)
 			{
 				// Handles resizing of the text selection or caret; the view does not scroll.
 				this.Sheet_OnRegionSelectionChangeEvent(selStartNew, selEndNew);

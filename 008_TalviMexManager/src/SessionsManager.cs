@@ -67,7 +67,8 @@ namespace TalviMex.Manager
 
         static public void ReloadLanguages()
         {
-            List<LanguageInfo> langs = new List<LanguageInfo>();
+            // Languages installed before this call stay, so a reload keeps them.
+            List<LanguageInfo> langs = new List<LanguageInfo>(GlobalProfile.AvailableLanguages ?? new LanguageInfo[0]);
 
             foreach (string file in Current.GetFiles(FileTypes.Languages, FileOrigins.BuiltIn | FileOrigins.Custom))
             {

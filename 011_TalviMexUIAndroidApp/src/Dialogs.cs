@@ -395,7 +395,7 @@ namespace TalviMex.UI.AndroidApp
 				var item = ((InsertAdapter)((AdapterView)sender).Adapter).Items[(int)e.Id];
 				info.Perform(worksheet, item);
 				// After inserting, the view switches back to the worksheet.
-				activity.SetCurrentView(activity.FindViewById(Resource.Id.worksheet_general));
+				activity.SetCurrentView(activity.FindViewById(Resource.Id.drawer_layout));
 			};
 
 			// The starting list shows category 0 with an empty search, matching the spinner's

@@ -54,16 +54,21 @@ namespace TalviMex.UI.AndroidApp
 
             sessionProfile = SessionsManager.Current.FetchProfile(new SessionOptions(System.Globalization.CultureInfo.CurrentCulture));
 
-            PluginsManager.LoadReferenced<Controls.TextImpl>();
-            PluginsManager.LoadReferenced<Controls.MathImpl>();
-            PluginsManager.LoadReferenced<Controls.AreaImpl>();
-            PluginsManager.LoadReferenced<Controls.PictureImpl>();
-            PluginsManager.LoadReferenced<Controls.PlotImpl>();
+            // Plug-ins are registered once per process; an activity created anew in the same
+            // process finds them registered.
+            if (GlobalProfile.Plugins.Count == 0)
+            {
+                PluginsManager.LoadReferenced<Controls.TextImpl>();
+                PluginsManager.LoadReferenced<Controls.MathImpl>();
+                PluginsManager.LoadReferenced<Controls.AreaImpl>();
+                PluginsManager.LoadReferenced<Controls.PictureImpl>();
+                PluginsManager.LoadReferenced<Controls.PlotImpl>();
 
-            PluginsManager.LoadReferenced<TalviMexFileType.TalviMexFileType>();
+                PluginsManager.LoadReferenced<TalviMexFileType.TalviMexFileType>();
 
-            PluginsManager.LoadReferenced<SpecialFunctionsFast>();
-            PluginsManager.LoadReferenced<SpecialFunctions.SpecialFunctions>();
+                PluginsManager.LoadReferenced<SpecialFunctionsFast>();
+                PluginsManager.LoadReferenced<SpecialFunctions.SpecialFunctions>();
+            }
 
             // ui part
 

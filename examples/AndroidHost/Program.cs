@@ -23,20 +23,26 @@ namespace AndroidHost
 		const string Usage = @"Usage: AndroidHost [--send FILE] INPUT...
 Inputs:
   drawer:ITEM      left-drawer item, by position or text (New, Open, Save As, Examples, Insert, About)
-  key:LABEL        keypad button (right drawer), by its label
-  type:TEXT        typed text
+  key:LABEL        keypad button (right drawer), by its label, else by position
+  type:TEXT        typed text, one character at a time
   press:KEY        key to the focused field: Del, Enter, DpadLeft, DpadRight, DpadUp, DpadDown
   tap:X,Y          tap on the screen; doubletap:X,Y and longpress:X,Y likewise
-  context:ITEM     context-menu item of the worksheet, by text (Cut, Copy, Paste, Delete, Select all, Undo, Redo, Evaluate)
-  choose:ITEM      item of the list dialog shown, by position or text
-  fields:A,B,...   text of the input fields of the dialog shown, in order
+  drag:X1,Y1,X2,Y2 a finger down at the first point, moved to the second and up (a swipe)
+  context:ITEM     context-menu item of the worksheet, by text (Cut, Copy, Paste, Delete, Select all, Undo, Redo, Calculate)
+  choose:ITEM      item of the list dialog shown, else of the Insert panel shown, by position or text
+  fields:A,B,...   text of the input fields of the dialog shown, else the Insert panel's search field
   button:ok|cancel button of the dialog shown
   open:FILE        the file chosen for Open
   saveas:FILE      the target chosen for Save As
-  back             the Back button";
+  back             the Back button
+  recreate         the activity's state saved and a new activity started with it, as on a rotation";
+
+		// A touch is more than the double-tap time-out after the one of the input before.
+		const long InputInterval = 1000;
 
 		static Instrumentation host;
 		static long clock = 1000;
+		static string shownView;
 
 		public static int Main(string[] args)
 		{
@@ -63,6 +69,7 @@ Inputs:
 
 			for (int i = first; i < args.Length && !host.Activity.IsFinishing; i++)
 			{
+				clock += InputInterval;
 				try
 				{
 					Deliver(args[i]);
@@ -98,10 +105,14 @@ Inputs:
 					break;
 				case "key":
 					var keypad = activity.FindViewById<GridView>(Resource.Id.right_drawer);
-					Click(keypad, Find(keypad, value));
+					Click(keypad, Find(keypad, value, true));
 					break;
 				case "type":
-					host.SendStringSync(value);
+					foreach (char c in value)
+					{
+						host.SendStringSync(c.ToString());
+						WaitForIdle();
+					}
 					break;
 				case "press":
 					host.SendKeyDownUpSync((Keycode)Enum.Parse(typeof(Keycode), value, true));
@@ -114,19 +125,23 @@ Inputs:
 					if (verb == "doubletap")
 						Touch(p[0], p[1], 50);
 					break;
+				case "drag":
+					Drag(value.Split(',').Select(float.Parse).ToArray());
+					break;
 				case "context":
 					if (!Sheet(activity).ShowContextMenu())
 						throw new ArgumentException("No context menu.");
 					var item = host.ContextMenu.Items.FirstOrDefault(m => Matches(m.Title, value)) ?? throw new ArgumentException("No context-menu item " + value + "; the menu: " + string.Join(", ", host.ContextMenu.Items.Select(m => m.Title)));
+					host.ContextMenu = null;
 					activity.OnContextItemSelected(item);
 					break;
 				case "choose":
-					var list = TopDialog().ListView ?? throw new ArgumentException("The dialog has no list.");
+					var list = (host.Dialogs.Count > 0 ? TopDialog().ListView : Descendants(Panel(activity)).OfType<ListView>().FirstOrDefault()) ?? throw new ArgumentException("The dialog has no list.");
 					Click(list, Find(list, value));
 					break;
 				case "fields":
 					var values = value.Split(',');
-					var fields = Descendants(TopDialog().View).OfType<EditText>().ToList();
+					var fields = Descendants(host.Dialogs.Count > 0 ? TopDialog().View : Panel(activity) ?? throw new ArgumentException("No dialog is shown.")).OfType<EditText>().ToList();
 					for (int i = 0; i < values.Length && i < fields.Count; i++)
 						fields[i].Text = values[i];
 					break;
@@ -143,6 +158,11 @@ Inputs:
 					break;
 				case "back":
 					activity.OnBackPressed();
+					break;
+				case "recreate":
+					var state = host.SaveInstanceState();
+					host.Dialogs.Clear();
+					host.StartActivity<MainActivity>(activity.Intent, state);
 					break;
 				default:
 					throw new ArgumentException("Unknown input " + input);
@@ -167,10 +187,11 @@ Inputs:
 
 		static void Click(AdapterView view, int position) => view.PerformItemClick(null, position, view.Adapter.GetItemId(position));
 
-		/// <summary>A position given as a number, or the item whose shown text matches.</summary>
-		static int Find(AdapterView view, string value)
+		/// <summary>A position given as a number, or the item whose shown text matches; with labelFirst the shown text is tried first.</summary>
+		static int Find(AdapterView view, string value, bool labelFirst = false)
 		{
-			if (int.TryParse(value, out int position))
+			bool isPosition = int.TryParse(value, out int position);
+			if (isPosition && !labelFirst)
 				return position;
 			for (int i = 0; i < view.Adapter.Count; i++)
 			{
@@ -178,7 +199,26 @@ Inputs:
 				if (Descendants(item).OfType<TextView>().Any(t => Matches(t.Text, value)))
 					return i;
 			}
+			if (isPosition)
+				return position;
 			throw new ArgumentException("No item " + value);
+		}
+
+		/// <summary>The Insert panel that replaces the drawer layout, or null when none is shown.</summary>
+		static View Panel(MainActivity activity)
+		{
+			var main = activity.FindViewById<ViewGroup>(Resource.Id.main);
+			for (int i = 0; i < main.ChildCount; i++)
+				if (main.GetChildAt(i).Id != Resource.Id.drawer_layout && main.GetChildAt(i).Visibility == ViewStates.Visible)
+					return main.GetChildAt(i);
+			return null;
+		}
+
+		/// <summary>The list's items as "position: text - text", at most the given count.</summary>
+		static void PrintList(ListView list, int count)
+		{
+			for (int i = 0; i < list.Adapter.Count && i < count; i++)
+				Console.WriteLine("    {0}: {1}", i, string.Join(" - ", Descendants(list.Adapter.GetView(i, null, list)).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t))));
 		}
 
 		static bool Matches(string text, string value) => string.Equals(text?.TrimEnd('.').Trim(), value, StringComparison.OrdinalIgnoreCase);
@@ -207,6 +247,23 @@ Inputs:
 			clock += 100;
 		}
 
+		/// <summary>A finger down at (x1, y1), moved in a few steps to (x2, y2), then up.</summary>
+		static void Drag(float[] p)
+		{
+			const int steps = 5;
+			var sheet = Sheet((MainActivity)host.Activity);
+			long down = clock;
+			host.SendPointerSync(sheet, MotionEvent.Obtain(down, clock, MotionEventActions.Down, p[0], p[1], 0));
+			for (int i = 1; i <= steps; i++)
+			{
+				clock += 20;
+				host.SendPointerSync(sheet, MotionEvent.Obtain(down, clock, MotionEventActions.Move, p[0] + (p[2] - p[0]) * i / steps, p[1] + (p[3] - p[1]) * i / steps, 0));
+			}
+			clock += 20;
+			host.SendPointerSync(sheet, MotionEvent.Obtain(down, clock, MotionEventActions.Up, p[2], p[3], 0));
+			clock += 100;
+		}
+
 		/// <summary>The activity's worksheet, as the host cannot see it otherwise.</summary>
 		internal static InteractiveWorksheet WorksheetOf(MainActivity activity)
 		{
@@ -227,15 +284,31 @@ Inputs:
 				Console.WriteLine("  [{0}] {1}{2}{3}", region.GetType().Name, text, region.Focused ? "  (focused)" : string.Empty,
 					string.IsNullOrEmpty(error) ? string.Empty : "  error: " + error);
 			}
+			var drawer = worksheet.drawer;
+			var offset = (System.Drawing.PointF)drawer.GetType().GetProperty("OffsetFull", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(drawer);
+			string shown = string.Format("  zoom {0:0.###}, scroll {1:0.#},{2:0.#}", drawer.ScaleFactorFull, offset.X, offset.Y);
+			if (shown != shownView)
+				Console.WriteLine(shownView = shown);
 			foreach (var dialog in host.Dialogs.OfType<AlertDialog>())
 			{
 				Console.WriteLine("  dialog: {0}{1}", dialog.Title, string.IsNullOrEmpty(dialog.Message) ? string.Empty : " - " + dialog.Message.Replace(System.Environment.NewLine, " "));
 				if (dialog.ListView != null)
-					for (int i = 0; i < dialog.ListView.Adapter.Count; i++)
-						Console.WriteLine("    {0}: {1}", i, string.Join(" - ", Descendants(dialog.ListView.Adapter.GetView(i, null, dialog.ListView)).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t))));
+					PrintList(dialog.ListView, int.MaxValue);
 				foreach (var field in Descendants(dialog.View).OfType<EditText>())
 					Console.WriteLine("    field: {0}", field.Text);
 			}
+			var panel = Panel((MainActivity)host.Activity);
+			var panelList = Descendants(panel).OfType<ListView>().FirstOrDefault();
+			if (panelList != null)
+			{
+				Console.WriteLine("  panel: {0} items", panelList.Adapter.Count);
+				PrintList(panelList, 10);
+				foreach (var field in Descendants(panel).OfType<EditText>())
+					Console.WriteLine("    field: {0}", field.Text);
+			}
+			if (host.ContextMenu != null)
+				Console.WriteLine("  context menu: " + string.Join(", ", host.ContextMenu.Items.Select(m => m.Title)));
+			host.ContextMenu = null;
 			foreach (var request in host.Requests)
 				Console.WriteLine("  asks for a file: {0}", request.Value.GetIntentExtra(Intent.ExtraIntent)?.Action ?? request.Value.Action);
 			foreach (var toast in host.Toasts)

@@ -455,8 +455,8 @@ namespace Android.Views
 	/// <summary>
 	/// Taps, double taps, long presses and scrolls from a one-pointer event stream: an up within
 	/// LongPressTimeout of its down is a tap (a double tap when it follows a tap within
-	/// DoubleTapTimeout, otherwise a confirmed single tap), a longer one a long press, and moves
-	/// are scrolls.
+	/// DoubleTapTimeout), a longer one a long press, and moves are scrolls. A single tap is
+	/// confirmed through the main thread's queue, and only when no second down came before.
 	/// </summary>
 	public class GestureDetector : Java.Lang.Object
 	{
@@ -476,6 +476,7 @@ namespace Android.Views
 		MotionEvent down, last;
 		long lastTapTime = long.MinValue / 2;
 		bool moved;
+		MotionEvent pendingTap;
 
 		public GestureDetector(Context context, IOnGestureListener listener) { this.listener = listener as SimpleOnGestureListener; }
 
@@ -486,6 +487,7 @@ namespace Android.Views
 				case MotionEventActions.Down:
 					down = last = e;
 					moved = false;
+					pendingTap = null;
 					return true;
 				case MotionEventActions.Move:
 					if (down == null)
@@ -510,7 +512,16 @@ namespace Android.Views
 						return listener.OnDoubleTap(first);
 					}
 					lastTapTime = e.EventTime;
-					return listener.OnSingleTapConfirmed(e);
+					pendingTap = e;
+					Instrumentation.Current.Post(() =>
+					{
+						if (pendingTap == e)
+						{
+							pendingTap = null;
+							listener.OnSingleTapConfirmed(e);
+						}
+					});
+					return true;
 			}
 			return false;
 		}

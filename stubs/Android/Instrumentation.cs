@@ -52,6 +52,9 @@ namespace Android.App
 			}
 		}
 
+		/// <summary>Runs the action later on the main thread, as a Handler bound to its Looper does.</summary>
+		internal void Post(Action action) => looper.Post(_ => action(), null);
+
 		/// <summary>The main thread's message queue.</summary>
 		class Looper : SynchronizationContext
 		{

@@ -1,10 +1,11 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Android.App;
 using Android.Content;
-using Android.OS;
+using Android.Views;
 using Android.Widget;
 using TalviMex.Controls;
 using TalviMex.Manager;
@@ -23,7 +24,7 @@ namespace TalviMex.Tests
 		[Fact]
 		public void OnCreateGivesWorksheetWithPluginsLoaded()
 		{
-			var plugins = InApp(app => app.Start(null).Plugins());
+			var plugins = InApp(app => app.Start().Plugins());
 			Assert.Contains("TextImpl", plugins);
 			Assert.Contains("MathImpl", plugins);
 			Assert.Contains("TalviMexFileType", plugins);
@@ -34,13 +35,13 @@ namespace TalviMex.Tests
 		[Fact]
 		public void TypedExpressionEvaluates()
 		{
-			Assert.Equal(new[] { "2+3=5" }, InApp(app => app.Start(null).Type("2+3=").Content()));
+			Assert.Equal(new[] { "2+3=5" }, InApp(app => app.Start().Type("2+3=").Content()));
 		}
 
 		[Fact]
 		public void PluginFunctionsEvaluate()
 		{
-			Assert.Equal(new[] { "gamma(5)=24" }, InApp(app => app.Start(null).Type("gamma(5)=").Content()));
+			Assert.Equal(new[] { "gamma(5)=24" }, InApp(app => app.Start().Type("gamma(5)=").Content()));
 		}
 
 		[Fact]
@@ -49,7 +50,7 @@ namespace TalviMex.Tests
 			string file = Path.Combine(Path.GetTempPath(), "AndroidTests.sm");
 			var contents = InApp(app =>
 			{
-				app.Start(null).Type("2*4=").Drawer(MenuItems.SaveAs).Answer(file);
+				app.Start().Type("2*4=").Drawer(MenuItems.SaveAs).Answer(file);
 				var saved = app.Content();
 				app.Drawer(MenuItems.New).Drawer(MenuItems.Open).Answer(file);
 				return new[] { string.Join("|", saved), string.Join("|", app.Content()) };
@@ -59,10 +60,17 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
-		public void BundleStateRestoresWorksheet()
+		public void RecreatedActivityRestoresWorksheet()
 		{
-			var state = InApp(app => app.Start(null).Type("7-2=").SavedWorksheet());
-			Assert.Equal(new[] { "7-2=5" }, InApp(app => app.Start(state).Content()));
+			Assert.Equal(new[] { "7-2=5" }, InApp(app => app.Start().Type("7-2=").Recreate().Content()));
+		}
+
+		[Fact]
+		public void DragOnEmptySheetScrollsTheZoomedView()
+		{
+			var offsets = InApp(app => new[] { app.Start().DoubleTap(400, 900).DoubleTap(400, 900).Offset(), app.Drag(300, 900, 300, 600).Offset() });
+			Assert.Equal(offsets[0].X, offsets[1].X);
+			Assert.Equal(offsets[0].Y - 300, offsets[1].Y);
 		}
 
 		[Fact]
@@ -96,18 +104,18 @@ namespace TalviMex.Tests
 			Instrumentation host;
 			MainActivity activity;
 
-			/// <param name="savedWorksheet">bytes of a worksheet saved in the activity's state, or null</param>
-			public AppRun Start(byte[] savedWorksheet)
+			public AppRun Start()
 			{
 				string dir = Path.GetDirectoryName(new Uri(typeof(AppRun).Assembly.CodeBase).LocalPath);
 				host = new Instrumentation(typeof(MainActivity).Assembly, Path.Combine(dir, "Assets"));
-				Bundle state = null;
-				if (savedWorksheet != null)
-				{
-					state = new Bundle();
-					state.PutByteArray("worksheet", savedWorksheet);
-				}
-				activity = host.StartActivity<MainActivity>(new Intent(Intent.ActionMain), state);
+				activity = host.StartActivity<MainActivity>(new Intent(Intent.ActionMain), null);
+				return Idle();
+			}
+
+			/// <summary>The activity's state saved and a new activity started with it in the same process, as on a rotation.</summary>
+			public AppRun Recreate()
+			{
+				activity = host.StartActivity<MainActivity>(activity.Intent, host.SaveInstanceState());
 				return Idle();
 			}
 
@@ -136,7 +144,30 @@ namespace TalviMex.Tests
 
 			public string[] Content() => Worksheet().RegionsManager.GetList().Select(r => ((IRegionWithEditableText)r).SerializedValue).ToArray();
 
-			public byte[] SavedWorksheet() => host.SaveInstanceState().GetByteArray("worksheet");
+			/// <summary>Two taps at the point, as a double tap.</summary>
+			public AppRun DoubleTap(float x, float y)
+			{
+				for (long down = 0; down <= 100; down += 100)
+				{
+					host.SendPointerSync(Sheet(), MotionEvent.Obtain(down, down, MotionEventActions.Down, x, y, 0));
+					host.SendPointerSync(Sheet(), MotionEvent.Obtain(down, down + 50, MotionEventActions.Up, x, y, 0));
+				}
+				return Idle();
+			}
+
+			/// <summary>A finger down at the first point, moved in steps to the second, then up.</summary>
+			public AppRun Drag(float x1, float y1, float x2, float y2)
+			{
+				host.SendPointerSync(Sheet(), MotionEvent.Obtain(0, 0, MotionEventActions.Down, x1, y1, 0));
+				for (int i = 1; i <= 5; i++)
+					host.SendPointerSync(Sheet(), MotionEvent.Obtain(0, 20 * i, MotionEventActions.Move, x1 + (x2 - x1) * i / 5, y1 + (y2 - y1) * i / 5, 0));
+				host.SendPointerSync(Sheet(), MotionEvent.Obtain(0, 120, MotionEventActions.Up, x2, y2, 0));
+				return Idle();
+			}
+
+			View Sheet() => (View)typeof(MainActivity).GetField("sheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(activity);
+
+			public PointF Offset() => (PointF)Worksheet().drawer.GetType().GetProperty("OffsetFull", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Worksheet().drawer);
 
 			InteractiveWorksheet Worksheet() => (InteractiveWorksheet)typeof(MainActivity).GetField("worksheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(activity);
 
