@@ -174,6 +174,9 @@ namespace TalviMex.Controls
 				// The copy gets its own cloned label, so editing one title does not change the
 				// other.
 				this.LabelRegion = (RegionTranslatable)value.LabelRegion.Clone();
+				this.LabelRegion.Container = this;
+				this.LabelRegion.PaintRequested += this.Region_repainting;
+				this.LabelRegion.Resized += this.Region_OnResize;
 				this.LabelRegion.SetCurrentValue();
 			}
 		}
