@@ -302,6 +302,7 @@ namespace TalviMex.Controls
 			Offset = pointAuto;
 			// The zoom anchor follows every repaint, because Paint may have moved the offset.
 			this.startPntStore = Offset;
+			this.startScaleFactor = ScaleFactor;
 			g.Translate(OffsetFull.X, OffsetFull.Y);
 			g.Scale(ScaleFactorFull);
 
@@ -566,13 +567,13 @@ namespace TalviMex.Controls
 
 			if (selType == TouchSelectionType.LeftSelector)
 			{
-				// The finger distance is converted by ScaleFactor only, not ScaleFactorFull, and
-				// truncated to whole units.
-				pnt1 = new Point((int)(distanceX / ScaleFactor), (int)(distanceY / ScaleFactor));
+				// The finger distance is converted by ScaleFactorFull and truncated to whole
+				// units.
+				pnt1 = new Point((int)(distanceX / ScaleFactorFull), (int)(distanceY / ScaleFactorFull));
 			}
 			else if (selType == TouchSelectionType.RightSelector)
 			{
-				pnt2 = new Point((int)(distanceX / ScaleFactor), (int)(distanceY / ScaleFactor));
+				pnt2 = new Point((int)(distanceX / ScaleFactorFull), (int)(distanceY / ScaleFactorFull));
 			}
 			else if(selType == TouchSelectionType.Move)
 			{
@@ -849,8 +850,8 @@ namespace TalviMex.Controls
 				ScaleFactor = 0.5f;
 			}
 
-			// The zoom is computed from the anchor stored at the last pan or double tap, not from
-			// the current offset, so pinch steps do not accumulate error.
+			// The zoom is computed from the anchor and scale stored together at the last pan,
+			// double tap or repaint.
 			float width = ((viewBounds.Width / startScaleFactor) * ScaleFactor) - viewBounds.Width;
 			float height = ((viewBounds.Height / startScaleFactor) * ScaleFactor) - viewBounds.Height;
 			// The extra size is spread in proportion to focus / view, which keeps the focus point
@@ -860,8 +861,8 @@ namespace TalviMex.Controls
 
 			this.Offset = dPoint;
 
-			// Only a double tap re-anchors. A pinch keeps its starting anchor until a pan resets
-			// it.
+			// A double tap re-anchors here. Otherwise the anchor is reset by the next pan or
+			// repaint.
 			if (doubleTap)
 			{
 				this.startPntStore = this.Offset;
