@@ -114,10 +114,10 @@ namespace TalviMex.Controls
 		{
 			get
 			{
-				// The sheet also counts as saved at the initial mark, so returning to it with Undo
-				// clears the unsaved state.
+				// The sheet also counts as saved at the initial mark when no save was made after
+				// that mark, so returning to it with Undo clears the unsaved state.
 				return zeroStep == CurrentStep
-					|| clearStep == CurrentStep;
+					|| clearStep == CurrentStep && zeroStep < clearStep;
 			}
 		}
 		#endregion [Public][Property][IsSaved]
@@ -375,6 +375,9 @@ namespace TalviMex.Controls
 			{
 				steps.RemoveRange(CurrentStep + 1, steps.Count - CurrentStep - 1);
 				lastStep = CurrentStep;
+				// A saved state in the discarded branch can no longer be reached.
+				if (zeroStep > CurrentStep)
+					zeroStep = int.MaxValue;
 			}
 
 			WorksheetChange item = new WorksheetChange(changes);
