@@ -751,7 +751,10 @@ namespace TalviMex.Controls
 			ctx.PluginsRequested += this.Ctx_PluginsRequested;
 			ctx.OnActionCompleted += this.Ctx_OnActionCompleted;
 			// Clears the sheet before loading so the file's regions don't mix with existing ones.
-			this.Renew();
+			if (!this.Renew())
+			{
+				return;
+			}
 			this.ResetPosition((int)canvasSize.Width, (int)canvasSize.Height);
 			try
 			{
