@@ -21,8 +21,11 @@ namespace TalviMex.Controls
 			this.entries.AddRange(entries);
 			// Each offset is keyed by the entry count after appending, that is, the exclusive end
 			// of the batch. For example, batches of 3 and 2 give keys 3 and 5.
-			this.offsets.Add(this.entries.Count, offset);
-			this.innerOffsets.Add(this.entries.Count, innerOffset);
+			if (entries.Count > 0)
+			{
+				this.offsets.Add(this.entries.Count, offset);
+				this.innerOffsets.Add(this.entries.Count, innerOffset);
+			}
 			Reset();
 
 			int vExEntries = 0;
