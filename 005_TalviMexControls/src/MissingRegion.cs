@@ -77,14 +77,29 @@ namespace TalviMex.Controls
         }
 
         /// <summary>
+        /// Copy constructor: the copy carries the saved XML, properties, tag name and
+        /// dependencies of value.
+        /// </summary>
+        /// <param name="value">Region to copy.</param>
+        public MissingRegion(MissingRegion value)
+            : base(value)
+        {
+            this.data = new List<MissingData>(value.data);
+            this.dependences = value.dependences == null ? null : new List<AssemblyInfo>(value.dependences);
+            this.message = value.message;
+            this.TagName = value.TagName;
+            this.Attributes = new Dictionary<string, string>(value.Attributes);
+            SaveIdx = value.SaveIdx;
+            SaveCount = value.SaveCount;
+        }
+
+        /// <summary>
         /// Clones current region.
         /// </summary>
         /// <returns>Cloned region.</returns>
         public override RegionBase Clone()
         {
-            // The clone is a new empty region and carries none of the saved XML, properties or tag
-            // name.
-            return new MissingRegion(SessionProfile);
+            return new MissingRegion(this);
         }
 
         /// <summary>

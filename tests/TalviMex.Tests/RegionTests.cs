@@ -258,5 +258,15 @@ namespace TalviMex.Tests
 			worksheet.Insert("Please ");
 			Assert.Contains("href=\"doc.sm\"", WriteXml(text, "text"));
 		}
+
+		[Fact]
+		public void AnUnknownRegionKeepsItsContentAndPlaceThroughACopy()
+		{
+			var missing = new MissingRegion(TestSession.Profile) { Location = new System.Drawing.Point(18, 36) };
+			ReadXml(missing, "<plot xmlns='" + Ns + "'><data>1</data></plot>");
+			var copy = missing.Clone();
+			Assert.Equal(WriteXml(missing, "plot"), WriteXml(copy, "plot"));
+			Assert.Equal(missing.Location, copy.Location);
+		}
 	}
 }
