@@ -367,6 +367,7 @@ namespace TalviMex.Controls {
 			this.count = stopIndex != -1 && stopIndex < enumerator.CurrentIndex ? stopIndex : enumerator.CurrentIndex;
 			this.filterInvisible = enumerator.filterInvisible;
 			this.filterNonSelected = enumerator.filterNonSelected;
+			this.filterNonEvaluable = enumerator.filterNonEvaluable;
 			this.filterDeactivated = enumerator.filterDeactivated;
 		}
 		#endregion Protected constructor
