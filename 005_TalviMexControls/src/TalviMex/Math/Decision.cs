@@ -368,7 +368,7 @@ namespace TalviMex.Math
                             // With units ignored, a unit factor is replaced by 1 so only the
                             // numeric part remains.
                             if (context.IgnoreUnits)
-                                return new Entry(value.Text, value.Type, new Entry[] { value.Items[0], new Entry("1") });
+                                return Preprocessing(new Entry(value.Text, value.Type, new Entry[] { value.Items[0], new Entry("1") }), context, iter + 1);
 
                             // Non-linear built-in units apply only when the name is not shadowed
                             // by a user definition in the store.
@@ -384,7 +384,7 @@ namespace TalviMex.Math
                             unitEntry2.Type == TermType.Operand && unitEntry2.Text.StartsWith("'"))
                         {
                             if (context.IgnoreUnits)
-                                return new Entry(value.Text, value.Type, new Entry[] { value.Items[0], new Entry("1") });
+                                return Preprocessing(new Entry(value.Text, value.Type, new Entry[] { value.Items[0], new Entry("1") }), context, iter + 1);
 
                             if (!context.Contains(unitEntry2)
                                 && UnitsManager.BuiltInUnitsNonLinear.TryGetValue(unitEntry2.Text, out var p)
