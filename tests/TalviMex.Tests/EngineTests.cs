@@ -50,6 +50,14 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void ElementRowPastTheLastRowIsRejected()
+		{
+			var store = NewStore();
+			Numeric(store, "A:mat(1,2,3,4,5,6,2,3)");
+			Assert.ThrowsAny<MathException>(() => Numeric(store, "el(A,mat(1,3,2,1),1)"));
+		}
+
+		[Fact]
 		public void UnitsAreConvertedToTheBaseUnit()
 		{
 			var result = Numeric(NewStore(), "1*'km");

@@ -85,9 +85,9 @@ namespace TalviMex.Math
                 int capX = baseX is TMatrix ? ((TMatrix)baseX).Length() : 1;
                 int capY = baseY is TMatrix ? ((TMatrix)baseY).Length() : 1;
 
-                // The first index may reach rows*cols, since with a single index it counts through
-                // the whole flat item list.
-                if (!FillInElements(capX, oldRows * oldCols, baseX, out int[] indeciesX))
+                // With a single index the first index may reach rows*cols, since it counts through
+                // the whole flat item list; with two it is a row and stays below rows.
+                if (!FillInElements(capX, children.Length == 2 ? oldRows * oldCols : oldRows, baseX, out int[] indeciesX))
                 {
                     return false;
                 }
