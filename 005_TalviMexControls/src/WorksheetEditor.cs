@@ -203,7 +203,8 @@ namespace TalviMex.Controls
 		}
 
 		/// <summary>
-		/// Absolute URIs go to the browser and return false, since the worksheet stays open.
+		/// Absolute URIs that are not rooted file paths go to the browser and return false, since
+		/// the worksheet stays open.
 		/// Relative paths resolve against the current file's directory. Returns true only when the
 		/// worksheet was cleared and the file was loaded, which also replaces the home and back
 		/// links.
@@ -212,7 +213,7 @@ namespace TalviMex.Controls
 		{
 			if (string.IsNullOrEmpty(fileName)) return false;
 			Uri uri;
-			if (Uri.TryCreate(fileName, UriKind.Absolute, out uri))
+			if (!System.IO.Path.IsPathRooted(fileName) && Uri.TryCreate(fileName, UriKind.Absolute, out uri))
 			{
 				BSO.Current.OpenUrl(uri);
 				return false;
