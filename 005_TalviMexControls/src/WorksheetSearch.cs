@@ -226,9 +226,9 @@ namespace TalviMex.Controls
                 };
             }
 
-            // The lookup uses r, but the new context is stored under r's container if there is
-            // one, so several regions in one container can map to one key.
-            if (!Regions.TryGetValue(r, out MatchingContext value2)) {
+            // The lookup and the new context both use r's container if there is one, so several
+            // regions in one container share one key.
+            if (!Regions.TryGetValue((r.Container != null) ? r.Container : r, out MatchingContext value2)) {
                 value2 = new MatchingContext(Regions.Count);
                 Regions.Add((r.Container != null) ? r.Container : r, value2);
             }
