@@ -290,6 +290,7 @@ namespace TalviMex.Drawing
                 mPaint.Color = ParseColor(brush.Color);
             }
             mPaint.SetStyle(Android.Graphics.Paint.Style.Fill);
+            mPaint.SetPathEffect(null);
         }
 
         public void FillRectangle(ColorBrush brush, float x, float y, float width, float height)
