@@ -136,7 +136,9 @@ namespace TalviMex.Drawing
                             g.DrawImage(this.bmp, default(SysIODrawing.Point));
                         }
                         // rotated uses GDI+ internal format which does not work with every viewer
+                        var keptFormat = this.Format;
                         this.CloneToSafeBitmap(rotated);
+                        this.Format = keptFormat;
                     }
                     break;
             }
