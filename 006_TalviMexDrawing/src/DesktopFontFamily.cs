@@ -13,6 +13,11 @@ namespace TalviMex.Drawing
     {
         SysIO.FontFamily family;
 
+        // Memory fonts must stay allocated while the collection that uses them is alive.
+        static readonly object equationFontsLock = new object();
+        static SysIOText.PrivateFontCollection equationFonts;
+        static IntPtr equationFontData;
+
         /// <inheritdoc />
         public string Name { get; }
 
@@ -34,13 +39,20 @@ namespace TalviMex.Drawing
             if ("TalviMex Equations" == family)
             {
                 // load font from memory
-                var privateFonts = new SysIOText.PrivateFontCollection();
-                var data = Graphics.GetCustomFont(family);
-                IntPtr ptr = Marshal.AllocCoTaskMem(data.Length);
-                Marshal.Copy(data, 0, ptr, data.Length);
-                privateFonts.AddMemoryFont(ptr, data.Length);
-                Marshal.FreeCoTaskMem(ptr);
-                this.family = privateFonts.Families[0];
+                lock (equationFontsLock)
+                {
+                    if (equationFonts == null)
+                    {
+                        var privateFonts = new SysIOText.PrivateFontCollection();
+                        var data = Graphics.GetCustomFont(family);
+                        IntPtr ptr = Marshal.AllocCoTaskMem(data.Length);
+                        Marshal.Copy(data, 0, ptr, data.Length);
+                        privateFonts.AddMemoryFont(ptr, data.Length);
+                        equationFontData = ptr;
+                        equationFonts = privateFonts;
+                    }
+                    this.family = equationFonts.Families[0];
+                }
             }
             else
             {
