@@ -40,6 +40,18 @@ namespace TalviMex.Drawing
             return (supportedFormats & formatsToCheck) != 0;
         }
 
+        private static bool IsHexDigits(String s)
+        {
+            for (int i = 1; i < s.Length; i++)
+            {
+                if ("0123456789abcdef".IndexOf(s[i]) < 0)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         private static String FormatColorRGB(Color color)
         {
             // Alpha is dropped, so this is only lossless for opaque colours.
@@ -100,10 +112,10 @@ namespace TalviMex.Drawing
                 // through to the failure at the end.
                 if (s.Length == 7)
                 {
-                    if (IsAnyFormatSupported(formats, ColorFormats.RGB))
+                    if (IsAnyFormatSupported(formats, ColorFormats.RGB) && IsHexDigits(s))
                     {
-                        // Convert.ToInt32 with base 16 throws FormatException on non-hex digits,
-                        // so malformed hex raises an error instead of returning false.
+                        // Non-hex digits are rejected before parsing, so malformed hex falls
+                        // through to the failure at the end.
                         int red = Convert.ToInt32(s.Substring(1, 2), 16);
                         int green = Convert.ToInt32(s.Substring(3, 2), 16);
                         int blue = Convert.ToInt32(s.Substring(5, 2), 16);
@@ -113,7 +125,8 @@ namespace TalviMex.Drawing
                 }
                 else if (
                     s.Length == 9 
-                    && IsAnyFormatSupported(formats, ColorFormats.RGBA | ColorFormats.ARGB))
+                    && IsAnyFormatSupported(formats, ColorFormats.RGBA | ColorFormats.ARGB)
+                    && IsHexDigits(s))
                 {
                     // The four pairs are read by position. The names red, green, blue and alpha
                     // fit the RGBA layout.
@@ -364,11 +377,13 @@ namespace TalviMex.Drawing
                     if (br != null)
                     {
                         graphics.FillPath(br, p);
-                        // Bold is imitated by stroking the outline thinly. This casts to
-                        // SolidBrush, so a gradient brush throws InvalidCastException here.
+                        // Bold is imitated by stroking the outline thinly with the same brush.
                         if ((style & FontStyle.Bold) == FontStyle.Bold)
                         {
-                            graphics.DrawPath(new Pen(((SolidBrush)br).Color, 0.1f), p);
+                            using (Pen boldPen = new Pen(br, 0.1f))
+                            {
+                                graphics.DrawPath(boldPen, p);
+                            }
                         }
                     }
                     res.Add(p);
