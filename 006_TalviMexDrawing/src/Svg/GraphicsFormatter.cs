@@ -78,20 +78,20 @@ namespace TalviMex.Drawing.Svg
 			var p4x = center.X;
 			var p4y = center.Y - height;
 
-			var cp11 = new SysIO.PointF((float)(p1x), (float)(p1y - a * height));
-			var cp12 = new SysIO.PointF((float)(p1x - a * width), (float)(p2y));
+			var cp11 = new SysIO.PointF((float)(p1x), (float)(p1y + a * height));
+			var cp12 = new SysIO.PointF((float)(p2x + a * width), (float)(p2y));
 			this.CurveTo(cp11, cp12, new SysIO.PointF((float)p2x, (float)p2y));
 
-			var cp21 = new SysIO.PointF((float)(p2x + a * width), (float)(p2y));
+			var cp21 = new SysIO.PointF((float)(p2x - a * width), (float)(p2y));
 			var cp22 = new SysIO.PointF((float)(p3x), (float)(p3y + a * height));
 			this.CurveTo(cp21, cp22, new SysIO.PointF((float)p3x, (float)p3y));
 
 			var cp31 = new SysIO.PointF((float)(p3x), (float)(p3y - a * height));
-			var cp32 = new SysIO.PointF((float)(p4x + a * width), (float)(p4y));
+			var cp32 = new SysIO.PointF((float)(p4x - a * width), (float)(p4y));
 			this.CurveTo(cp31, cp32, new SysIO.PointF((float)p4x, (float)p4y));
 
-			var cp41 = new SysIO.PointF((float)(p4x - a * width), (float)(p4y));
-			var cp42 = new SysIO.PointF((float)(p1x), (float)(p1y + a * height));
+			var cp41 = new SysIO.PointF((float)(p4x + a * width), (float)(p4y));
+			var cp42 = new SysIO.PointF((float)(p1x), (float)(p1y - a * height));
 			this.CurveTo(cp41, cp42, new SysIO.PointF((float)p1x, (float)p1y));
 		}
 
@@ -104,7 +104,7 @@ namespace TalviMex.Drawing.Svg
 			{
 				if (isLarge)
 				{
-					this.DrawFullEllipse(startPoint, size, angle);
+					this.DrawFullEllipse(new SysIO.PointF(startPoint.X - size.X, startPoint.Y), size, angle);
 				}
 			}
 			else if (IsNearZero(size.X) || IsNearZero(size.Y))
