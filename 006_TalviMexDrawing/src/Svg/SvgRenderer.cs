@@ -104,11 +104,13 @@ namespace TalviMex.Drawing.Svg
         /// </summary>
         private void RenderPath(SvgShape shape)
         {
-            // Path data is handed to the surface as raw text and is not scaled by scaleX or
-            // scaleY, unlike every other shape type.
+            // Path data is handed to the surface as raw text, moved to the target's origin but not
+            // scaled by scaleX or scaleY, unlike every other shape type.
             if (string.IsNullOrEmpty(shape.PathData))
                 return;
 
+            graphics.Save();
+            graphics.Translate(targetBounds.X, targetBounds.Y);
             // Fill
             if (shape.FillColor.HasValue && shape.FillColor.Value.A > 0)
             {
@@ -122,6 +124,7 @@ namespace TalviMex.Drawing.Svg
                 var pen = CreateColorPen(shape.StrokeColor.Value, shape.StrokeWidth, shape.StrokeOpacity, shape.StrokeDashStyle);
                 graphics.DrawSvgPath(pen, shape.PathData);
             }
+            graphics.Restore();
         }
 
         /// <summary>
@@ -129,8 +132,8 @@ namespace TalviMex.Drawing.Svg
         /// </summary>
         private void RenderRect(SvgShape shape)
         {
-            var x = shape.X * scaleX;
-            var y = shape.Y * scaleY;
+            var x = targetBounds.X + shape.X * scaleX;
+            var y = targetBounds.Y + shape.Y * scaleY;
             var width = shape.Width * scaleX;
             var height = shape.Height * scaleY;
             // The corner radius, circle radius and pen width use the smaller scale factor, so
@@ -173,8 +176,8 @@ namespace TalviMex.Drawing.Svg
         /// </summary>
         private void RenderCircle(SvgShape shape)
         {
-            var cx = shape.X * scaleX;
-            var cy = shape.Y * scaleY;
+            var cx = targetBounds.X + shape.X * scaleX;
+            var cy = targetBounds.Y + shape.Y * scaleY;
             // With scale 2 and 0.5 and r 10, the radius becomes 5, so the circle stays round.
             var radius = shape.Radius * System.Math.Min(scaleX, scaleY);
             
@@ -191,8 +194,8 @@ namespace TalviMex.Drawing.Svg
         /// </summary>
         private void RenderEllipse(SvgShape shape)
         {
-            var cx = shape.X * scaleX;
-            var cy = shape.Y * scaleY;
+            var cx = targetBounds.X + shape.X * scaleX;
+            var cy = targetBounds.Y + shape.Y * scaleY;
             var rx = shape.RadiusX * scaleX;
             var ry = shape.RadiusY * scaleY;
             
@@ -229,12 +232,12 @@ namespace TalviMex.Drawing.Svg
         /// </summary>
         private void RenderLine(SvgShape shape)
         {
-            var x1 = shape.X * scaleX;
-            var y1 = shape.Y * scaleY;
+            var x1 = targetBounds.X + shape.X * scaleX;
+            var y1 = targetBounds.Y + shape.Y * scaleY;
             // The parser stores the line end point in Width and Height. Both sides must keep that
             // mapping.
-            var x2 = shape.Width * scaleX; // X2 is stored in Width
-            var y2 = shape.Height * scaleY; // Y2 is stored in Height
+            var x2 = targetBounds.X + shape.Width * scaleX; // X2 is stored in Width
+            var y2 = targetBounds.Y + shape.Height * scaleY; // Y2 is stored in Height
 
             if (shape.StrokeColor.HasValue && shape.StrokeColor.Value.A > 0)
             {
@@ -257,8 +260,8 @@ namespace TalviMex.Drawing.Svg
             for (int i = 0; i < shape.Points.Length; i++)
             {
                 points[i] = new PointF(
-                    shape.Points[i].X * scaleX,
-                    shape.Points[i].Y * scaleY);
+                    targetBounds.X + shape.Points[i].X * scaleX,
+                    targetBounds.Y + shape.Points[i].Y * scaleY);
             }
 
             // Fill (only for polygon)
