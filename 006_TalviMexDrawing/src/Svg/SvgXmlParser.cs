@@ -15,7 +15,7 @@ namespace TalviMex.Drawing.Svg
         private readonly XmlDocument xmlDoc;
         private readonly List<SvgShape> shapes;
         private static readonly Regex RgbaRegex = new Regex(@"rgba?\s*\(\s*(\d+)\s*,\s*(\d+)\s*,\s*(\d+)(?:\s*,\s*([\d.]+))?\s*\)", RegexOptions.Compiled);
-        private static readonly Regex LengthRegex = new Regex(@"^([\d.]+)", RegexOptions.Compiled);
+        private static readonly Regex LengthRegex = new Regex(@"^(-?[\d.]+)", RegexOptions.Compiled);
         private static readonly Regex DashPatternRegex = new Regex(@"\d", RegexOptions.Compiled);
 
         /// <summary>
@@ -340,8 +340,8 @@ namespace TalviMex.Drawing.Svg
                 return defaultValue;
 
             value = value.Trim();
-            // Only the leading digits and dots are read, so "12.5px" gives 12.5 and "-3" falls
-            // back to the default.
+            // Only an optional leading minus sign followed by digits and dots is read, so "12.5px"
+            // gives 12.5 and "-3" gives -3.
             var m = LengthRegex.Match(value);
             if (m.Success && float.TryParse(m.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float result))
             {
