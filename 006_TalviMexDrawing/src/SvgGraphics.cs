@@ -172,8 +172,8 @@ namespace TalviMex.Drawing
         {
             writer.WriteStartElement(name);
             
-            // The stack is empty at top level, where there is no clip.
-            if (clipPathStack.Count > 0)
+            // The stack is empty at top level, where there is no clip; an entry of 0 also means no clip.
+            if (clipPathStack.Count > 0 && clipPathStack.Peek() != 0)
                 writer.WriteAttributeString("clip-path", String.Format("url(#cp{0}_{1})", clipPathStack.Peek(), uid));
 
             // Order is translate, scale, rotate, because that is how the entries are applied.
@@ -203,7 +203,7 @@ namespace TalviMex.Drawing
                         rotate.ToString(CultureInfo.InvariantCulture)));
             }
             if (transform.Count > 0)
-                writer.WriteAttributeString("transform", String.Join("; ", transform.ToArray()));
+                writer.WriteAttributeString("transform", String.Join(" ", transform.ToArray()));
         }
 
         /// <summary>
@@ -663,8 +663,8 @@ namespace TalviMex.Drawing
         }
 
         /// <summary>
-        /// Each save gets a new clip id, even without a clip rect. Transforms are copied forward,
-        /// so later changes are undone by Restore.
+        /// Pushes a new clip id, which Save replaces with the enclosing one. Transforms are copied
+        /// forward, so later changes are undone by Restore.
         /// </summary>
         private void SaveState(RectangleF bounds)
         {
@@ -679,12 +679,14 @@ namespace TalviMex.Drawing
         }
 
         /// <summary>
-        /// Assigns a clip id with no clipPath definition, so elements drawn before Restore refer to
-        /// an id that is not defined.
+        /// Keeps the enclosing clip, if any, so elements drawn before Restore refer only to a
+        /// defined clipPath.
         /// </summary>
         public void Save()
         {
-            SaveState(ClipBounds);
+            SaveState(boundsStack.Peek());
+            clipPathStack.Pop();
+            clipPathStack.Push(clipPathStack.Count > 0 ? clipPathStack.Peek() : 0);
         }
 
         /// <summary>
