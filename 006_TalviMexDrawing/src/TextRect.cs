@@ -112,7 +112,7 @@ namespace TalviMex.Drawing
                         }
 
                         // check if we are gone beyond height and don't add then
-                        if (textHeight + h > maxHeight)
+                        if (textHeight + h > maxHeight || this.lines >= MAX_LINES)
                         {
                             wasCut = true;
                         }
@@ -120,7 +120,6 @@ namespace TalviMex.Drawing
                         {
                             starts[lines] = istart;
                             stops[lines] = istop - adj;
-                            // This stores into index lines before checking the count.
                             if (++this.lines > MAX_LINES)
                             {
                                 wasCut = true;
