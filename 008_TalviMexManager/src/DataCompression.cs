@@ -110,15 +110,16 @@ namespace TalviMex.Manager
 				c = inRenamed.ReadByte();
 				while (c != -1)
 				{
-					// The dictionary key is the current code followed by the next byte. New codes
-					// stop at 4096, the 12-bit limit.
-					int key = (curcode << 8) + c;
+					// The dictionary key is the current code plus one, which keeps it apart from the
+					// single-byte keys, followed by the next byte. New codes stop at 4096, the 12-bit
+					// limit.
+					int key = ((curcode + 1) << 8) + c;
 					if (!codetab.ContainsKey(key))
 					{
 						Output(curcode);
 						if (nextcode < 4096)
 						{
-							SupportClass.PutElement(codetab, (curcode << 8) + c, nextcode++);
+							SupportClass.PutElement(codetab, key, nextcode++);
 						}
 						curcode = c;
 					}
