@@ -34,9 +34,8 @@ namespace TalviMex.Manager
         /// <summary>
         /// Computed lazily as page size minus margins. For a 827x1169 page with the default margins
         /// (39, 39, 49, 49) this gives 749x1071, assuming the constructor order is left, right,
-        /// top, bottom. The cache is cleared only by the Size setter, so replacing Margins
-        /// afterwards leaves a stale value. A zero-sized result also counts as empty and is
-        /// recomputed on each read.
+        /// top, bottom. The cache is cleared by the Size and Margins setters. A zero-sized result
+        /// also counts as empty and is recomputed on each read.
         /// </summary>
         public Size CanvasSize
         {
@@ -48,7 +47,16 @@ namespace TalviMex.Manager
             }
         }
 
-        public PageMargins Margins { get; set; }
+        private PageMargins margins;
+        public PageMargins Margins
+        {
+            get { return this.margins; }
+            set
+            {
+                this.margins = value;
+                this.canvasSize = Size.Empty;
+            }
+        }
 
         public RunningTitle Header { get; set; }
         public RunningTitle Footer { get; set; }
