@@ -41,9 +41,9 @@ namespace TalviMex.Manager
         {
             if (pageNum > -1)
             {
-                // Dictionary Add throws if this page already has an entry, so setting a page's
-                // background twice fails rather than replacing it.
-                Pages.Add(pageNum, new PageOptions(size, fullPage, bmp));
+                // The indexer replaces any entry this page already has, so setting a page's
+                // background twice replaces it.
+                Pages[pageNum] = new PageOptions(size, fullPage, bmp);
             }
             else
             {
