@@ -71,12 +71,17 @@ namespace TalviMex.Manager
 		}
 
 		/// <summary>
-		/// The hash is per reference while equality is by value, so equal terms can land in
-		/// different hash buckets.
+		/// The hash is computed from Text, Type and ArgsCount, matching value equality.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = Text == null ? 0 : Text.GetHashCode();
+				hash = (hash * 397) ^ Type.GetHashCode();
+				hash = (hash * 397) ^ ArgsCount;
+				return hash;
+			}
 		}
 
 		public override string ToString()
