@@ -57,10 +57,13 @@ namespace TalviMex.Manager
 
 		public ThreadSafeImageContainer(ThreadSafeImageContainer options)
 		{
-			// Both bitmaps are shared with the source, not cloned. The new container has its own
-			// lock.
-			this.originalImage = options.originalImage;
-			this.optimizedImage = options.optimizedImage;
+			// Both bitmaps are shared with the source, not cloned, and read together under its lock.
+			// The new container has its own lock.
+			lock (options.imageLock)
+			{
+				this.originalImage = options.originalImage;
+				this.optimizedImage = options.optimizedImage;
+			}
 		}
 
 		//! @fn void SetImage(IBitmap bmp)
@@ -68,10 +71,13 @@ namespace TalviMex.Manager
 		/// @param bmp Изображение, которое будет сэтится.
 		public void SetImage(IBitmap bmp)
 		{
-			originalImage = bmp;
 			if (bmp == null)
 			{
-				optimizedImage = bmp;
+				lock (imageLock)
+				{
+					originalImage = bmp;
+					optimizedImage = bmp;
+				}
 				return;
 			}
 
@@ -98,10 +104,16 @@ namespace TalviMex.Manager
 				}
 			}
 			// Only scales down. A small image serves both screen and export.
+			IBitmap optimized;
 			if (width < bmp.Width || height < bmp.Height)
-				optimizedImage = resizeImage(bmp, width, height);
+				optimized = resizeImage(bmp, width, height);
 			else
-				optimizedImage = bmp;
+				optimized = bmp;
+			lock (imageLock)
+			{
+				originalImage = bmp;
+				optimizedImage = optimized;
+			}
 		}
 
 		static IBitmap resizeImage(IBitmap image, int new_width, int new_height)
