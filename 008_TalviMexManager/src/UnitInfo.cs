@@ -55,7 +55,7 @@ namespace TalviMex.Manager
 			{
 				if (factorLen > 0 || connLen > 0)
 				{
-					if (this.connection.Length == 1 && this.connection[0].Text == "1")
+					if (connLen == 0)
 						ent = Entry.Create(this.factor);
 					else
 						ent = new Entry("*", TermType.Operator, new [] {
