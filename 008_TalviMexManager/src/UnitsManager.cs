@@ -878,6 +878,7 @@ namespace TalviMex.Manager {
 
 				string defaultDescription = GetCurrentTranslation(sessionProfile, entry.Attributes);
 				Unit mainUnit = null;
+				UnitProperty entryProperties = unitProperties;
 
 				if (entry.Name == "add") {
 					id = entry.Attributes["id"] != null ? entry.Attributes["id"].Value : "0";
@@ -889,14 +890,14 @@ namespace TalviMex.Manager {
 					string connection = entry.Attributes["connection"] != null ? entry.Attributes["connection"].Value : string.Empty;
 
 					if (unitProperties == null || !string.IsNullOrEmpty(connection) || !string.IsNullOrEmpty(baseUnit)) {
-						unitProperties = new UnitProperty(string.Empty, new UnitDimension(sessionProfile, 0, baseUnit, connection, string.Empty));
+						entryProperties = new UnitProperty(string.Empty, new UnitDimension(sessionProfile, 0, baseUnit, connection, string.Empty));
 					}
 
 					if (entry.Attributes["value"] != null) {
 						initrel = entry.Attributes["value"].Value;
-						// An entry with a value attribute becomes a self-defined unit and skips
-						// synonyms and prefixes.
-						TryAddToUnits(sessionProfile, units, null, initrel, unitProperties, int.Parse(id), defaultDescription, initrel, system, initrel);
+						// An entry with a value attribute becomes a self-defined unit named by its
+						// value, with that as its only (ENG) name, and skips synonyms and prefixes.
+						TryAddToUnits(sessionProfile, units, null, initrel, entryProperties, int.Parse(id), defaultDescription, initrel, system, initrel).AddSynonym(initrel, "ENG");
 						continue;
 					}
 				} else if (entry.Name == "override") {
@@ -925,21 +926,23 @@ namespace TalviMex.Manager {
 							factor = units[i].InitFactor;
 							offset = units[i].InitOffset;
 							exp = units[i].InitExp;
-							units[i].PrepareToBeOverriden(extensionFileName);
-							units.RemoveAt(i);
+							mainUnit.PrepareToBeOverriden(extensionFileName);
+							units[i].PrefixedUnits.RemoveAt(j);
 							break;
 						}
 						if (mainUnit != null)
 							break;
 					}
 					if (mainUnit == null) throw new Exception("No unit found to override.");
+					if (entryProperties == null)
+						entryProperties = new UnitProperty(string.Empty, mainUnit.Dimension);
 				}
 
 
 				foreach (XmlNode synonym in entry.SelectNodes("ns:synonym", nsManager)) {
 					var prefix = synonym.Attributes["prefix"] != null ? synonym.Attributes["prefix"].Value : string.Empty;
 					StartHandlingUnit(sessionProfile, units, mainUnit, synonym.Attributes, prefix, factor, id, defaultDescription,
-							exp, offset, unitProperties, system, (defaultUnitDefinition, name, lang) => {
+							exp, offset, entryProperties, system, (defaultUnitDefinition, name, lang) => {
 								if (exts.ContainsKey(lang)) {
 									if (exts[lang].ContainsKey(name)) {
 										foreach (UnitExtension ext in exts[lang][name]) {
@@ -967,7 +970,7 @@ namespace TalviMex.Manager {
 												// with factor "1" and exp 3 gives name "km" and
 												// Factor "{10^3}".
 												derivedUnit = new DerivedUnit(sessionProfile, ext.Id, ext.Description, ext.DefaultName + name, factor, exp, "0",
-									unitProperties.Dimension, prefixes[lang][ext.DefaultName], defaultUnitDefinition.Description);
+									entryProperties.Dimension, prefixes[lang][ext.DefaultName], defaultUnitDefinition.Description);
 												defaultUnitDefinition.PrefixedUnits.Add(derivedUnit);
 											}
 											derivedUnit.AddSynonym(pref.Name + name, lang);

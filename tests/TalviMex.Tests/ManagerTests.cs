@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using TalviMex.Manager;
 using Xunit;
 
@@ -24,6 +26,30 @@ namespace TalviMex.Tests
 			Assert.True(UnitsManager.TryGetUnit(TestSession.Profile, "'km", out unit, true));
 			Assert.Equal("'km", unit.Text);
 			Assert.False(UnitsManager.TryGetUnit(TestSession.Profile, "'nosuchunit", out unit, true));
+		}
+
+		[Fact]
+		public void AnExtensionOverridingAPrefixedUnitKeepsItsBaseUnit()
+		{
+			var profile = TestSession.Profile;
+			string extension = Path.Combine(Path.GetTempPath(), "PrefixedOverride.xml");
+			File.WriteAllText(extension, "<entries xmlns=\"http://talvimex.info/schemas/entries/1.0\"><units><property dimension=\"730\">" +
+				"<override name=\"km\"><synonym name=\"km\" /></override></property></units></entries>");
+			var paths = SessionsManager.Current.GetFiles(FileTypes.Entries, FileOrigins.BuiltIn);
+			paths.Add(extension);
+			try
+			{
+				// As the profile loads its units, with the extension file after the built-in ones.
+				typeof(SessionProfile).GetProperty("CurrentUnits").SetValue(profile, new UnitsSet());
+				typeof(UnitsManager).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { SessionsManager.Current, profile, paths });
+				UnitInfo unit;
+				Assert.True(UnitsManager.TryGetUnit(profile, "'km", out unit, false));
+				Assert.True(UnitsManager.TryGetUnit(profile, "'cm", out unit, false));
+			}
+			finally
+			{
+				typeof(SessionProfile).GetMethod("LoadUnits", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(profile, new object[] { profile.CurrentUnitsLanguage });
+			}
 		}
 
 		[Fact]
