@@ -386,7 +386,7 @@ namespace TalviMex.Math.Numeric
             else
             {
                 bool numeric = false;
-                TFraction result;
+                TFraction result, ret = null;
                 if (fractionType != FractionsType.Decimal)
                 {
                     // Below a length limit for both parts, the stored fraction is printed as is,
@@ -398,7 +398,7 @@ namespace TalviMex.Math.Numeric
                     // re-derives a fraction, so that a value which is a short fraction once its
                     // float noise is gone (0.333333333333333 rounds to 1/3) still prints as a
                     // fraction.
-                    TFraction ret = new TFraction(System.Math.Round(this.ToDouble(), decimalPlaces <= 13 ? decimalPlaces + 2 : 15));
+                    ret = new TFraction(System.Math.Round(this.ToDouble(), decimalPlaces <= 13 ? decimalPlaces + 2 : 15));
                     if (ret.num.D.ToString().Length < decimalPlaces || ret.den.D.ToString().Length < decimalPlaces)
                         numeric = true;
                 }
@@ -411,7 +411,7 @@ namespace TalviMex.Math.Numeric
                     if (fractionType == FractionsType.Fraction)
                         result = this;
                     else
-                        result = new TFraction(System.Math.Round(this.ToDouble(), decimalPlaces));
+                        result = ret;
                     // A denominator of 1 after rounding prints as a plain integer rather than as
                     // {n}/{1}.
                     if (result.den == 1d)
