@@ -20,6 +20,18 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void ReciprocalOfInfinityAddsNothing()
+		{
+			Assert.Equal("x", Simplify("x+1/∞"));
+		}
+
+		[Fact]
+		public void OddPowerOfMinusIKeepsTheBaseSign()
+		{
+			Assert.Equal("i", Simplify("(-i)^3"));
+		}
+
+		[Fact]
 		public void DerivativeOfASquare()
 		{
 			var derivative = Expression.DifferentiateEx(Converter.ToMItem("x^2"), Converter.ToMItem("x"), new ActionContext(null));

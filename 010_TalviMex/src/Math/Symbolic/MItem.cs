@@ -183,15 +183,15 @@ namespace TalviMex.Math.Symbolic
 				if ( !c1.Inverse )
 					return new MItem ( new MItem [ 0 ], "∞", null, TermType.Operand, c1.Negative, false );
 
-				// The reciprocal of infinity is treated as zero, so the result is zero.
-				return Constants.Zero;
+				// The reciprocal of infinity is treated as zero, so the result is the other operand.
+				return new MItem ( c2 );
 			}
 			else if ( c2.Text == "∞" && c2.Type == TermType.Operand )
             {
 				if ( !c2.Inverse )
 					return new MItem ( new MItem [ 0 ], "∞", null, TermType.Operand, c2.Negative, false );
 
-				return Constants.Zero;
+				return new MItem ( c1 );
 			}
 
 			// Checked before the zero tests so that x + (-x) gives zero straight away.
@@ -502,7 +502,8 @@ namespace TalviMex.Math.Symbolic
 
 		/// <summary>
 		/// Division is multiplication by a copy of c2 with its reciprocal flag flipped. The
-		/// shortcuts come first: ÷1 keeps c1 with c2's sign, 0÷x gives 0, and x÷x gives 1.
+		/// shortcuts come first: ÷1 keeps c1 with c2's sign, 0÷x gives 0 (0÷0 throws), and x÷x
+		/// gives 1.
 		/// </summary>
 		public static MItem operator / ( MItem c1, MItem c2 )
 		{
@@ -515,6 +516,8 @@ namespace TalviMex.Math.Symbolic
 			}
             if ( c1.Value == 0 )
             {
+				if ( c2.Value == 0 && !c2.Inverse )
+					throw new GeneralException ( Errors.UndefinedCalculation );
 				return Constants.ZeroCopy;
 			}
 			if ( c1.MathEqual ( c2 ) )
@@ -586,7 +589,7 @@ namespace TalviMex.Math.Symbolic
 			if ( c1 == Constants.Zero )
 				return Constants.ZeroCopy;
 			if ( c2 == Constants.One )
-				return c1;
+				return new MItem ( c1 );
 			// A negative exponent becomes the reciprocal of the power with a positive exponent,
 			// e.g. x^-2 = 1/x^2.
 			if ( c2.Negative )
@@ -595,7 +598,7 @@ namespace TalviMex.Math.Symbolic
 			if ( c1.IsDouble () && c2.IsDouble () )
             {
 				double d = System.Math.Pow ( c1.ToDouble (), c2.ToDouble () );
-				if ( !double.IsInfinity ( d ) )
+				if ( !double.IsInfinity ( d ) && !double.IsNaN ( d ) )
 					return new MItem ( d );
 			}
 			else if ( c1.GetItemWithOptions ( false, true ).IsDouble () && c2.IsDouble () )
@@ -623,7 +626,7 @@ namespace TalviMex.Math.Symbolic
                         return ( MItem ) ( -1 );
 					}
 
-                    return new MItem ( new MItem [ 0 ], "i", null, TermType.Operand, ( ( d + 1 ) / 2 % 2 ) == 0, false );
+                    return new MItem ( new MItem [ 0 ], "i", null, TermType.Operand, ( ( ( d + 1 ) / 2 % 2 ) == 0 ) != ( c1.Negative != c1.Inverse ), false );
 				}
 			}
 			else if ( c1.Text == "^" && !c1.Negative )
@@ -720,9 +723,9 @@ namespace TalviMex.Math.Symbolic
 				result.Inverse = !result.Inverse;
 			}
 
-			// A negative base with a numeric exponent has its sign removed, and the result is
+			// A negative base with an integer exponent has its sign removed, and the result is
 			// negative only for an odd exponent, e.g. (-x)^3 gives -(x^3).
-			if ( c1.Negative && c2.IsDouble () )
+			if ( c1.Negative && c2.IsDouble () && c2.ToDouble () % 1 == 0 )
             {
 				result [ 0 ].Negative = false;
                 if ( c2.ToDouble () % 2 != 0 )
