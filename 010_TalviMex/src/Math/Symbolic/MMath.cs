@@ -481,6 +481,7 @@ namespace TalviMex.Math.Symbolic
             {
                 bool stop;
                 bool simp = false;
+                bool negate = false;
                 List<MItem[]> elem = new List<MItem[]>(item.Items.Length);
                 foreach (var term in item.Items)
                 {
@@ -496,8 +497,8 @@ namespace TalviMex.Math.Symbolic
                             il = term[0];
 
                         el = term[1];
-                        // A negated power keeps its sign by negating the base it is stored under.
-                        if (term.Negative) il = -il;
+                        // A negated power keeps its sign apart from the base, so the exponent cannot absorb it.
+                        if (term.Negative) negate = !negate;
 
                         if (term[0].Inverse ^ term.Inverse)
                             el = -el;
@@ -539,20 +540,20 @@ namespace TalviMex.Math.Symbolic
                     if (final.Count == 0)
                     {
                         value = Constants.OneCopy;
-                        if (item.Negative) value = -value;
+                        if (item.Negative ^ negate) value = -value;
                         if (item.Inverse) value = Constants.One / value;
                         return value;
                     }
                     else if (final.Count == 1)
                     {
                         value = final[0];
-                        if (item.Negative) value = -value;
+                        if (item.Negative ^ negate) value = -value;
                         if (item.Inverse) value = Constants.One / value;
                         return value;
                     }
                     else
                     {
-                        value = MItem.Create(final.ToArray(), item.Text, item.Value, item.Type, item.Negative, item.Inverse);
+                        value = MItem.Create(final.ToArray(), item.Text, item.Value, item.Type, item.Negative ^ negate, item.Inverse);
                         // Rebuilding the product may leave numeric factors, so they are merged
                         // again into one coefficient.
                         value = NumberSimplifierAfter(value);
