@@ -90,6 +90,11 @@ namespace TalviMex.UI.AndroidApp
             
 			this.hiddenInput.KeyPress += (sender, e) =>
 			{
+				// The command keys below are consumed; every other key goes on to the text field,
+				// which types its character, or, for Back, on to the activity.
+				e.Handled = e.KeyCode == Android.Views.Keycode.Del || e.KeyCode == Android.Views.Keycode.Enter
+					|| e.KeyCode == Android.Views.Keycode.DpadLeft || e.KeyCode == Android.Views.Keycode.DpadRight
+					|| e.KeyCode == Android.Views.Keycode.DpadUp || e.KeyCode == Android.Views.Keycode.DpadDown;
 				// Only key-down is forwarded; otherwise each press would reach the editor twice,
 				// once for down and once for up.
 				if (e.Event.Action != KeyEventActions.Down)
@@ -205,10 +210,10 @@ namespace TalviMex.UI.AndroidApp
             this.RequestFocus();
 
             var imm = Context.GetSystemService(Context.InputMethodService) as InputMethodManager;
-            imm.ShowSoftInput(this, Android.Views.InputMethods.ShowFlags.Forced);
-            // Toggle follows the show request so the keyboard appears even when ShowSoftInput
-            // alone has no effect.
-            imm.ToggleSoftInput(Android.Views.InputMethods.ShowFlags.Forced, Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
+            // Toggle is used only when the show request fails, so the keyboard appears even when
+            // ShowSoftInput alone has no effect.
+            if (!imm.ShowSoftInput(this, Android.Views.InputMethods.ShowFlags.Forced))
+                imm.ToggleSoftInput(Android.Views.InputMethods.ShowFlags.Forced, Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
         }
 
 		public void HideKeyboard()
@@ -259,7 +264,7 @@ namespace TalviMex.UI.AndroidApp
 
             public override bool OnScale(ScaleGestureDetector detector)
             {
-                var location = this.view.GetLocation(detector.FocusX, detector.FocusY);
+                var location = new PointF(detector.FocusX, detector.FocusY);
 
                 if (this.view.OnZoomEvent != null)
                     this.view.OnZoomEvent(detector.ScaleFactor, location.X, location.Y, new SizeF(this.view.Width, this.view.Height), false);
