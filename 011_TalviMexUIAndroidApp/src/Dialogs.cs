@@ -25,6 +25,10 @@ namespace TalviMex.UI.AndroidApp
 	{
 		private InteractiveWorksheet worksheet;
 		
+		public AboutDialog()
+		{
+		}
+
 		public AboutDialog(InteractiveWorksheet worksheet)
 		{
 			this.worksheet = worksheet;
@@ -32,6 +36,12 @@ namespace TalviMex.UI.AndroidApp
 
 		public override Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
+			// A dialog recreated by the system has no worksheet, so it closes itself.
+			if (worksheet == null)
+			{
+				Dismiss();
+				return base.OnCreateDialog(savedInstanceState);
+			}
 			// The package's version name is shown in the about text.
 			String version = Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Application.Context.ApplicationContext.PackageName, 0).VersionName;
 			string text = worksheet.GetAboutText(version.ToString());

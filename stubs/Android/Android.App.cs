@@ -234,6 +234,12 @@ namespace Android.App
 			Dialog.Show();
 			return id;
 		}
+
+		public void Dismiss()
+		{
+			Dialog?.Dismiss();
+			Activity.FragmentManager.BeginTransaction().Remove(this).Commit();
+		}
 	}
 
 	public class FragmentManager : Java.Lang.Object
