@@ -32,6 +32,10 @@ namespace TalviMex.UI.CLI.Input
             // Example: value "Username=bob;Server=x" gives "x" for Server and "bob" for Username.
             // "Username=;" gives an empty string, not valueIfMissing.
             var ixSta = value.IndexOf(namePrefix);
+            while(ixSta > 0 && value[ixSta - 1] != ';')
+            {
+                ixSta = value.IndexOf(namePrefix, ixSta + 1);
+            }
             if(ixSta < 0)
             {
                 return valueIfMissing;
