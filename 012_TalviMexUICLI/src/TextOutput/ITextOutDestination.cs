@@ -1,8 +1,8 @@
 namespace TalviMex.UI.CLI.TextOutput
 {
 	/// <summary>
-	/// Output target; text reaches it only from sections it accepts, and Rewrite is used only when
-	/// DoesRewrite is true.
+	/// Output target; text reaches it only from sections it accepts, and Rewrite overwrites the line
+	/// only when DoesRewrite is true, otherwise it appends.
 	/// </summary>
 	public interface ITextOutDestination
 	{

@@ -153,7 +153,8 @@ namespace TalviMex.UI.CLI.TextOutput
             text = currentSection.PrepareToRewrite(text, out linePrefix, out isNewLine);
 
             foreach(var dest in this.destinations)
-                dest.Rewrite(currentSection, isNewLine, linePrefix, text);
+                if(dest.IsTextAcceptedFrom(currentSection))
+                    dest.Rewrite(currentSection, isNewLine, linePrefix, text);
         }
 
         ITextOutFlow ITextOutFlow.BeginSection(TextOutFlags addFlags, TextOutFlags removeFlags, int indent, int hangingIndent, string prefix)
