@@ -47,7 +47,8 @@ namespace TalviMex.UI.CLI.TextOutput
 
         public override void AppendLine(ITextOutSection section, string prefix, string text)
         {
-            this.sb.Append(prefix).AppendLine(text);
+            this.sb.Append(prefix).Append(text);
+            this.CompleteLine(section);
         }
 
         public override void CompleteLine(ITextOutSection section)
