@@ -30,8 +30,8 @@ namespace TalviMex.UI.Service.Api.Messages
 
 		public override object Clone()
 		{
-			// Returns a default instance. ExitCode and ResultData are not copied.
-			return new MsgSilentRunResponse();
+			// Returns a copy carrying ExitCode and ResultData.
+			return new MsgSilentRunResponse { ExitCode = ExitCode, ResultData = ResultData };
 		}
 
 		protected override void ReadBodyField(string name, string value)
