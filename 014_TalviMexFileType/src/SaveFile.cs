@@ -224,6 +224,7 @@ namespace TalviMexFileType
 				tempPoint = context.RegionsBounds.Location;
 
 			FileParsingContext parsingContext = new FileParsingContext(context.SessionProfile);
+			parsingContext.ErrorOccured += (parsing, message) => context.RaiseError(message);
 			foreach (RegionsEnumerator regions in manager.GetAllEnumerators())
 			{
 				// Range saves write only content regions; header and footer regions are skipped.
@@ -534,8 +535,8 @@ namespace TalviMexFileType
 		}
 
 		/// <summary>
-		/// Exceptions from a region's serialisation are swallowed, so a failing region still leaves
-		/// its surrounding elements balanced but may lack content.
+		/// Exceptions from a region's serialisation are reported through the file context and the
+		/// save goes on, so a failing region leaves its surrounding elements balanced but lacks content.
 		/// </summary>
 		private void RegionToXml(RegionBase region, XmlWriter writer, PropertiesWriter properties, FileParsingContext parsingContext)
 		{
@@ -543,8 +544,10 @@ namespace TalviMexFileType
 			{
 				region.ToXml(new StorageWriter(properties, writer), parsingContext);
 			}
-			catch
-			{ }
+			catch (Exception e)
+			{
+				parsingContext.RaiseError(e.Message);
+			}
 		}
 
 		private void MakeEvaluableDescription(RegionEvaluable region, XmlWriter writer, FileParsingContext parsingContext)
