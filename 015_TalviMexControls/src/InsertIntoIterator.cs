@@ -196,7 +196,8 @@ namespace TalviMex.Controls
             string[] parts = xmlTag.GetTextParts();  // get text parts of a tag and insert new character
 
             // just insert text and stop iterating
-            if (insert.Value == " " && parts.Length > 0)
+            if (this.textRegion.AutoLists && xmlTag.Parent.Name == "p" && xmlTag.Parent.Count == 1
+                && insert.Value == " " && parts.Length > 0)
             {
                 foreach (var entry in listTypes)
                 {
