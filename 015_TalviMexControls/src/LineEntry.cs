@@ -130,7 +130,7 @@ namespace TalviMex.Controls {
             if (entries.Count == 0) {
                 // With no entries the height would stay zero, so an empty line takes its size from
                 // the default height.
-                float entryHeight = defHeight * FontMeta.LineHeight;
+                float entryHeight = defHeight;
                 UpdateSize(WordType.Basic, entryHeight, FontMeta.Font.Height,
                     entryHeight / 2, FontMeta.Metrics.CellAscent, FontMeta.LineHeight);
             }
