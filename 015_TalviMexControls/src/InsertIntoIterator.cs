@@ -382,9 +382,8 @@ namespace TalviMex.Controls
                 string value = entry.Value;
                 if ("padding-left".Equals(entry.Key))
                 {
-                    // Expects a value ending in "px": "10px" becomes "40px". Other formats make
-                    // the parse throw.
-                    value = (float.Parse(value.Remove(value.Length - 2), NumberFormatInfo.InvariantInfo) + 30)
+                    // "10px" or "10" becomes "40px".
+                    value = (float.Parse(value.EndsWith("px") ? value.Remove(value.Length - 2) : value, NumberFormatInfo.InvariantInfo) + 30)
                         .ToString(NumberFormatInfo.InvariantInfo) + "px";
                 }
 

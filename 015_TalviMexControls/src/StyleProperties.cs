@@ -61,8 +61,12 @@ namespace TalviMex.Controls {
         }
 
         public float GetSingle(string name, float defaultValue) {
-            if (properties.TryGetValue(name, out string val))
-                return float.Parse(val.Substring(0, val.Length - 2), CultureInfo.InvariantCulture);
+            if (properties.TryGetValue(name, out string val)) {
+                int end = val.Length;
+                while (end > 0 && (char.IsLetter(val[end - 1]) || val[end - 1] == '%'))
+                    end--;
+                return float.Parse(val.Substring(0, end).Trim(), CultureInfo.InvariantCulture);
+            }
             return defaultValue;
         }
 
