@@ -228,8 +228,8 @@ namespace TalviMex.Controls
                                 styling += string.Format("{0}: {1}; ", "font-family", font_name);
                             // Only values that differ from the session defaults become inline
                             // styles.
-                            if (this.fontHeight != base.SessionProfile.Drawing.FontSize)
-                                styling += string.Format("{0}: {1}px; ", "font-size", this.fontHeight);
+                            if (this.initFontHeight != base.SessionProfile.Drawing.FontSize)
+                                styling += string.Format("{0}: {1}px; ", "font-size", this.initFontHeight);
                             if (!this.TextColor.IsEmpty)
                                 if (this.TextColor.ToArgb() != TalviMexColors.RegularText.ToArgb())
                                     styling += string.Format("{0}: {1}; ", "color", Graphics.ColorToWebColor(this.TextColor));
@@ -237,8 +237,9 @@ namespace TalviMex.Controls
                                 if (this.BackColor.ToArgb() != TalviMexColors.Background.ToArgb())
                                     styling += string.Format("{0}: {1}; ", "background-color", Graphics.ColorToWebColor(this.BackColor));
                         }
+                        styling += styleToAppend;
                         if (!string.IsNullOrEmpty(href))
-                            xml = string.Format("<{2} {3}=\"{0}\">{1}</{2}>", href, xml, "a", "href");
+                            xml = string.Format("<{2} {3}=\"{0}\">{1}</{2}>", System.Security.SecurityElement.Escape(href), xml, "a", "href");
                         if (!string.IsNullOrEmpty(styling))
                             xml = string.Format("<{2} {3}=\"{0}\">{1}</{2}>", styling.Trim(), xml, "p", "style");
                         else
@@ -402,6 +403,8 @@ namespace TalviMex.Controls
                     currentCursorPosition--;
                     this.SelectionRange[0] = currentCursorPosition;
                 }
+                if (this.SelectionRange[0] == -1)
+                    this.SelectionRange[0] = currentCursorPosition;
                 while (this.SelectionRange[0] > 0)
                 {
                     if (!value.IsLetterOrDigit(this.SelectionRange[0] - 1))

@@ -61,8 +61,9 @@ namespace TalviMex.Tests
 		/// <summary>
 		/// Reads an element written by WriteXml into the region, as the file reader does: it hands
 		/// the region the inner elements without their namespace, then shows the read translation.
+		/// A version sets the file's format version, as the file's assembly entry does.
 		/// </summary>
-		internal static void ReadXml(RegionBase region, string xml)
+		internal static void ReadXml(RegionBase region, string xml, System.Version version = null)
 		{
 			using (var reader = XmlReader.Create(new StringReader(xml)))
 			{
@@ -71,7 +72,10 @@ namespace TalviMex.Tests
 				reader.MoveToElement();
 				string tag = reader.LocalName;
 				var inner = new StringBuilder(reader.ReadInnerXml().Replace(" xmlns=\"" + Ns + "\"", ""));
-				region.FromXml(new StorageReader(properties, tag, inner), new FileParsingContext(region.SessionProfile));
+				var parsingContext = new FileParsingContext(region.SessionProfile);
+				if (version != null)
+					parsingContext.Version = version;
+				region.FromXml(new StorageReader(properties, tag, inner), parsingContext);
 				if (region is RegionTranslatable)
 					((RegionTranslatable)region).SetCurrentValue();
 			}
@@ -257,6 +261,19 @@ namespace TalviMex.Tests
 			text.OnCommandSend("HOME");
 			worksheet.Insert("Please ");
 			Assert.Contains("href=\"doc.sm\"", WriteXml(text, "text"));
+		}
+
+		[Fact]
+		public void ALegacyParagraphIsLaidOutWithItsSpacingAlignmentAndLink()
+		{
+			var worksheet = NewWorksheet();
+			var text = new TextRegion(TestSession.Profile);
+			ReadXml(text, "<text xmlns='" + Ns + "' interval='3' alignment='2'><p href=\"a.sm?x=1&amp;y=2\">see</p></text>", new System.Version(0, 99));
+			worksheet.CreateRegions(new RegionBase[] { text }, false, LocationCorrectionMode.PreserveOriginal);
+			text.PrePainter();
+			string xml = WriteXml(text, "text");
+			Assert.Contains("line-height: 1.5em; text-align: center;", xml);
+			Assert.Contains("<a href=\"a.sm?x=1&amp;y=2\">see</a>", xml);
 		}
 
 		[Fact]
