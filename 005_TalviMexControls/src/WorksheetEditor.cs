@@ -1447,13 +1447,13 @@ namespace TalviMex.Controls
 				return;
 			RegionBase region = worksheet.CurrentRegion;
 			bool check = true;
-			if (selectedRegions.Count == 0)
+			if (selectedRegions.Count == 0 && e.Button == MouseInputButtons.LeftKey)
 			{
 				if (worksheet.Status.Contains(DocumentStatusValue.ReadOnly) ||
 					GlobalProfile.IsCtrlKeyPressed)
 				{
-					// A read-only or Ctrl click follows the region's link; when a new file was
-					// opened, the click goes no further.
+					// A read-only or Ctrl left click follows the region's link; when a new file
+					// was opened, the click goes no further.
 					check = !LinkOpener(region.Link);
 				}
 			}

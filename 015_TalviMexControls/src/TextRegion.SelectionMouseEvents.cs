@@ -159,9 +159,9 @@ namespace TalviMex.Controls
                 sizeChanging = false;
             }
 
-            // Links open only in read-only mode; the app scheme goes to the custom handler when
-            // one is set.
-            if (readOnly && !string.IsNullOrEmpty(this.Link))
+            // Links open only in read-only mode, on a left click that selected nothing; the app
+            // scheme goes to the custom handler when one is set.
+            if (readOnly && !string.IsNullOrEmpty(this.Link) && e.Button == MouseInputButtons.LeftKey && this.SelectionRange[0] == this.SelectionRange[1])
             {
                 Uri uri;
                 if (Uri.TryCreate(this.Link, UriKind.Absolute, out uri))
