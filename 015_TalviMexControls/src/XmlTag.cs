@@ -92,11 +92,18 @@ namespace TalviMex.Controls {
         }
 
         public void AddChild(XmlTag xmlTag) {
+            if (xmlTag.Parent == this)
+                RemoveChild(xmlTag);
             PrepareChildBeforeAdd(xmlTag, Count);
             this.children.Add(xmlTag);
         }
 
         public void InsertChild(int position, XmlTag xmlTag) {
+            if (xmlTag.Parent == this) {
+                if (ChildIndexOf(xmlTag) < position)
+                    position--;
+                RemoveChild(xmlTag);
+            }
             PrepareChildBeforeAdd(xmlTag, position);
             this.children.Insert(position, xmlTag);
         }
