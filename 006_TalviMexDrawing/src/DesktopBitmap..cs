@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.IO;
-using SysIODrawing = System.Drawing;
-using SysIODrawing2D = System.Drawing.Drawing2D;
-using SysIOImaging = System.Drawing.Imaging;
+using SysDrawing = System.Drawing;
+using SysDrawing2D = System.Drawing.Drawing2D;
+using SysDrawingImaging = System.Drawing.Imaging;
 
 namespace TalviMex.Drawing
 {
@@ -16,7 +16,7 @@ namespace TalviMex.Drawing
         /// This instance owns the bitmap: Wrap and Dispose dispose the previous one before
         /// replacing it.
         /// </summary>
-        SysIODrawing.Bitmap bmp;
+        SysDrawing.Bitmap bmp;
 
         /// <summary>
         /// Gets a width of the bitmap
@@ -37,14 +37,14 @@ namespace TalviMex.Drawing
         /// <summary>
         /// Determines bitmap format of the image from the reference to System.Drawing.Imaging.ImageFormat.
         /// </summary>
-        private BitmapFormat GetFormat(SysIOImaging.ImageFormat rawFormat)
+        private BitmapFormat GetFormat(SysDrawingImaging.ImageFormat rawFormat)
         {
             if (rawFormat == null) return BitmapFormat.Unknown;
 
-            if (rawFormat.Equals(SysIOImaging.ImageFormat.Png)) return BitmapFormat.Png;
-            if (rawFormat.Equals(SysIOImaging.ImageFormat.Jpeg)) return BitmapFormat.Jpeg;
-            if (rawFormat.Equals(SysIOImaging.ImageFormat.Bmp)) return BitmapFormat.Bmp;
-            if (rawFormat.Equals(SysIOImaging.ImageFormat.Gif)) return BitmapFormat.Gif;
+            if (rawFormat.Equals(SysDrawingImaging.ImageFormat.Png)) return BitmapFormat.Png;
+            if (rawFormat.Equals(SysDrawingImaging.ImageFormat.Jpeg)) return BitmapFormat.Jpeg;
+            if (rawFormat.Equals(SysDrawingImaging.ImageFormat.Bmp)) return BitmapFormat.Bmp;
+            if (rawFormat.Equals(SysDrawingImaging.ImageFormat.Gif)) return BitmapFormat.Gif;
 
             return BitmapFormat.Unknown;
         }
@@ -72,13 +72,13 @@ namespace TalviMex.Drawing
         public void Wrap<T>(T bmp) where T : class
         {
             if (this.bmp != null) this.bmp.Dispose();
-            this.bmp = bmp as SysIODrawing.Bitmap;
+            this.bmp = bmp as SysDrawing.Bitmap;
             // Format is set before the null check. If the cast fails, bmp is null, Format is
             // Unknown and the previous bitmap is already disposed.
             this.Format = this.GetFormat(this.bmp?.RawFormat);
 
             if (this.bmp == null) throw new InvalidOperationException(
-                $"Image has incorrect format. Use {typeof(SysIODrawing.Bitmap).FullName}");
+                $"Image has incorrect format. Use {typeof(SysDrawing.Bitmap).FullName}");
         }
 
         /// <summary>
@@ -88,11 +88,11 @@ namespace TalviMex.Drawing
         private void Wrap<T>(T bmp, BitmapFormat format) where T : class
         {
             if (this.bmp != null) this.bmp.Dispose();
-            this.bmp = bmp as SysIODrawing.Bitmap;
+            this.bmp = bmp as SysDrawing.Bitmap;
             this.Format = format;
 
             if (this.bmp == null) throw new InvalidOperationException(
-                $"Image has incorrect format. Use {typeof(SysIODrawing.Bitmap).FullName}");
+                $"Image has incorrect format. Use {typeof(SysDrawing.Bitmap).FullName}");
         }
 
         /// <summary>
@@ -110,30 +110,30 @@ namespace TalviMex.Drawing
                 // Multiples of 90 rotate in place without resampling. Width and height swap for 90
                 // and 270.
                 case 90:
-                    this.bmp.RotateFlip(SysIODrawing.RotateFlipType.Rotate90FlipNone);
+                    this.bmp.RotateFlip(SysDrawing.RotateFlipType.Rotate90FlipNone);
                     break;
                 case 180:
-                    this.bmp.RotateFlip(SysIODrawing.RotateFlipType.Rotate180FlipNone);
+                    this.bmp.RotateFlip(SysDrawing.RotateFlipType.Rotate180FlipNone);
                     break;
                 case 270:
-                    this.bmp.RotateFlip(SysIODrawing.RotateFlipType.Rotate270FlipNone);
+                    this.bmp.RotateFlip(SysDrawing.RotateFlipType.Rotate270FlipNone);
                     break;
                 default:
                     int oldW = this.Width;
                     int oldH = this.Height;
-                    SysIODrawing.Size rot = this.GetRotatedSize(degrees);
-                    using (var rotated = new SysIODrawing.Bitmap(rot.Width, rot.Height))
+                    SysDrawing.Size rot = this.GetRotatedSize(degrees);
+                    using (var rotated = new SysDrawing.Bitmap(rot.Width, rot.Height))
                     {
-                        using (var g = SysIODrawing.Graphics.FromImage(rotated))
+                        using (var g = SysDrawing.Graphics.FromImage(rotated))
                         {
-                            g.InterpolationMode = SysIODrawing2D.InterpolationMode.HighQualityBicubic;
+                            g.InterpolationMode = SysDrawing2D.InterpolationMode.HighQualityBicubic;
                             // The transforms apply to points in reverse order: the old image is
                             // centred on the origin, rotated, then moved to the centre of the new
                             // canvas.
                             g.TranslateTransform(rot.Width / 2f, rot.Height / 2f);
                             g.RotateTransform(degrees);
                             g.TranslateTransform(-oldW / 2f, -oldH / 2f);
-                            g.DrawImage(this.bmp, default(SysIODrawing.Point));
+                            g.DrawImage(this.bmp, default(SysDrawing.Point));
                         }
                         // rotated uses GDI+ internal format which does not work with every viewer
                         var keptFormat = this.Format;
@@ -151,21 +151,21 @@ namespace TalviMex.Drawing
         /// <returns>stream instance where the image is stored</returns>
         public Stream ToStream(BitmapFormat format)
         {
-            SysIOImaging.ImageFormat imageFormat;
+            SysDrawingImaging.ImageFormat imageFormat;
 
             switch (format)
             {
                 case BitmapFormat.Png:
-                    imageFormat = SysIOImaging.ImageFormat.Png;
+                    imageFormat = SysDrawingImaging.ImageFormat.Png;
                     break;
                 case BitmapFormat.Jpeg:
-                    imageFormat = SysIOImaging.ImageFormat.Jpeg;
+                    imageFormat = SysDrawingImaging.ImageFormat.Jpeg;
                     break;
                 case BitmapFormat.Gif:
-                    imageFormat = SysIOImaging.ImageFormat.Gif;
+                    imageFormat = SysDrawingImaging.ImageFormat.Gif;
                     break;
                 case BitmapFormat.Bmp:
-                    imageFormat = SysIOImaging.ImageFormat.Bmp;
+                    imageFormat = SysDrawingImaging.ImageFormat.Bmp;
                     break;
                 default: throw new ArgumentException(
                     $"Requested format is not supported: {format}",
@@ -177,7 +177,7 @@ namespace TalviMex.Drawing
             var stream = new MemoryStream();
             try
             {
-                (this.Unwrap<SysIODrawing.Bitmap>() ?? throw new InvalidOperationException("Cannot write an empty bitmap")).Save(stream, imageFormat);
+                (this.Unwrap<SysDrawing.Bitmap>() ?? throw new InvalidOperationException("Cannot write an empty bitmap")).Save(stream, imageFormat);
                 // Rewound so readers start at the first byte.
                 stream.Position = 0;
                 return stream;
@@ -193,11 +193,11 @@ namespace TalviMex.Drawing
         /// Replacement for the Clone() function because the GDI+ objects cannot be cloned
         /// </summary>
         /// <param name="bmp">bitmap to clone</param>
-        private void CloneToSafeBitmap(SysIODrawing.Bitmap bmp)
+        private void CloneToSafeBitmap(SysDrawing.Bitmap bmp)
         {
             // The format comes from the source, because the copy only reports a memory format.
             var safeFormat = this.GetFormat(bmp.RawFormat);
-            this.Wrap(new SysIODrawing.Bitmap(bmp), safeFormat);
+            this.Wrap(new SysDrawing.Bitmap(bmp), safeFormat);
         }
 
         // <inheritdoc />
@@ -206,7 +206,7 @@ namespace TalviMex.Drawing
             var monoRuntimeType = Type.GetType("Mono.Runtime");
             if(monoRuntimeType != null) // Mono bitmap cannot be cloned either
             {
-                var bmp = SysIODrawing.Image.FromStream(memstream, false);
+                var bmp = SysDrawing.Image.FromStream(memstream, false);
                 // Wrap throws if the decoded image is not a Bitmap.
                 this.Wrap(bmp);
             }
@@ -214,7 +214,7 @@ namespace TalviMex.Drawing
             {
                 // GDI+ needs the source stream open for a bitmap's lifetime. Copying detaches the
                 // result, so memstream is not needed afterwards.
-                using (var bmp = new SysIODrawing.Bitmap(memstream))
+                using (var bmp = new SysDrawing.Bitmap(memstream))
                 {
                     this.CloneToSafeBitmap(bmp);
                 }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using SysIO = System.Drawing;
-using SysIOText = System.Drawing.Text;
+using SysDrawing = System.Drawing;
+using SysDrawingText = System.Drawing.Text;
 using System.Runtime.InteropServices;
 
 namespace TalviMex.Drawing
@@ -11,11 +11,11 @@ namespace TalviMex.Drawing
     /// </summary>
     public class DesktopFontFamily : IFontFamily
     {
-        SysIO.FontFamily family;
+        SysDrawing.FontFamily family;
 
         // Memory fonts must stay allocated while the collection that uses them is alive.
         static readonly object equationFontsLock = new object();
-        static SysIOText.PrivateFontCollection equationFonts;
+        static SysDrawingText.PrivateFontCollection equationFonts;
         static IntPtr equationFontData;
 
         /// <inheritdoc />
@@ -43,7 +43,7 @@ namespace TalviMex.Drawing
                 {
                     if (equationFonts == null)
                     {
-                        var privateFonts = new SysIOText.PrivateFontCollection();
+                        var privateFonts = new SysDrawingText.PrivateFontCollection();
                         var data = Graphics.GetCustomFont(family);
                         IntPtr ptr = Marshal.AllocCoTaskMem(data.Length);
                         Marshal.Copy(data, 0, ptr, data.Length);
@@ -63,7 +63,7 @@ namespace TalviMex.Drawing
                 {
                     try
                     {
-                        this.family = new SysIO.FontFamily(privateFamily.Trim(new[] { ' ', '\'', '"' }));
+                        this.family = new SysDrawing.FontFamily(privateFamily.Trim(new[] { ' ', '\'', '"' }));
                         // This will generate ArgumentException if family is not installed
                     }
                     catch (ArgumentException)
@@ -77,7 +77,7 @@ namespace TalviMex.Drawing
                 // This is reached when no name was installed, or when the list held only commas or
                 // nothing.
                 if (this.family == null)
-                    this.family = new SysIO.FontFamily(SysIOText.GenericFontFamilies.Serif);
+                    this.family = new SysDrawing.FontFamily(SysDrawingText.GenericFontFamilies.Serif);
             }
             // Name is the resolved family's name, which may differ from the requested list.
             this.Name = this.family.Name;
@@ -87,21 +87,21 @@ namespace TalviMex.Drawing
         {
             // FontfaceStyle is cast straight to FontStyle, so both enums must share numeric
             // values.
-            return this.family.GetEmHeight((SysIO.FontStyle)style);
+            return this.family.GetEmHeight((SysDrawing.FontStyle)style);
         }
 
         int IFontFamily.GetCellAscent(FontfaceStyle style)
         {
-            return this.family.GetCellAscent((SysIO.FontStyle)style);
+            return this.family.GetCellAscent((SysDrawing.FontStyle)style);
         }
 
         int IFontFamily.GetCellDescent(FontfaceStyle style)
         {
-            return this.family.GetCellDescent((SysIO.FontStyle)style);
+            return this.family.GetCellDescent((SysDrawing.FontStyle)style);
         }
 
         /// <summary>
-        /// Returns an underlying instance of type SysIO.FontFamily
+        /// Returns an underlying instance of type SysDrawing.FontFamily
         /// </summary>
         public T Unwrap<T>() where T : class
         {
@@ -113,7 +113,7 @@ namespace TalviMex.Drawing
         /// </summary>
         public void Wrap<T>(T fontFamily) where T : class
         {
-            this.family = fontFamily as SysIO.FontFamily;
+            this.family = fontFamily as SysDrawing.FontFamily;
         }
     }
 }

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using SysIODrawing = System.Drawing;
+using SysDrawing = System.Drawing;
 
 namespace TalviMex.Drawing
 {
@@ -18,7 +18,7 @@ namespace TalviMex.Drawing
         /// </summary>
         public int PaperId => 1;
 
-        public SysIODrawing.Size PaperSize => new SysIODrawing.Size(850, 1100);
+        public SysDrawing.Size PaperSize => new SysDrawing.Size(850, 1100);
 
         public PlatformType Platform => PlatformType.Desktop;
 

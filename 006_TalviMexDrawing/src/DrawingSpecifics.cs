@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using SysIODrawing = System.Drawing;
-using SysIODrawing2D = System.Drawing.Drawing2D;
-using SysIOText = System.Drawing.Text;
+using SysDrawing = System.Drawing;
+using SysDrawing2D = System.Drawing.Drawing2D;
+using SysDrawingText = System.Drawing.Text;
 using System.Windows.Forms;
 
 namespace TalviMex.Drawing
@@ -73,7 +73,7 @@ namespace TalviMex.Drawing
         {
             IBitmap bmp = new DesktopBitmap();
             // A new blank bitmap has a memory raw format, so the wrapper's Format stays Unknown.
-            bmp.Wrap(new SysIODrawing.Bitmap(width, height));
+            bmp.Wrap(new SysDrawing.Bitmap(width, height));
             return bmp;
         }
 
@@ -98,7 +98,7 @@ namespace TalviMex.Drawing
         public IGraphics GraphicsFromNativeCanvas<T>(T graphics) where T : class
         {
             // A non-Graphics argument becomes null here rather than throwing.
-            return new Graphics(graphics as SysIODrawing.Graphics);
+            return new Graphics(graphics as SysDrawing.Graphics);
         }
 
         /// <summary>
@@ -115,10 +115,10 @@ namespace TalviMex.Drawing
             if(monoRuntimeType != null)
             {
                 // The new wrapper owns its own bitmap, and image keeps its own.
-                bmp.Wrap(new SysIODrawing.Bitmap(image.Unwrap<SysIODrawing.Bitmap>()));
+                bmp.Wrap(new SysDrawing.Bitmap(image.Unwrap<SysDrawing.Bitmap>()));
             } else
             {
-                bmp.Wrap(image.Unwrap<SysIODrawing.Bitmap>().Clone());
+                bmp.Wrap(image.Unwrap<SysDrawing.Bitmap>().Clone());
             }
             return bmp;
         }
@@ -133,7 +133,7 @@ namespace TalviMex.Drawing
             // The Graphics draws directly onto the wrapped bitmap. Disposing it, or rotating by a
             // non-multiple of 90, replaces that bitmap and leaves this Graphics targeting the old
             // one.
-            return new Graphics(SysIODrawing.Graphics.FromImage(bmp.Unwrap<SysIODrawing.Bitmap>()));
+            return new Graphics(SysDrawing.Graphics.FromImage(bmp.Unwrap<SysDrawing.Bitmap>()));
         }
 
         /// <summary>
@@ -150,25 +150,25 @@ namespace TalviMex.Drawing
         {
             // The generic families go through LoadFontFamily, so they get the same name matching
             // and serif fallback.
-            this.GenericMonospace = this.LoadFontFamily(SysIODrawing.FontFamily.GenericMonospace.Name);
-            this.GenericSerif = this.LoadFontFamily(SysIODrawing.FontFamily.GenericSerif.Name);
+            this.GenericMonospace = this.LoadFontFamily(SysDrawing.FontFamily.GenericMonospace.Name);
+            this.GenericSerif = this.LoadFontFamily(SysDrawing.FontFamily.GenericSerif.Name);
             // This prefers Arial and falls back to the generic sans serif name.
-            this.GenericSansSerif = this.LoadFontFamily(string.Format("Arial,{0}", SysIODrawing.FontFamily.GenericSansSerif.Name));
+            this.GenericSansSerif = this.LoadFontFamily(string.Format("Arial,{0}", SysDrawing.FontFamily.GenericSansSerif.Name));
 
             // This overwrites the static defaults process-wide on every construction. Brushes in
             // SystemColorBrushes that were already created keep their earlier colours.
-            SystemSpecificColors.ControlText = SysIODrawing.SystemColors.ControlText;
-            SystemSpecificColors.ButtonShadow = SysIODrawing.SystemColors.ButtonShadow;
-            SystemSpecificColors.Control = SysIODrawing.SystemColors.Control;
-            SystemSpecificColors.ControlLight = SysIODrawing.SystemColors.ControlLight;
-            SystemSpecificColors.ControlLightLight = SysIODrawing.SystemColors.ControlLightLight;
-            SystemSpecificColors.Highlight = SysIODrawing.SystemColors.Highlight;
-            SystemSpecificColors.HighlightText = SysIODrawing.SystemColors.HighlightText;
-            SystemSpecificColors.InactiveCaption = SysIODrawing.SystemColors.InactiveCaption;
-            SystemSpecificColors.Info = SysIODrawing.SystemColors.Info;
-            SystemSpecificColors.InfoText = SysIODrawing.SystemColors.InfoText;
-            SystemSpecificColors.Window = SysIODrawing.SystemColors.Window;
-            SystemSpecificColors.WindowText = SysIODrawing.SystemColors.WindowText;
+            SystemSpecificColors.ControlText = SysDrawing.SystemColors.ControlText;
+            SystemSpecificColors.ButtonShadow = SysDrawing.SystemColors.ButtonShadow;
+            SystemSpecificColors.Control = SysDrawing.SystemColors.Control;
+            SystemSpecificColors.ControlLight = SysDrawing.SystemColors.ControlLight;
+            SystemSpecificColors.ControlLightLight = SysDrawing.SystemColors.ControlLightLight;
+            SystemSpecificColors.Highlight = SysDrawing.SystemColors.Highlight;
+            SystemSpecificColors.HighlightText = SysDrawing.SystemColors.HighlightText;
+            SystemSpecificColors.InactiveCaption = SysDrawing.SystemColors.InactiveCaption;
+            SystemSpecificColors.Info = SysDrawing.SystemColors.Info;
+            SystemSpecificColors.InfoText = SysDrawing.SystemColors.InfoText;
+            SystemSpecificColors.Window = SysDrawing.SystemColors.Window;
+            SystemSpecificColors.WindowText = SysDrawing.SystemColors.WindowText;
         }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SysIO = System.Drawing;
+using SysDrawing = System.Drawing;
 
 namespace TalviMex.Drawing.Svg
 {
@@ -23,7 +23,7 @@ namespace TalviMex.Drawing.Svg
 			this.IsClosed = true;
 		}
 
-		public void MoveTo(SysIO.PointF pt)
+		public void MoveTo(SysDrawing.PointF pt)
 		{
 			this.Steps.Add(new PathMoveTo(
 				pt.X,
@@ -31,12 +31,12 @@ namespace TalviMex.Drawing.Svg
 			));
 		}
 
-		public void CurveTo(SysIO.PointF pt1, SysIO.PointF pt2, SysIO.PointF pt3)
+		public void CurveTo(SysDrawing.PointF pt1, SysDrawing.PointF pt2, SysDrawing.PointF pt3)
 		{
 			this.Steps.Add(new PathCubicTo(pt1, pt2, pt3));
 		}
 
-		public void LineTo(SysIO.PointF pt)
+		public void LineTo(SysDrawing.PointF pt)
 		{
 			this.Steps.Add(new PathLineTo(
 				pt.X,
@@ -44,7 +44,7 @@ namespace TalviMex.Drawing.Svg
 			));
 		}
 
-		public void QuadCurveTo(SysIO.PointF pt1, SysIO.PointF pt2)
+		public void QuadCurveTo(SysDrawing.PointF pt1, SysDrawing.PointF pt2)
 		{
 			this.Steps.Add(new PathQuadCurveTo(pt1, pt2));
 		}
@@ -57,7 +57,7 @@ namespace TalviMex.Drawing.Svg
 			return System.Math.Abs(value) < 0.000019;
 		}
 
-		private void DrawFullEllipse(SysIO.PointF center, SysIO.PointF radii, float angle)
+		private void DrawFullEllipse(SysDrawing.PointF center, SysDrawing.PointF radii, float angle)
 		{
 			double width = radii.X;
 			double height = radii.Y;
@@ -78,25 +78,25 @@ namespace TalviMex.Drawing.Svg
 			var p4x = center.X;
 			var p4y = center.Y - height;
 
-			var cp11 = new SysIO.PointF((float)(p1x), (float)(p1y + a * height));
-			var cp12 = new SysIO.PointF((float)(p2x + a * width), (float)(p2y));
-			this.CurveTo(cp11, cp12, new SysIO.PointF((float)p2x, (float)p2y));
+			var cp11 = new SysDrawing.PointF((float)(p1x), (float)(p1y + a * height));
+			var cp12 = new SysDrawing.PointF((float)(p2x + a * width), (float)(p2y));
+			this.CurveTo(cp11, cp12, new SysDrawing.PointF((float)p2x, (float)p2y));
 
-			var cp21 = new SysIO.PointF((float)(p2x - a * width), (float)(p2y));
-			var cp22 = new SysIO.PointF((float)(p3x), (float)(p3y + a * height));
-			this.CurveTo(cp21, cp22, new SysIO.PointF((float)p3x, (float)p3y));
+			var cp21 = new SysDrawing.PointF((float)(p2x - a * width), (float)(p2y));
+			var cp22 = new SysDrawing.PointF((float)(p3x), (float)(p3y + a * height));
+			this.CurveTo(cp21, cp22, new SysDrawing.PointF((float)p3x, (float)p3y));
 
-			var cp31 = new SysIO.PointF((float)(p3x), (float)(p3y - a * height));
-			var cp32 = new SysIO.PointF((float)(p4x - a * width), (float)(p4y));
-			this.CurveTo(cp31, cp32, new SysIO.PointF((float)p4x, (float)p4y));
+			var cp31 = new SysDrawing.PointF((float)(p3x), (float)(p3y - a * height));
+			var cp32 = new SysDrawing.PointF((float)(p4x - a * width), (float)(p4y));
+			this.CurveTo(cp31, cp32, new SysDrawing.PointF((float)p4x, (float)p4y));
 
-			var cp41 = new SysIO.PointF((float)(p4x + a * width), (float)(p4y));
-			var cp42 = new SysIO.PointF((float)(p1x), (float)(p1y - a * height));
-			this.CurveTo(cp41, cp42, new SysIO.PointF((float)p1x, (float)p1y));
+			var cp41 = new SysDrawing.PointF((float)(p4x + a * width), (float)(p4y));
+			var cp42 = new SysDrawing.PointF((float)(p1x), (float)(p1y - a * height));
+			this.CurveTo(cp41, cp42, new SysDrawing.PointF((float)p1x, (float)p1y));
 		}
 
 		// Adapted from http://www.w3.org/TR/SVG/implnote.html#ArcConversionEndpointToCenter
-		public void ArcTo(SysIO.PointF size, float angle, bool isLarge, bool sweep, SysIO.PointF endPoint, SysIO.PointF startPoint)
+		public void ArcTo(SysDrawing.PointF size, float angle, bool isLarge, bool sweep, SysDrawing.PointF endPoint, SysDrawing.PointF startPoint)
 		{
 			// When start and end coincide, nothing is drawn unless isLarge is set, which draws a
 			// whole ellipse.
@@ -104,7 +104,7 @@ namespace TalviMex.Drawing.Svg
 			{
 				if (isLarge)
 				{
-					this.DrawFullEllipse(new SysIO.PointF(startPoint.X - size.X, startPoint.Y), size, angle);
+					this.DrawFullEllipse(new SysDrawing.PointF(startPoint.X - size.X, startPoint.Y), size, angle);
 				}
 			}
 			else if (IsNearZero(size.X) || IsNearZero(size.Y))
@@ -213,8 +213,8 @@ namespace TalviMex.Drawing.Svg
 				var cx = System.Math.Cos(start);
 				var sx = System.Math.Sin(start);
 
-				var eta1 = new SysIO.PointF();
-				var eta2 = new SysIO.PointF();
+				var eta1 = new SysDrawing.PointF();
+				var eta2 = new SysDrawing.PointF();
 
 				for (var i = 0; i < num; i++)
 				{
