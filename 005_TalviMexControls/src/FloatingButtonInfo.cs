@@ -13,7 +13,7 @@ namespace TalviMex.Controls
 			this.type = type;
 			// Integer division makes the pen 1 px wide until buttonWidth reaches 96 px, when it
 			// becomes 2 px.
-			this.pen = new ColorPen(Color.White, (float)(this.buttonWidth / 48));
+			this.pen = new ColorPen(Color.White, this.buttonWidth / 48);
 			this.rightBg = new ColorBrush(Color.FromArgb(80, 0, 0, 0));
 		}
 		public void Draw (IGraphics g, float width, float height)
@@ -28,7 +28,7 @@ namespace TalviMex.Controls
 					// The bars use buttonWidth instead of the width and height parameters, so they
 					// line up only when the button is drawn at its own size.
 					int num2 = (i + 4) * this.buttonWidth / 10;
-					g.DrawLine(this.pen, (float)num, (float)num2, (float)(this.buttonWidth - num), (float)num2);
+					g.DrawLine(this.pen, num, num2, this.buttonWidth - num, num2);
 				}
 			} else if (this.type == FloatingButtonType.Toolboxes) {
 				g.FillEllipse(this.rightBg, 0f, 0f, width, height);
@@ -39,18 +39,18 @@ namespace TalviMex.Controls
 					int num4 = this.buttonWidth / 2 - ConvertDp(5f) - num3;
 					int num5 = (j + 3) * this.buttonWidth / 10;
 					for (int k = 0; k < 4; k++) {
-						g.DrawLine(this.pen, (float)num4, (float)num5, (float)(num4 + num3), (float)num5);
+						g.DrawLine(this.pen, num4, num5, num4 + num3, num5);
 						num4 += ConvertDp(5f);
 					}
 				}
 			}
-			g.DrawEllipse(new ColorPen(Color.White, (float)ConvertDp(1f)), 0f, 0f, width, height);
+			g.DrawEllipse(new ColorPen(Color.White, ConvertDp(1f)), 0f, 0f, width, height);
 		}
 		public RectangleF GetBottomRightBounds ()
 		{
 			// The rectangle sits 12 dp inside the bottom-right origin. The menu button is shifted
 			// right by half its width compared with the toolbox button.
-			return new RectangleF((float)(this.ConvertDp(12f) + ((this.type == FloatingButtonType.Menu) ? (this.buttonWidth / 2) : 0) - this.buttonWidth), (float)(this.ConvertDp(12f) - this.buttonWidth), (float)this.buttonWidth, (float)this.buttonWidth);
+			return new RectangleF(this.ConvertDp(12f) + ((this.type == FloatingButtonType.Menu) ? (this.buttonWidth / 2) : 0) - this.buttonWidth, this.ConvertDp(12f) - this.buttonWidth, this.buttonWidth, this.buttonWidth);
 		}
 		private int ConvertDp (float dp)
 		{

@@ -128,7 +128,7 @@ namespace TalviMex.Controls
 			else
 			{
 				var pnt = this.drawer.GetLogicPoint(x, y);
-				var options = new MouseEventOptions(buttons, count, (float)(int)pnt.X, (float)(int)pnt.Y, 0);
+				var options = new MouseEventOptions(buttons, count, (int)pnt.X, (int)pnt.Y, 0);
 				this.MouseDown(options);
 			}
 		}
@@ -165,7 +165,7 @@ namespace TalviMex.Controls
 			else
 			{
 				var pnt = this.drawer.GetLogicPoint(x, y);
-				var options = new MouseEventOptions(buttons, count, (float)(int)pnt.X, (float)(int)pnt.Y, 0);
+				var options = new MouseEventOptions(buttons, count, (int)pnt.X, (int)pnt.Y, 0);
 				this.MouseUp(options);
 			}
 		}
@@ -360,8 +360,8 @@ namespace TalviMex.Controls
 			// non-progress update.
 			this.selStartUser.Offset(pnt1);
 			this.selEndUser.Offset(pnt2);
-			MouseEventOptions start = new MouseEventOptions(MouseInputButtons.LeftKey, 1, (float)this.selStartUser.X, (float)this.selStartUser.Y, 0);
-			MouseEventOptions end = new MouseEventOptions(MouseInputButtons.LeftKey, 1, (float)this.selEndUser.X, (float)this.selEndUser.Y, 0);
+			MouseEventOptions start = new MouseEventOptions(MouseInputButtons.LeftKey, 1, this.selStartUser.X, this.selStartUser.Y, 0);
+			MouseEventOptions end = new MouseEventOptions(MouseInputButtons.LeftKey, 1, this.selEndUser.X, this.selEndUser.Y, 0);
 			if (this.HasCurrentRegion)
 			{
 				this.CurrentRegion.OnSelectionUpdate(start, end);

@@ -75,14 +75,14 @@ namespace TalviMex.Manager
                 // Fit places the whole image inside the rectangle keeping its aspect ratio.
                 // For a 200x100 image in a 100x100 rectangle the image is wider, so w = 100 and h
                 // = 50.
-                if (((float)size.Width / (float)size.Height) > (templateRect.Width / templateRect.Height))
+                if ((size.Width / size.Height) > (templateRect.Width / templateRect.Height))
                 {
                     w = templateRect.Width;
-                    h = ((float)size.Height * templateRect.Width / (float)size.Width);
+                    h = (size.Height * templateRect.Width / size.Width);
                 }
                 else
                 {
-                    w = ((float)size.Width * templateRect.Height / (float)size.Height);
+                    w = (size.Width * templateRect.Height / size.Height);
                     h = templateRect.Height;
                 }
             }
@@ -90,21 +90,21 @@ namespace TalviMex.Manager
             {
                 // Fill covers the whole rectangle keeping its aspect ratio and lets the overflow
                 // be clipped. For a 200x100 image in a 100x100 rectangle, w = 200 and h = 100.
-                if (((float)size.Width / (float)size.Height) < (templateRect.Width / templateRect.Height))
+                if ((size.Width / size.Height) < (templateRect.Width / templateRect.Height))
                 {
                     w = templateRect.Width;
-                    h = ((float)size.Height * templateRect.Width / (float)size.Width);
+                    h = (size.Height * templateRect.Width / size.Width);
                 }
                 else
                 {
-                    w = ((float)size.Width * templateRect.Height / (float)size.Height);
+                    w = (size.Width * templateRect.Height / size.Height);
                     h = templateRect.Height;
                 }
             }
             else
             {
-                w = (float)size.Width;
-                h = (float)size.Height;
+                w = size.Width;
+                h = size.Height;
             }
             x = templateRect.Left;
             y = templateRect.Top;

@@ -99,7 +99,7 @@ namespace TalviMex.Math.Numeric
             switch (value.Type)
             {
                 case BaseEntryType.Double:
-                    return (TDouble)this + (TDouble)value;
+                    return this + (TDouble)value;
                 case BaseEntryType.Fraction:
                     return (this + (TFraction)value).obj;
                 case BaseEntryType.Infinity:
@@ -121,7 +121,7 @@ namespace TalviMex.Math.Numeric
             switch (value.Type)
             {
                 case BaseEntryType.Double:
-                    return (TDouble)this - (TDouble)value;
+                    return this - (TDouble)value;
                 case BaseEntryType.Fraction:
                     return (this - (TFraction)value).obj;
                 case BaseEntryType.Infinity:
@@ -143,7 +143,7 @@ namespace TalviMex.Math.Numeric
             switch (value.Type)
             {
                 case BaseEntryType.Double:
-                    return (TDouble)this * (TDouble)value;
+                    return this * (TDouble)value;
                 case BaseEntryType.Fraction:
                     return (this * (TFraction)value).obj;
                 case BaseEntryType.Infinity:
@@ -165,7 +165,7 @@ namespace TalviMex.Math.Numeric
             switch (value.Type)
             {
                 case BaseEntryType.Double:
-                    return (TDouble)this / (TDouble)value;
+                    return this / (TDouble)value;
                 case BaseEntryType.Fraction:
                     return (this / (TFraction)value).obj;
                 case BaseEntryType.Infinity:
@@ -209,9 +209,9 @@ namespace TalviMex.Math.Numeric
             switch (value.Type)
             {
                 case BaseEntryType.Double:
-                    return (BaseEntry)this > (BaseEntry)(TDouble)value;
+                    return this > (TDouble)value;
                 case BaseEntryType.Fraction:
-                    return (BaseEntry)this > (BaseEntry)(TFraction)value;
+                    return this > (TFraction)value;
                 case BaseEntryType.Infinity:
                     return (TInfinity)this > (TInfinity)value;
                 default:
@@ -225,9 +225,9 @@ namespace TalviMex.Math.Numeric
             switch (value.Type)
             {
                 case BaseEntryType.Double:
-                    return (BaseEntry)this < (BaseEntry)(TDouble)value;
+                    return this < (TDouble)value;
                 case BaseEntryType.Fraction:
-                    return (BaseEntry)this < (BaseEntry)(TFraction)value;
+                    return this < (TFraction)value;
                 case BaseEntryType.Infinity:
                     return (TInfinity)this < (TInfinity)value;
                 default:
@@ -334,7 +334,7 @@ namespace TalviMex.Math.Numeric
             // truncated int back to D; a negative whole size passes it and reaches the array
             // allocation.
             int count = (int)D;
-            if ((double)count != D)
+            if (count != D)
             {
                 throw new GeneralException(Errors.Value12);
             }
@@ -358,7 +358,7 @@ namespace TalviMex.Math.Numeric
             // argument gives the column count, so 2 and 3 make a 2x3 zero matrix.
             int num = (int)D;
             int num2 = (int)value.D;
-            if ((double)num != D || (double)num2 != value.D)
+            if (num != D || num2 != value.D)
             {
                 throw new GeneralException(Errors.Value12);
             }
@@ -379,7 +379,7 @@ namespace TalviMex.Math.Numeric
             // Only non-negative whole numbers are accepted, and 0! gives 1 because the loop never
             // runs. 170! is about 7.26e306 and still fits a double; 171! overflows to infinity,
             // which the constructor rejects with Value2.
-            if ((double)((int)D) == D && D >= 0.0)
+            if ((int)D == D && D >= 0.0)
             {
                 double num = 1.0;
                 for (double num2 = 1.0; num2 <= D; num2 += 1.0)
@@ -411,7 +411,7 @@ namespace TalviMex.Math.Numeric
             // The result is a whole number from 0 up to but not including (int)D, so 5.9 gives a
             // value from 0 to 4. A value below 1 gives 0, and a negative D makes Random.Next
             // throw.
-            return (double)Constants.random.Next((int)D);
+            return Constants.random.Next((int)D);
         }
 
         // Token: 0x06000961 RID: 2401 RVA: 0x00046494 File Offset: 0x00044694

@@ -602,8 +602,8 @@ namespace TalviMex.Math.Numeric
 
 			// num and den are null for infinite values, so the TDouble comparison must handle
 			// nulls; two infinities of the same sign and units compare equal.
-			return (TDouble)c1.num == (TDouble)c2.num &&
-				(TDouble)c1.den == (TDouble)c2.den &&
+			return c1.num == c2.num &&
+				c1.den == c2.den &&
 				c1.inf == c2.inf && c1.Units == c2.Units;
 		}
 

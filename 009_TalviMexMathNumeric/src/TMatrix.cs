@@ -364,7 +364,7 @@ namespace TalviMex.Math.Numeric
             if (d != System.Math.Floor(d))
                 throw new Manager.GeneralException(ErrorMess.NonIntegralValue);
             if (d == 0)
-                return (TNumber)(BaseEntry)new TDouble(Rows).Identity();
+                return (TNumber)new TDouble(Rows).Identity();
 
             // Square-and-multiply over the bits of the exponent.
             TMatrix factor = d < 0 ? Inverse() : this;
@@ -376,7 +376,7 @@ namespace TalviMex.Math.Numeric
                 if (n > 1)
                     factor = Product(factor, factor);
             }
-            return (TNumber)(BaseEntry)result;
+            return (TNumber)result;
         }
 
         private void CheckSquare()

@@ -89,9 +89,9 @@ namespace TalviMex.Math.Numeric
 
 		public static implicit operator TNumber(double value)
 		{
-			// The BaseEntry cast routes through the operator below, so the new TDouble is cloned
-			// once more.
-			return (TNumber)(BaseEntry)new TDouble(value);
+			// The conversion routes through the BaseEntry operator below, so the new TDouble is
+			// cloned once more.
+			return (TNumber)new TDouble(value);
 		}
 		
 		public static implicit operator TNumber(BaseEntry value)
@@ -215,7 +215,7 @@ namespace TalviMex.Math.Numeric
 						case BaseEntryType.System:
 							// A matrix is compared with a system by wrapping the matrix in a new
 							// TSystem.
-							return ((TSystem)new TSystem((TMatrix)c1.obj) == (TSystem)c2.obj);
+							return (new TSystem((TMatrix)c1.obj) == (TSystem)c2.obj);
 						case BaseEntryType.Infinity:
 							return ((TMatrix)c1.obj == (TMatrix)(TInfinity)c2.obj);
 					}
@@ -230,7 +230,7 @@ namespace TalviMex.Math.Numeric
 						case BaseEntryType.Complex:
 							return ((TSystem)c1.obj == (TSystem)(TComplex)c2.obj);
 						case BaseEntryType.Matrix:
-							return ((TSystem)c1.obj == (TSystem)new TSystem((TMatrix)c2.obj));
+							return ((TSystem)c1.obj == new TSystem((TMatrix)c2.obj));
 						case BaseEntryType.System:
 							return ((TSystem)c1.obj == (TSystem)c2.obj);
 						case BaseEntryType.Infinity:
@@ -307,9 +307,9 @@ namespace TalviMex.Math.Numeric
 			double num, den;
 			MathMethods.DoubleToFraction(d, out num, out den);
 			if (den == 1)
-				return (TNumber)(BaseEntry)new TDouble(num);
+				return (TNumber)new TDouble(num);
 			else
-				return (TNumber)(BaseEntry)new TFraction(num, den, true);
+				return (TNumber)new TFraction(num, den, true);
 		}
 
 		/// <summary>
@@ -319,7 +319,7 @@ namespace TalviMex.Math.Numeric
 		public TNumber VMultiplication(TNumber value)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix && value.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)obj).VMultiplication((TMatrix)value.obj);
+				return (TNumber)((TMatrix)obj).VMultiplication((TMatrix)value.obj);
 			throw new GeneralException(Errors.ErrArgumentMustBeVector);
 		}
 
@@ -342,10 +342,10 @@ namespace TalviMex.Math.Numeric
 						TMatrix mm = new TMatrix(new TNumber[m.GetLength(0) - 1, 1]);
 						for (int i = 0; i < mm.GetLength(0); i++)
 							mm[i, 0] = m[i + 1, 0];
-						return ((TNumber)(BaseEntry)mm).Polyroots2();
+						return ((TNumber)mm).Polyroots2();
 					}
 					else if (m.GetLength(0) == 2)
-						return (TNumber)(BaseEntry)new TMatrix(new TNumber[1, 1]) { [0, 0] = 0 - m[1, 0] / m[0, 0] };
+						return (TNumber)new TMatrix(new TNumber[1, 1]) { [0, 0] = 0 - m[1, 0] / m[0, 0] };
 					else if (m.GetLength(0) == 3)
 					{
 						TMatrix mx = new TMatrix(new TNumber[2, 1]);
@@ -354,9 +354,9 @@ namespace TalviMex.Math.Numeric
 						// c=2: z = √(9 − 8) = 1, and the roots are (3 + 1)/2 = 2 and (3 − 1)/2 =
 						// 1.
 						TComplex z = (TComplex)new TComplex((TComplex)(m[1, 0] * m[1, 0] - 4 * m[0, 0] * m[2, 0])).Power(new TFraction(1, 2));
-						mx[0, 0] = (0 - m[1, 0] + (TNumber)(BaseEntry)z) / (2 * m[0, 0]);
-						mx[1, 0] = (0 - m[1, 0] - (TNumber)(BaseEntry)z) / (2 * m[0, 0]);
-						return (TNumber)(BaseEntry)mx;
+						mx[0, 0] = (0 - m[1, 0] + (TNumber)z) / (2 * m[0, 0]);
+						mx[1, 0] = (0 - m[1, 0] - (TNumber)z) / (2 * m[0, 0]);
+						return (TNumber)mx;
 					}
 					else if (m.GetLength(0) == 4)
 					{
@@ -369,18 +369,18 @@ namespace TalviMex.Math.Numeric
 							m[0, 0] * m[3, 0] * (27 * m[0, 0] * m[3, 0] - 18 * m[1, 0] * m[2, 0]) + 4 * m[3, 0] * m[1, 0] * m[1, 0] * m[1, 0])));
 						TComplex B = (TComplex)new TComplex((TComplex)(12 * m[0, 0] * (3 * m[1, 0] * m[2, 0] - 9 * m[0, 0] * m[3, 0] +
 							Q.Power(new TFraction(1, 2))) - 8 * m[1, 0] * m[1, 0] * m[1, 0])).Power(new TFraction(1, 3));
-						TComplex y = (TComplex)((B / (TComplex)2 - 2 * (3 * m[2, 0] * m[0, 0] - m[1, 0] * m[1, 0]) / (TNumber)(BaseEntry)B - m[1, 0]) / (3 * m[0, 0]));
+						TComplex y = (TComplex)((B / (TComplex)2 - 2 * (3 * m[2, 0] * m[0, 0] - m[1, 0] * m[1, 0]) / (TNumber)B - m[1, 0]) / (3 * m[0, 0]));
 						// Once y is known, the other two roots have sum −R/a with R = b + a·y, and
 						// product −d/(a·y). They are therefore the roots of a·x² + R·x − d/y,
 						// which is why u squares R and adds 4·a·d/y. y is used as a divisor here.
-						TComplex R = (TComplex)(m[1, 0] + m[0, 0] * (TNumber)(BaseEntry)y);
-						TComplex u = (TComplex)new TComplex((TComplex)(R * R + 4 * m[0, 0] * m[3, 0] / (TNumber)(BaseEntry)y)).Power(new TFraction(1, 2));
+						TComplex R = (TComplex)(m[1, 0] + m[0, 0] * (TNumber)y);
+						TComplex u = (TComplex)new TComplex((TComplex)(R * R + 4 * m[0, 0] * m[3, 0] / (TNumber)y)).Power(new TFraction(1, 2));
 						mx[0, 0] = y;
 						// Same quadratic formula as the degree-2 branch, applied to the deflated
 						// quadratic.
-						mx[1, 0] = (0 - (TNumber)(BaseEntry)R + (TNumber)(BaseEntry)u) / (2 * m[0, 0]);
-						mx[2, 0] = (0 - (TNumber)(BaseEntry)R - (TNumber)(BaseEntry)u) / (2 * m[0, 0]);
-						return (TNumber)(BaseEntry)mx;
+						mx[1, 0] = (0 - (TNumber)R + (TNumber)u) / (2 * m[0, 0]);
+						mx[2, 0] = (0 - (TNumber)R - (TNumber)u) / (2 * m[0, 0]);
+						return (TNumber)mx;
 					}
 					else if (m.GetLength(0) == 5) // Ferrari
 					{
@@ -389,14 +389,14 @@ namespace TalviMex.Math.Numeric
 						// term; P, Q and R are the coefficients of that depressed quartic, in the
 						// sign convention used below.
 						TComplex p = (TComplex)(m[1, 0] / m[0, 0]), q = (TComplex)(m[2, 0] / m[0, 0]), r = (TComplex)(m[3, 0] / m[0, 0]), t = (TComplex)(m[4, 0] / m[0, 0]);
-						TComplex P = (TComplex)(3 * (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p / 8 - (TNumber)(BaseEntry)q);
-						TComplex Q = (TComplex)((TNumber)(BaseEntry)q * (TNumber)(BaseEntry)p / 2 - (TNumber)(BaseEntry)r - (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p / 8);
-						TComplex R = (TComplex)(3 * (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p / 256 - (TNumber)(BaseEntry)t +
-							(TNumber)(BaseEntry)r * (TNumber)(BaseEntry)p / 4 - (TNumber)(BaseEntry)q * (TNumber)(BaseEntry)p * (TNumber)(BaseEntry)p / 16);
+						TComplex P = (TComplex)(3 * (TNumber)p * (TNumber)p / 8 - (TNumber)q);
+						TComplex Q = (TComplex)((TNumber)q * (TNumber)p / 2 - (TNumber)r - (TNumber)p * (TNumber)p * (TNumber)p / 8);
+						TComplex R = (TComplex)(3 * (TNumber)p * (TNumber)p * (TNumber)p * (TNumber)p / 256 - (TNumber)t +
+							(TNumber)r * (TNumber)p / 4 - (TNumber)q * (TNumber)p * (TNumber)p / 16);
 						// m1 holds the three roots of the resolvent cubic 8y³ + 4P·y² + 8R·y +
 						// (4PR − Q²), found by the degree-3 branch of this same method.
-						TMatrix m1 = (TMatrix)((TNumber)(BaseEntry)new TMatrix(new TNumber[,] { { 8 }, { (TComplex)4 * P }, { (TComplex)8 * R },
-							{ 4 * (TNumber)(BaseEntry)P * (TNumber)(BaseEntry)R - (TNumber)(BaseEntry)Q * (TNumber)(BaseEntry)Q } })).Polyroots2();
+						TMatrix m1 = (TMatrix)((TNumber)new TMatrix(new TNumber[,] { { 8 }, { (TComplex)4 * P }, { (TComplex)8 * R },
+							{ 4 * (TNumber)P * (TNumber)R - (TNumber)Q * (TNumber)Q } })).Polyroots2();
 						TComplex y = null;
 						// S below is √(P + 2y) and is used as a divisor, so y must not equal −P/2.
 						// The loop takes the first resolvent root that differs from −P/2 in its real
@@ -416,14 +416,14 @@ namespace TalviMex.Math.Numeric
 
 						// The sum goes through the TNumber(TComplex) constructor, so a real result
 						// comes back as a plain double or fraction before the square root is taken.
-						TComplex S = (TComplex)new TNumber((TComplex)((TNumber)(BaseEntry)P + 2 * (TNumber)(BaseEntry)y)).Power((TNumber)(BaseEntry)new TFraction(1, 2));
+						TComplex S = (TComplex)new TNumber((TComplex)((TNumber)P + 2 * (TNumber)y)).Power((TNumber)new TFraction(1, 2));
 						// The quartic factors into z² − S·z + (y + Q/(2S)) and z² + S·z + (y −
 						// Q/(2S)). Each is solved as a quadratic, shifted by p/4 and negated to
 						// undo the substitution and the sign convention.
-						TMatrix p1 = (TMatrix)(0 - (((TNumber)(BaseEntry)new TMatrix(new TNumber[,] { { 1 }, { (TComplex)0 - S }, { (TNumber)(BaseEntry)Q / ((TComplex)2 * S) + (TNumber)(BaseEntry)y } })).Polyroots2() + p / (TComplex)4));
-						TMatrix p2 = (TMatrix)(0 - (((TNumber)(BaseEntry)new TMatrix(new TNumber[,] { { 1 }, { (TNumber)(BaseEntry)S }, { (TNumber)(BaseEntry)y - (TNumber)(BaseEntry)Q / ((TComplex)2 * S) } })).Polyroots2() + p / (TComplex)4));
+						TMatrix p1 = (TMatrix)(0 - (((TNumber)new TMatrix(new TNumber[,] { { 1 }, { (TComplex)0 - S }, { (TNumber)Q / ((TComplex)2 * S) + (TNumber)y } })).Polyroots2() + p / (TComplex)4));
+						TMatrix p2 = (TMatrix)(0 - (((TNumber)new TMatrix(new TNumber[,] { { 1 }, { (TNumber)S }, { (TNumber)y - (TNumber)Q / ((TComplex)2 * S) } })).Polyroots2() + p / (TComplex)4));
 						// Four roots: two from each quadratic factor, stacked in a column.
-						return (TNumber)(BaseEntry)new TMatrix(new TNumber[,] { { p1[0, 0] }, { p1[1, 0] }, { p2[0, 0] }, { p2[1, 0] } });
+						return (TNumber)new TMatrix(new TNumber[,] { { p1[0, 0] }, { p1[1, 0] }, { p2[0, 0] }, { p2[1, 0] } });
 					}
 				}
 			}
@@ -446,8 +446,8 @@ namespace TalviMex.Math.Numeric
 					// here.
 					double[] dc = new double[m.GetLength(0)];
 					for (int i = dc.Length - 1; i >= 0; i--)
-						dc[i] = ((TNumber)m[i, 0]).obj.ToDouble();
-					return (TNumber)(BaseEntry)((TMatrix)obj).FFT(dc, (int)((TDouble)c1.obj).ToDouble(), 1);
+						dc[i] = m[i, 0].obj.ToDouble();
+					return (TNumber)((TMatrix)obj).FFT(dc, (int)((TDouble)c1.obj).ToDouble(), 1);
 				}
 			}
 			throw new GeneralException(Errors.ErrNotDefined);
@@ -472,10 +472,10 @@ namespace TalviMex.Math.Numeric
 					double[] dc2 = new double[m2.GetLength(0)];
 					for (int i = dc1.Length - 1; i >= 0; i--)
 					{
-						dc1[i] = ((TNumber)m[i, 0]).obj.ToDouble();
-						dc2[i] = ((TNumber)m2[i, 0]).obj.ToDouble();
+						dc1[i] = m[i, 0].obj.ToDouble();
+						dc2[i] = m2[i, 0].obj.ToDouble();
 					}
-					return (TNumber)((TMatrix)obj).Linterp(dc1, dc2, pnt.ToDouble());
+					return ((TMatrix)obj).Linterp(dc1, dc2, pnt.ToDouble());
 				}
 			}
 			throw new GeneralException(Errors.ErrNotDefined);
@@ -496,10 +496,10 @@ namespace TalviMex.Math.Numeric
 					double[] dc2 = new double[m2.GetLength(0)];
 					for (int i = dc1.Length - 1; i >= 0; i--)
 					{
-						dc1[i] = ((TNumber)m[i, 0]).obj.ToDouble();
-						dc2[i] = ((TNumber)m2[i, 0]).obj.ToDouble();
+						dc1[i] = m[i, 0].obj.ToDouble();
+						dc2[i] = m2[i, 0].obj.ToDouble();
 					}
-					return (TNumber)((TMatrix)obj).Cinterp(dc1, dc2, pnt.ToDouble());
+					return ((TMatrix)obj).Cinterp(dc1, dc2, pnt.ToDouble());
 				}
 			}
 			throw new GeneralException(Errors.ErrNotDefined);
@@ -520,10 +520,10 @@ namespace TalviMex.Math.Numeric
 					double[] dc2 = new double[m2.GetLength(0)];
 					for (int i = dc1.Length - 1; i >= 0; i--)
 					{
-						dc1[i] = ((TNumber)m[i, 0]).obj.ToDouble();
-						dc2[i] = ((TNumber)m2[i, 0]).obj.ToDouble();
+						dc1[i] = m[i, 0].obj.ToDouble();
+						dc2[i] = m2[i, 0].obj.ToDouble();
 					}
-					return (TNumber)((TMatrix)obj).Ainterp(dc1, dc2, pnt.ToDouble());
+					return ((TMatrix)obj).Ainterp(dc1, dc2, pnt.ToDouble());
 				}
 			}
 			throw new GeneralException(Errors.ErrNotDefined);
@@ -532,14 +532,14 @@ namespace TalviMex.Math.Numeric
 		public TNumber Reverse()
 		{
 			if (obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)obj).Reverse();
+				return (TNumber)((TMatrix)obj).Reverse();
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Sort()
 		{
 			if (obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)obj).Sort();
+				return (TNumber)((TMatrix)obj).Sort();
 			throw new GeneralException(Errors.ErrNotDefined);
 		}
 
@@ -552,7 +552,7 @@ namespace TalviMex.Math.Numeric
 			{
 				if (ind.obj.Type != BaseEntryType.Double)
 					throw new GeneralException(Errors.WrongIndex);
-				return (TNumber)(BaseEntry)((TMatrix)obj).RSort((int)ind.obj.ToDouble() - 1);
+				return (TNumber)((TMatrix)obj).RSort((int)ind.obj.ToDouble() - 1);
 			}
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
@@ -566,7 +566,7 @@ namespace TalviMex.Math.Numeric
 			{
 				if (ind.obj.Type != BaseEntryType.Double)
 					throw new GeneralException(Errors.WrongIndex);
-				return (TNumber)(BaseEntry)((TMatrix)obj).CSort((int)ind.obj.ToDouble() - 1);
+				return (TNumber)((TMatrix)obj).CSort((int)ind.obj.ToDouble() - 1);
 			}
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
@@ -1061,13 +1061,13 @@ namespace TalviMex.Math.Numeric
 			if (obj.Type == BaseEntryType.Double)
 			{
 				if (Base.Type == BaseEntryType.Double)
-					return (TNumber)(BaseEntry)((TComplex)(TDouble)obj).Log((TComplex)(TDouble)Base);
+					return (TNumber)((TComplex)(TDouble)obj).Log((TComplex)(TDouble)Base);
 				if (Base.Type == BaseEntryType.Fraction)
-					return (TNumber)(BaseEntry)((TComplex)(TDouble)obj).Log((TComplex)(TFraction)Base);
+					return (TNumber)((TComplex)(TDouble)obj).Log((TComplex)(TFraction)Base);
 				if (Base.Type == BaseEntryType.Infinity)
 					return ((TInfinity)(TDouble)obj).Log((TInfinity)Base);
 				if (Base.Type == BaseEntryType.Complex)
-					return (TNumber)(BaseEntry)((TComplex)(TDouble)obj).Log((TComplex)Base);
+					return (TNumber)((TComplex)(TDouble)obj).Log((TComplex)Base);
 				if (Base.Type == BaseEntryType.System)
 					return ((TSystem)(TDouble)obj).Log((TSystem)Base);
 			}
@@ -1138,9 +1138,9 @@ namespace TalviMex.Math.Numeric
 			if (this.obj.Type == BaseEntryType.Complex)
 				return this;
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return ((TMatrix)(BaseEntry)this.obj).Max();
+				return ((TMatrix)this.obj).Max();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Max();
+				return ((TSystem)this.obj).Max();
 			throw new MathTypeCheckException(this.obj.Type, "Max");
 		}
 
@@ -1153,9 +1153,9 @@ namespace TalviMex.Math.Numeric
 			if (this.obj.Type == BaseEntryType.Complex)
 				return this;
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return ((TMatrix)(BaseEntry)this.obj).Min();
+				return ((TMatrix)this.obj).Min();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Min();
+				return ((TSystem)this.obj).Min();
 			throw new MathTypeCheckException(this.obj.Type, "Min");
 		}
 
@@ -1166,29 +1166,29 @@ namespace TalviMex.Math.Numeric
 		{
 			if (this.obj.Type == BaseEntryType.Double)
 			{
-				TDouble d = (TDouble)(BaseEntry)this.obj;
+				TDouble d = (TDouble)this.obj;
 				TComplex retVal = (TComplex)new TComplex(d, 0).Re;
 				retVal.Units = d.Units;
 				return retVal;
 			}
 			if (this.obj.Type == BaseEntryType.Fraction)
 			{
-				TFraction f = (TFraction)(BaseEntry)this.obj;
+				TFraction f = (TFraction)this.obj;
 				TComplex retVal = (TComplex)new TComplex(f, 0).Re;
 				retVal.Units = f.Units;
 				return retVal;
 			}
 			if (this.obj.Type == BaseEntryType.Complex)
 			{
-				TComplex c = (TComplex)(BaseEntry)this.obj;
+				TComplex c = (TComplex)this.obj;
 				TComplex retVal = (TComplex)c.Re;
 				retVal.Units = c.Units;
 				return retVal;
 			}
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Re();
+				return (TNumber)((TMatrix)this.obj).Re();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Re();
+				return ((TSystem)this.obj).Re();
 			throw new MathTypeCheckException(this.obj.Type, "Re");
 		}
 
@@ -1199,29 +1199,29 @@ namespace TalviMex.Math.Numeric
 		{
 			if (this.obj.Type == BaseEntryType.Double)
 			{
-				TDouble d = (TDouble)(BaseEntry)this.obj;
+				TDouble d = (TDouble)this.obj;
 				TComplex retVal = (TComplex)new TComplex(d, 0).Im;
 				retVal.Units = d.Units;
 				return retVal;
 			}
 			if (this.obj.Type == BaseEntryType.Fraction)
 			{
-				TFraction f = (TFraction)(BaseEntry)this.obj;
+				TFraction f = (TFraction)this.obj;
 				TComplex retVal = (TComplex)new TComplex(f, 0).Im;
 				retVal.Units = f.Units;
 				return retVal;
 			}
 			if (this.obj.Type == BaseEntryType.Complex)
 			{
-				TComplex c = (TComplex)(BaseEntry)this.obj;
+				TComplex c = (TComplex)this.obj;
 				TComplex retVal = (TComplex)c.Im;
 				retVal.Units = c.Units;
 				return retVal;
 			}
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Im();
+				return (TNumber)((TMatrix)this.obj).Im();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Im();
+				return ((TSystem)this.obj).Im();
 			throw new MathTypeCheckException(this.obj.Type, "Im");
 		}
 
@@ -1230,14 +1230,14 @@ namespace TalviMex.Math.Numeric
 			switch (this.obj.Type)
 			{
 				case BaseEntryType.Double:
-					return (TNumber)(BaseEntry)((TDouble)(BaseEntry)this.obj).Sign();
+					return (TNumber)((TDouble)this.obj).Sign();
 				case BaseEntryType.Fraction:
 					// Fractions are converted to double before taking the sign.
-					return (TNumber)(BaseEntry)new TDouble(((TFraction)(BaseEntry)this.obj).ToDouble()).Sign();
+					return (TNumber)new TDouble(((TFraction)this.obj).ToDouble()).Sign();
 				case BaseEntryType.Infinity:
-					return ((TInfinity)(BaseEntry)this.obj).Sign();
+					return ((TInfinity)this.obj).Sign();
 				case BaseEntryType.System:
-					return ((TSystem)(BaseEntry)this.obj).Sign();
+					return ((TSystem)this.obj).Sign();
 				default:
 					throw new GeneralException(Errors.ErrMissingParam);
 			}
@@ -1250,7 +1250,7 @@ namespace TalviMex.Math.Numeric
 		{
 			BaseEntry.FireExceptionIfUnits(this.obj);
 			if (this.obj.Type == BaseEntryType.Double)
-				return (TNumber)(BaseEntry)((TDouble)(BaseEntry)this.obj).Identity();
+				return (TNumber)((TDouble)this.obj).Identity();
 			throw new GeneralException(Errors.ErrMissingParam);
 		}
 
@@ -1258,7 +1258,7 @@ namespace TalviMex.Math.Numeric
 		{
 			BaseEntry.FireExceptionIfUnits(this.obj, value.obj);
 			if (this.obj.Type == BaseEntryType.Double && value.obj.Type == BaseEntryType.Double)
-				return (TNumber)(BaseEntry)((TDouble)(BaseEntry)this.obj).Matrix((TDouble)(BaseEntry)value.obj);
+				return (TNumber)((TDouble)this.obj).Matrix((TDouble)value.obj);
 			throw new GeneralException(Errors.ErrMissingParam);
 		}
 
@@ -1266,61 +1266,61 @@ namespace TalviMex.Math.Numeric
 		{
 			BaseEntry.FireExceptionIfUnits(this.obj);
 			if (this.obj.Type == BaseEntryType.Double)
-				return (TNumber)(BaseEntry)((TDouble)(BaseEntry)this.obj).Factorial();
+				return (TNumber)((TDouble)this.obj).Factorial();
 			if (this.obj.Type == BaseEntryType.Infinity)
-				return ((TInfinity)(BaseEntry)this.obj).Factorial();
+				return ((TInfinity)this.obj).Factorial();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Factorial();
+				return ((TSystem)this.obj).Factorial();
 			throw new GeneralException(Errors.ErrScalarError);
 		}
 
 		public TNumber Transpose()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Transpose();
+				return (TNumber)((TMatrix)this.obj).Transpose();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Transpose();
+				return ((TSystem)this.obj).Transpose();
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Trace()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Trace();
+				return (TNumber)((TMatrix)this.obj).Trace();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Trace();
+				return ((TSystem)this.obj).Trace();
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Rank()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Rank();
+				return (TNumber)((TMatrix)this.obj).Rank();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Rank();
+				return ((TSystem)this.obj).Rank();
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Determinant()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Determinant();
+				return (TNumber)((TMatrix)this.obj).Determinant();
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).Determinant();
+				return ((TSystem)this.obj).Determinant();
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Row(int value)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Row(value);
+				return (TNumber)((TMatrix)this.obj).Row(value);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Col(int value)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Col(value);
+				return (TNumber)((TMatrix)this.obj).Col(value);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
@@ -1328,30 +1328,30 @@ namespace TalviMex.Math.Numeric
 		{
 			// Counts are returned as double-valued TNumbers.
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(double)((TMatrix)(BaseEntry)this.obj).GetLength(0);
+				return (TNumber)((TMatrix)this.obj).GetLength(0);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Cols()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(double)((TMatrix)(BaseEntry)this.obj).GetLength(1);
+				return (TNumber)((TMatrix)this.obj).GetLength(1);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Length()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(double)((TMatrix)(BaseEntry)this.obj).Length();
+				return (TNumber)((TMatrix)this.obj).Length();
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber El(int row, int col)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return ((TMatrix)(BaseEntry)this.obj).El(row, col);
+				return ((TMatrix)this.obj).El(row, col);
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).El(row, col);
+				return ((TSystem)this.obj).El(row, col);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
@@ -1363,48 +1363,48 @@ namespace TalviMex.Math.Numeric
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
 			{
-				TMatrix m = (TMatrix)(BaseEntry)this.obj;
+				TMatrix m = (TMatrix)this.obj;
 				if (m.GetLength(1) != 1)
 					throw new GeneralException(Errors.ErrNotAVectorFormat);
 				return m.El(row, 1);
 			}
 			if (this.obj.Type == BaseEntryType.System)
-				return ((TSystem)(BaseEntry)this.obj).El(row, 1);
+				return ((TSystem)this.obj).El(row, 1);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber VMinor(int row, int col)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).VMinor(row, col);
+				return (TNumber)((TMatrix)this.obj).VMinor(row, col);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Minor(int row, int col)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return ((TMatrix)(BaseEntry)this.obj).Minor(row, col);
+				return ((TMatrix)this.obj).Minor(row, col);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Alg(int row, int col)
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return ((TMatrix)(BaseEntry)this.obj).Alg(row, col);
+				return ((TMatrix)this.obj).Alg(row, col);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
 		public TNumber Diag()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Diag();
+				return (TNumber)((TMatrix)this.obj).Diag();
 			throw new GeneralException(Errors.ErrNotDefined);
 		}
 
 		public TNumber PolyRoots()
 		{
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).PolyRoots();
+				return (TNumber)((TMatrix)this.obj).PolyRoots();
 			throw new GeneralException(Errors.ErrNotDefined);
 		}
 
@@ -1529,7 +1529,7 @@ namespace TalviMex.Math.Numeric
 		{
 			// Bounds are 1-based on input and shifted to 0-based for the matrix call.
 			if (this.obj.Type == BaseEntryType.Matrix)
-				return (TNumber)(BaseEntry)((TMatrix)(BaseEntry)this.obj).Submatrix(startRow - 1, endRow - 1, startCol - 1, endCol - 1);
+				return (TNumber)((TMatrix)this.obj).Submatrix(startRow - 1, endRow - 1, startCol - 1, endCol - 1);
 			throw new GeneralException(Errors.ErrInvalidObjectFormat);
 		}
 
@@ -1539,17 +1539,17 @@ namespace TalviMex.Math.Numeric
 			// fraction.
 			if (this.obj.Type == BaseEntryType.Double)
 			{
-				TDouble d = (TDouble)(BaseEntry)this.obj;
+				TDouble d = (TDouble)this.obj;
 				if (value.obj.Type == BaseEntryType.Double)
-					return(TNumber)d.Mod((TDouble)(BaseEntry)value.obj);
+					return(TNumber)d.Mod((TDouble)value.obj);
 				if (value.obj.Type == BaseEntryType.Fraction)
 					return (TNumber)d.Mod(new TDouble(value.obj.ToDouble()));
 			}
 			else if (this.obj.Type == BaseEntryType.Fraction)
 			{
-				TFraction f = (TFraction)(BaseEntry)this.obj;
+				TFraction f = (TFraction)this.obj;
 				if (value.obj.Type == BaseEntryType.Double)
-					return (TNumber)new TDouble(f.ToDouble()).Mod((TDouble)(BaseEntry)value.obj);
+					return (TNumber)new TDouble(f.ToDouble()).Mod((TDouble)value.obj);
 				if (value.obj.Type == BaseEntryType.Fraction)
 					return (TNumber)new TDouble(f.ToDouble()).Mod(new TDouble(value.obj.ToDouble()));
 			}
@@ -1560,20 +1560,20 @@ namespace TalviMex.Math.Numeric
 		{
 			BaseEntry.FireExceptionIfUnits(this.obj);
 			if (this.obj.Type == BaseEntryType.Double)
-				return (TNumber)(BaseEntry)((TDouble)(BaseEntry)this.obj).Random();
+				return (TNumber)((TDouble)this.obj).Random();
 			throw new GeneralException(Errors.ErrMissingParam);
 		}
 
 		public TNumber Trunc()
 		{
 			if (this.obj.Type == BaseEntryType.Double || this.obj.Type == BaseEntryType.Fraction)
-				return (TNumber)(BaseEntry)this.obj.Trunc();
+				return (TNumber)this.obj.Trunc();
 			throw new GeneralException(Errors.ErrMissingParam);
 		}
 
 		public TNumber Round(TNumber value)
 		{
-			return (TNumber)(BaseEntry)this.obj.Round(value.obj);
+			return (TNumber)this.obj.Round(value.obj);
 		}
 		/// <summary>
 		/// The rounding type must be a real scalar; a fraction is converted to TDouble.
@@ -1582,12 +1582,12 @@ namespace TalviMex.Math.Numeric
 		{
 			TDouble typeD;
 			if (type.obj.Type == BaseEntryType.Double)
-				typeD = (TDouble)(BaseEntry)type.obj;
+				typeD = (TDouble)type.obj;
 			else if (type.obj.Type == BaseEntryType.Fraction)
 				typeD = new TDouble(type.obj.ToDouble());
 			else
 				throw new GeneralException(Errors.ErrTypeMismatch);
-			return (TNumber)(BaseEntry)this.obj.Round(value.obj, typeD);
+			return (TNumber)this.obj.Round(value.obj, typeD);
 		}
 
 		public TNumber Numden()
@@ -1597,23 +1597,23 @@ namespace TalviMex.Math.Numeric
 			TMatrix mtr = new TMatrix(new TNumber[2,1]);
 			if (this.obj.Type == BaseEntryType.Fraction)
 			{
-				mtr[0, 0] = (TNumber)(BaseEntry)((TFraction)(BaseEntry)this.obj).num;
-				mtr[1, 0] = (TNumber)(BaseEntry)((TFraction)(BaseEntry)this.obj).den;
+				mtr[0, 0] = (TNumber)((TFraction)this.obj).num;
+				mtr[1, 0] = (TNumber)((TFraction)this.obj).den;
 			}
 			else if (this.obj.Type == BaseEntryType.Double)
 			{
-				mtr[0, 0] = (TNumber)(BaseEntry)(TDouble)(BaseEntry)this.obj;
+				mtr[0, 0] = (TNumber)(TDouble)this.obj;
 				mtr[1, 0] = 1;
 			}
 			else if (this.obj.Type == BaseEntryType.Complex)
 			{
-				mtr[0, 0] = (TNumber)(BaseEntry)(TComplex)(BaseEntry)this.obj;
+				mtr[0, 0] = (TNumber)(TComplex)this.obj;
 				mtr[1, 0] = 1;
 			}
 			else if (this.obj.Type == BaseEntryType.Matrix || this.obj.Type == BaseEntryType.System)
 				throw new GeneralException(Errors.ErrInvalidParameterType);
 
-			return (TNumber)(BaseEntry)mtr;
+			return (TNumber)mtr;
 		}
 
 		public int ToInt32()

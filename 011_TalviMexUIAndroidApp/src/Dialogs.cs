@@ -275,7 +275,7 @@ namespace TalviMex.UI.AndroidApp
 			// background.
 			base.Draw(canvas);
 			var gr = new AndroidGraphics(canvas);
-			this.info.Draw(gr, (float)this.Width, (float)this.Height);
+			this.info.Draw(gr, this.Width, this.Height);
 		}
 
 		public RelativeLayout.LayoutParams GenerateLayoutParams()

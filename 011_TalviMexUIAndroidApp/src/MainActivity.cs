@@ -319,10 +319,10 @@ namespace TalviMex.UI.AndroidApp
                     builder.SetPositiveButton("OK", (dialog, which) =>
                     {
                         // check for an extension in the new name
-                        ((DocumentParams)worksheet.Params).FileName = input.Text;
+                        worksheet.Params.FileName = input.Text;
                         // A name with no dot gets ".sm" appended; any dot, even inside the name,
                         // counts as an extension and suppresses it.
-                        if (((DocumentParams)worksheet.Params).FileName.IndexOf('.') == -1)
+                        if (worksheet.Params.FileName.IndexOf('.') == -1)
                         {
                             worksheet.Params.FileName = worksheet.Params.FileName + ".sm";
                         }

@@ -57,7 +57,7 @@ namespace TalviMex.UI.Service.Api
 				return false;
 			}
 
-			if (r != (ushort)mc)
+			if (r != mc)
 			{
 				throw new IOException(String.Format("Unexpected character in input stream: 0x{0:x4}", r));
 			}

@@ -114,14 +114,14 @@ namespace TalviMex.Controls
                 float val; //custom styles
                 var lineHeights = new Dictionary<int, float>
                 {
-                    { (int ) 0, 1F    }, // single
-                    { (int ) 1, 1.15F }, // user defined
-                    { (int ) 2, 1.15F }, // space 1,15
-                    { (int ) 3, 1.5F  }, // space 1,5
-                    { (int ) 5, 1.5F  }, // double
-                    { (int ) 10, 2F   }, // space 2
-                    { (int ) 15, 2.5F }, // space 2,5
-                    { (int ) 25, 3F   } // space 3
+                    { 0, 1F    }, // single
+                    { 1, 1.15F }, // user defined
+                    { 2, 1.15F }, // space 1,15
+                    { 3, 1.5F  }, // space 1,5
+                    { 5, 1.5F  }, // double
+                    { 10, 2F   }, // space 2
+                    { 15, 2.5F }, // space 2,5
+                    { 25, 3F   } // space 3
                 };
                 //styles
                 if (lineHeights.TryGetValue((int)interval, out val))

@@ -617,7 +617,7 @@ namespace TalviMex.Math.Symbolic
                 }
                 if (d == 1.0)
                 {
-                    return new MItem((double)rank){ Negative = inverted };
+                    return new MItem(rank){ Negative = inverted };
                 }
             }
 

@@ -16,7 +16,7 @@ namespace TalviMex.UI.CLI.Input.Models
 		{
 			// IDs are comma separated with empty entries skipped; a malformed ID makes the Guid
 			// constructor throw a FormatException.
-			string[] pluginIds = ((IProgramCommandLine)commandLine).GetOption(SilentModeArgs.PluginSummariesOptions.PluginIds).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			string[] pluginIds = commandLine.GetOption(SilentModeArgs.PluginSummariesOptions.PluginIds).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 			Guid[] guidIds = new Guid[pluginIds.Length];
 			for (int i = 0; i < pluginIds.Length; ++i)
 			{
