@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BSO = TalviMex.Manager.SessionsManager;
 using Gdi = System.Drawing;
 using TalviMex.Drawing;
 using TalviMex.Manager;
@@ -45,7 +44,7 @@ namespace TalviMex.Controls
 
 			this.smartShiftTimer = new System.Timers.Timer
 			{
-				Interval = (int)BSO.Current.Specifics.DoubleClickTime,
+				Interval = (int)SessionsManager.Current.Specifics.DoubleClickTime,
 				Enabled = false
 			};
 			this.smartShiftTimer.Elapsed += new System.Timers.ElapsedEventHandler(SmartShiftTick);
@@ -215,7 +214,7 @@ namespace TalviMex.Controls
 			Uri uri;
 			if (!System.IO.Path.IsPathRooted(fileName) && Uri.TryCreate(fileName, UriKind.Absolute, out uri))
 			{
-				BSO.Current.OpenUrl(uri);
+				SessionsManager.Current.OpenUrl(uri);
 				return false;
 			}
 			if (!System.IO.Path.IsPathRooted(fileName))
