@@ -228,9 +228,10 @@ namespace TalviMex.Controls
 
             // The lookup and the new context both use r's container if there is one, so several
             // regions in one container share one key.
-            if (!Regions.TryGetValue((r.Container != null) ? r.Container : r, out MatchingContext value2)) {
+            RegionBase key = (r.Container != null) ? r.Container : r;
+            if (!Regions.TryGetValue(key, out MatchingContext value2)) {
                 value2 = new MatchingContext(Regions.Count);
-                Regions.Add((r.Container != null) ? r.Container : r, value2);
+                Regions.Add(key, value2);
             }
 
             // Count grows by whatever Append returns for these entries.
