@@ -13,10 +13,10 @@ namespace TalviMex.Drawing
     {
         SysDrawing.FontFamily family;
 
-        // Memory fonts must stay allocated while the collection that uses them is alive.
+        // Memory fonts must stay allocated while the collection that uses them is alive: the
+        // collection is kept for the process and its font memory is never freed.
         static readonly object equationFontsLock = new object();
         static SysDrawingText.PrivateFontCollection equationFonts;
-        static IntPtr equationFontData;
 
         /// <inheritdoc />
         public string Name { get; }
@@ -48,7 +48,6 @@ namespace TalviMex.Drawing
                         IntPtr ptr = Marshal.AllocCoTaskMem(data.Length);
                         Marshal.Copy(data, 0, ptr, data.Length);
                         privateFonts.AddMemoryFont(ptr, data.Length);
-                        equationFontData = ptr;
                         equationFonts = privateFonts;
                     }
                     this.family = equationFonts.Families[0];
