@@ -195,27 +195,9 @@ namespace TalviMex.Controls
 
             string[] parts = xmlTag.GetTextParts();  // get text parts of a tag and insert new character
 
-            // just insert text and stop iterating
-            if (this.textRegion.AutoLists && xmlTag.Parent.Name == "p" && xmlTag.Parent.Count == 1
-                && insert.Value == " " && parts.Length > 0)
-            {
-                foreach (var entry in listTypes)
-                {
-                    if (entry.Key.Length == parts.Length)
-                    {
-                        bool match = true;
-                        for (int i = 0; i < entry.Key.Length; ++i)
-                        {
-                            if (entry.Key[i].ToString() != parts[i])
-                            {
-                                match = false;
-                                break;
-                            }
-                        }
-                        if (match) return false;
-                    }
-                }
-            }
+            // A list marker is left to InsertTag, which turns the paragraph into a list.
+            if (ListTagFor(xmlTag, parts) != null)
+                return false;
 
             int localized = this.cursorPosition - index;    // position of a cursor in current char value
             // Concatenates parts from i up to the cursor offset and returns where it stopped; the
@@ -401,12 +383,12 @@ namespace TalviMex.Controls
             this.cursorPosition += this.Length;
         }
 
-        private bool InsertTag(int index, XmlTag xmlTag)
+        /// <summary>
+        /// The list tag for the marker text in parts, or null. A list starts only from a space
+        /// typed after a paragraph holding just the marker text, with auto lists on.
+        /// </summary>
+        private string ListTagFor(XmlTag xmlTag, string[] parts)
         {
-            string[] parts = xmlTag.GetTextParts();
-
-            // A list starts only from a space typed after a paragraph holding just the marker
-            // text, with auto lists on.
             if (this.textRegion.AutoLists && xmlTag.Parent.Name == "p" && xmlTag.Parent.Count == 1
                 && insert.Value == " " && parts.Length > 0)
             {
@@ -423,13 +405,22 @@ namespace TalviMex.Controls
                                 break;
                             }
                         }
-                        if (match)
-                        {
-                            this.ReplaceByList(xmlTag, entry.Value, parts.Length);
-                            return true;
-                        }
+                        if (match) return entry.Value;
                     }
                 }
+            }
+            return null;
+        }
+
+        private bool InsertTag(int index, XmlTag xmlTag)
+        {
+            string[] parts = xmlTag.GetTextParts();
+
+            string listTag = ListTagFor(xmlTag, parts);
+            if (listTag != null)
+            {
+                this.ReplaceByList(xmlTag, listTag, parts.Length);
+                return true;
             }
 
             // Enter in the last, empty list item leaves the list: the item becomes a new paragraph
