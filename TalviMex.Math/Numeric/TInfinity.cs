@@ -686,9 +686,9 @@ namespace TalviMex.Math.Numeric
 						}
 						else if (e.num.D > 0)
 						{
-							// Any positive finite exponent gives -∞ here, without regard to
-							// whether the exponent is even.
-							ret = new TNumber(InfType.infNeg);
+							// An even exponent gives +∞; any other positive finite exponent gives
+							// -∞.
+							ret = new TNumber((e.num.D / e.den.D) % 2 == 0 ? InfType.infPos : InfType.infNeg);
 						}
 						else // (e.num.D < 0)
 						{
@@ -703,14 +703,15 @@ namespace TalviMex.Math.Numeric
 				{
 					if (e.inf == InfType.infPos)
 					{
-						if (this.num.D == 0)
+						// Zero and any base between -1 and 1 give 0.
+						if (System.Math.Abs(this.num.D) < System.Math.Abs(this.den.D))
 						{
 							ret = (TDouble)0;
 						}
 						else 
 						{
-							// 1^∞ is indeterminate and throws; any other nonzero base, including
-							// values between 0 and 1 and negative ones, gives +∞.
+							// 1^∞ is indeterminate and throws; any other base, including negative
+							// ones, gives +∞.
 							if (this.num.D != 1 || this.den.D != 1)
 							{
 								ret = new TNumber(InfType.infPos);
@@ -723,9 +724,10 @@ namespace TalviMex.Math.Numeric
 					}
 					else if (e.inf == InfType.infNeg)
 					{
-						if (this.num.D == 0)
+						if (System.Math.Abs(this.num.D) < System.Math.Abs(this.den.D))
 						{
-							// 0^(-∞) tends to +∞; any nonzero base gives 0.
+							// 0^(-∞), and any base between -1 and 1, tends to +∞; any other base
+							// gives 0.
 							ret = new TNumber(InfType.infPos);
 						}
 						else 

@@ -61,6 +61,17 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void PowersOfInfinityFollowTheirLimits()
+		{
+			var half = new TInfinity(new TFraction(1, 2));
+			Assert.Equal(0.0, half.Power(new TNumber(InfType.infPos)).obj.ToDouble());
+			Assert.Equal(InfType.infPos, ((TInfinity)half.Power(new TNumber(InfType.infNeg)).obj).inf);
+			var minusInfinity = new TInfinity(InfType.infNeg);
+			Assert.Equal(InfType.infPos, ((TInfinity)minusInfinity.Power(new TNumber(2)).obj).inf);
+			Assert.Equal(InfType.infNeg, ((TInfinity)minusInfinity.Power(new TNumber(3)).obj).inf);
+		}
+
+		[Fact]
 		public void ArcTangentOfTwoUsesBothValues()
 		{
 			Assert.Equal(3 * System.Math.PI / 4, new TInfinity(new TFraction(1, 1)).ATan2(new TInfinity(new TFraction(-1, 1))).obj.ToDouble(), 12);
