@@ -14,6 +14,7 @@ namespace TalviMex.Drawing.Svg
     {
         private readonly XmlDocument xmlDoc;
         private readonly List<SvgShape> shapes;
+        private readonly Dictionary<SvgShape, XmlElement> sources = new Dictionary<SvgShape, XmlElement>();
         private static readonly Regex RgbaRegex = new Regex(@"rgba?\s*\(\s*(\d+)\s*,\s*(\d+)\s*,\s*(\d+)(?:\s*,\s*([\d.]+))?\s*\)", RegexOptions.Compiled);
         private static readonly Regex LengthRegex = new Regex(@"^(-?[\d.]+)", RegexOptions.Compiled);
         private static readonly Regex DashPatternRegex = new Regex(@"\d", RegexOptions.Compiled);
@@ -198,6 +199,13 @@ namespace TalviMex.Drawing.Svg
                         shapes.Add(shape);
                 }
             }
+
+            // Shapes are drawn in document order, so a shape later in the file covers those
+            // before it.
+            var position = new Dictionary<XmlNode, int>();
+            foreach (XmlNode node in xmlDoc.SelectNodes("//*"))
+                position[node] = position.Count;
+            shapes.Sort((a, b) => position[sources[a]].CompareTo(position[sources[b]]));
         }
 
         /// <summary>
@@ -242,6 +250,7 @@ namespace TalviMex.Drawing.Svg
                 ParseStyleAttribute(style, shape);
             }
 
+            sources[shape] = element;
             return shape;
         }
 
