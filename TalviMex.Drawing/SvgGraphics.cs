@@ -393,16 +393,16 @@ namespace TalviMex.Drawing
                 else if (step is PathArcTo)
                 {
                     PathArcTo lineStep = step as PathArcTo;
-                    // Arc radii are half the width and height; StartAngle and SweepAngle go into
-                    // the rotation and flag slots of the SVG arc command.
-                    dStr.AppendFormat("A  {0} {1}, {2} {3}, {4} {5} {6} ",
-                        (lineStep.Width / 2).ToString(CultureInfo.InvariantCulture),
-                        (lineStep.Height / 2).ToString(CultureInfo.InvariantCulture),
-                        lineStep.StartAngle.ToString(CultureInfo.InvariantCulture),
-                        (0).ToString(CultureInfo.InvariantCulture),
-                        lineStep.SweepAngle.ToString(CultureInfo.InvariantCulture),
-                        lineStep.X.ToString(CultureInfo.InvariantCulture),
-                        lineStep.Y.ToString(CultureInfo.InvariantCulture));
+                    // Arc radii are half the width and height. As in GraphicsPath.AddArc, a line
+                    // joins the current point to the arc's start, and the arc then runs through
+                    // SweepAngle degrees from StartAngle to its end point.
+                    float rx = lineStep.Width / 2, ry = lineStep.Height / 2;
+                    double start = lineStep.StartAngle * System.Math.PI / 180, end = start + lineStep.SweepAngle * System.Math.PI / 180;
+                    dStr.AppendFormat(CultureInfo.InvariantCulture, "L {0} {1} A  {2} {3}, 0 {4} {5}, {6} {7} ",
+                        lineStep.X + rx + rx * System.Math.Cos(start), lineStep.Y + ry + ry * System.Math.Sin(start),
+                        rx, ry,
+                        System.Math.Abs(lineStep.SweepAngle) > 180 ? 1 : 0, lineStep.SweepAngle > 0 ? 1 : 0,
+                        lineStep.X + rx + rx * System.Math.Cos(end), lineStep.Y + ry + ry * System.Math.Sin(end));
                     ExtendBounds(new PointF(lineStep.X, lineStep.Y),
                         ref left, ref top, ref right, ref bottom);
                     // Counts the arc's full box, from (X, Y) to (X+Width, Y+Height).
