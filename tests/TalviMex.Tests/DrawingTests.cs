@@ -38,6 +38,31 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void SvgShapesAreDrawnInDocumentOrder()
+		{
+			// The white path comes after the black rectangle, so it covers the rectangle's middle.
+			var bitmap = Render("<svg xmlns='http://www.w3.org/2000/svg' width='40' height='40'>" +
+				"<rect x='10' y='10' width='20' height='20' fill='black' stroke='none'/>" +
+				"<path d='M15,15 h10 v10 h-10 z' fill='white' stroke='none'/></svg>");
+			Assert.True(IsBlack(bitmap, 12, 12));
+			Assert.False(IsBlack(bitmap, 20, 20));
+		}
+
+		[Fact]
+		public void SvgGraphicsWritesAnArcFromItsStartToItsEnd()
+		{
+			// A quarter of the circle in 0,0,40,40 from 0 to 90 degrees, closed at the centre. The
+			// grey is dark enough to count as black; black itself is left to the SVG default fill.
+			var stream = new System.IO.MemoryStream();
+			using (var svg = new SvgGraphics(stream, new Size(40, 40), false))
+				svg.FillPath(new ColorBrush(Color.FromArgb(16, 16, 16)), new PathStep[] { new PathMoveTo(20, 20), new PathArcTo(0, 0, 40, 40, 0, 90) });
+			var bitmap = Render(System.Text.Encoding.UTF8.GetString(stream.ToArray()));
+			Assert.True(IsBlack(bitmap, 28, 28));
+			Assert.False(IsBlack(bitmap, 12, 28));
+			Assert.False(IsBlack(bitmap, 28, 12));
+		}
+
+		[Fact]
 		public void PathParserFeedsAbsoluteStepsToTheFormatter()
 		{
 			var formatter = new GraphicsFormatter();
