@@ -281,7 +281,8 @@ namespace TalviMex.Controls
                         int offset = (int)(this.MiddleLine - this.DescriptionMiddleLine);
                         if (this.DescriptionLocation == ElementPosition.Right)
                         {
-                            res.Offset(0, offset);
+                            // The note on the right starts where the expression ends.
+                            res.Offset(this.realSize.Width, offset);
                         }
                         else if (this.DescriptionLocation == ElementPosition.Left)
                         {

@@ -81,6 +81,22 @@ namespace TalviMex.Tests
 		}
 
 		[Fact]
+		public void CursorOfANoteOnTheRightIsInTheNote()
+		{
+			// The note is a text region, so the text plug-in is registered first.
+			RegionTests.NewWorksheet();
+			var worksheet = NewWorksheet();
+			foreach (string key in new[] { "1", "2", "3", "+", "4" })
+				worksheet.Insert(key);
+			var region = (MathRegion)worksheet.CurrentRegion;
+			region.ShowDescription = true;
+			region.DescriptionLocation = ElementPosition.Right;
+			worksheet.Insert("n");
+			// The note starts where the expression ends, 3 pixels left of its drawn bounds.
+			Assert.True(region.CurrentCursorLocation.X >= region.DescriptionBounds.X - 3);
+		}
+
+		[Fact]
 		public void SymbolicResultIsSimplified()
 		{
 			var worksheet = NewWorksheet();
