@@ -47,10 +47,11 @@ namespace TalviMex.Manager.Network
                     // A port of zero or less uses the single-argument constructor, which leaves
                     // the port to whatever Server itself carries.
                     var proxy = Port > 0 ? new WebProxy(Server, Port) : new WebProxy(Server);
-                    proxy.Credentials = ConfigureCredentials();
                     // Local addresses are sent through the proxy too.
                     proxy.BypassProxyOnLocal = false;
                     proxy.UseDefaultCredentials = CredentialsType == CredentialsType.WindowsDefault;
+                    // Set after UseDefaultCredentials, which replaces the credentials.
+                    proxy.Credentials = ConfigureCredentials();
                     return proxy;
                 default:
                     throw new System.InvalidOperationException("Proxy configuration is not supported.");
