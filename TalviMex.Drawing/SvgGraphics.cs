@@ -396,13 +396,13 @@ namespace TalviMex.Drawing
                     // Arc radii are half the width and height. As in GraphicsPath.AddArc, a line
                     // joins the current point to the arc's start, and the arc then runs through
                     // SweepAngle degrees from StartAngle to its end point.
-                    float rx = lineStep.Width / 2, ry = lineStep.Height / 2;
+                    float rx = lineStep.Width / 2, ry = lineStep.Height / 2, cx = lineStep.X + rx, cy = lineStep.Y + ry;
                     double start = lineStep.StartAngle * System.Math.PI / 180, end = start + lineStep.SweepAngle * System.Math.PI / 180;
                     dStr.AppendFormat(CultureInfo.InvariantCulture, "L {0} {1} A  {2} {3}, 0 {4} {5}, {6} {7} ",
-                        lineStep.X + rx + rx * System.Math.Cos(start), lineStep.Y + ry + ry * System.Math.Sin(start),
+                        cx + rx * System.Math.Cos(start), cy + ry * System.Math.Sin(start),
                         rx, ry,
                         System.Math.Abs(lineStep.SweepAngle) > 180 ? 1 : 0, lineStep.SweepAngle > 0 ? 1 : 0,
-                        lineStep.X + rx + rx * System.Math.Cos(end), lineStep.Y + ry + ry * System.Math.Sin(end));
+                        cx + rx * System.Math.Cos(end), cy + ry * System.Math.Sin(end));
                     ExtendBounds(new PointF(lineStep.X, lineStep.Y),
                         ref left, ref top, ref right, ref bottom);
                     // Counts the arc's full box, from (X, Y) to (X+Width, Y+Height).
